@@ -1,0 +1,23 @@
+using Pelnemex.Constants;
+using Pelnemex.Exceptions;
+using Pelnemex.Interfaces;
+using Pelnemex.Setup.Database;
+
+namespace Pelnemex.Database
+{
+    public class PelnemexRecordReader
+    {
+        public static IPelnemexRecordReader Create(IPelnemexDatabaseInfo databaseInfo)
+        {
+            switch (databaseInfo.DataSourceType)
+            {
+                case DataSourceType.MicrosoftSqlServer:
+                    return new MsSqlServer.MSRecordReader(databaseInfo);
+                case DataSourceType.Oracle:
+                    return new Oracle.OracleRecordReader(databaseInfo);
+
+            }
+            throw new PelnemexDatabaseStorageTypeException(databaseInfo.DataSourceType, databaseInfo.BaseName);
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using Pelnemex.Database.MsSqlServer;
+using Pelnemex.Exceptions;
+using Pelnemex.Interfaces;
+
+namespace Pelnemex.Database
+{
+    public class PelnemexXDocumentReader
+    {
+        public static IPelnemexXDocumentReader Create(IPelnemexDatabaseInfo databaseInfo)
+        {
+            switch (databaseInfo.DataSourceType)
+            {
+                case Constants.DataSourceType.MsSqlServer:
+                    return new MSxDocumentReader(databaseInfo);
+
+                default:
+                    throw new PelnemexDatabaseStorageTypeException(databaseInfo.DataSourceType, ((ISimpleDatabaseInfo)databaseInfo).BaseName);
+            }
+        }
+    }
+}

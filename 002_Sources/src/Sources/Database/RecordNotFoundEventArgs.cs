@@ -1,0 +1,9 @@
+namespace Pelnemex.Database
+{
+  using System;
+
+  public class RecordNotFoundEventArgs : EventArgs
+  {
+
+  }
+}

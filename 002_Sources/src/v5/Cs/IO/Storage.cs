@@ -1,0 +1,188 @@
+#region Uses
+
+using Pelnemex.Constants;
+using Pelnemex.Interfaces;
+using Pelnemex.SystemUtils.Storage;
+using System;
+using System.IO;
+using System.Security;
+
+#endregion
+
+namespace Pelnemex.Database.IO
+{
+    /// <summary>
+    /// System particular storage device
+    /// </summary>
+    [Serializable()]
+    public class Storage : IIOAdapter
+    {
+        public IDirectoryInfoAdapter CreateDirectoryInfo(string fullPath)
+        {
+            return new StorageDirectoryInfo(fullPath);
+        }
+
+        public IStorageCard GetStorageCard(string name)
+        {
+            throw new NotSupportedException();
+        }
+
+        public string GetAssemblyAbsoluteFolderPath()
+        {
+            throw new NotSupportedException();
+        }
+
+        public string CombinePaths(string path1, string path2)
+        {
+            return Path.Combine(path1, path2);
+        }
+
+        public bool DirectoryExists(string fullPath)
+        {
+            return Directory.Exists(fullPath);
+        }
+
+        public void CreateDirectory(string fullPath)
+        {
+            Directory.CreateDirectory(fullPath);
+        }
+
+        public virtual Stream OpenFile(string filePath, IOFileMode fileMode, IOFileAccess accessMode)
+        {
+            var fm = (FileMode)Enum.Parse(typeof(FileMode), fileMode.ToString());
+            var fa = (FileAccess)Enum.Parse(typeof(FileAccess), accessMode.ToString());
+            try
+            {
+                return File.Open(filePath, fm, fa);
+            }
+            catch (SecurityException e)
+            {
+                throw new Exceptions.PelnemexSecurityException(e);
+            }
+            catch (ArgumentNullException e)
+            {
+                throw new Exceptions.PelnemexArgumentNullException("filePath", e);
+            }
+            catch (ArgumentOutOfRangeException e)
+            {
+                throw new Exceptions.PelnemexArgumentOutOfRangeException("fileMode", e);
+            }
+            catch (ArgumentException e)
+            {
+                throw new Exceptions.PelnemexArgumentException(e);
+            }
+            catch (PathTooLongException e)
+            {
+                throw new Exceptions.PelnemexPathTooLongException(e);
+            }
+            catch (DirectoryNotFoundException e)
+            {
+                throw new Exceptions.PelnemexDirectoryNotFoundException(e);
+            }
+            catch (FileNotFoundException e)
+            {
+                throw new Exceptions.PelnemexFileNotFoundException(e);
+            }
+            catch (NotSupportedException e)
+            {
+                throw new Exceptions.PelnemexNotSupportedException(e);
+            }
+            catch (IOException e)
+            {
+                throw new Exceptions.PelnemexIOException(e);
+            }
+            catch (UnauthorizedAccessException e)
+            {
+                throw new Exceptions.PelnemexUnauthorizedAccessException(e);
+            }
+        }
+
+        public virtual Stream OpenFile(string filePath, IOFileMode fileMode, IOFileAccess accessMode, IOFileShare shareMode)
+        {
+            var fm = (FileMode)Enum.Parse(typeof(FileMode), fileMode.ToString());
+            var fa = (FileAccess)Enum.Parse(typeof(FileAccess), accessMode.ToString());
+            var fs = (FileShare)Enum.Parse(typeof(FileShare), shareMode.ToString());
+            try
+            {
+                return File.Open(filePath, fm, fa, fs);
+            }
+            catch (SecurityException e)
+            {
+                throw new Exceptions.PelnemexSecurityException(e);
+            }
+            catch (ArgumentNullException e)
+            {
+                throw new Exceptions.PelnemexArgumentNullException("path", e);
+            }
+            catch (ArgumentOutOfRangeException e)
+            {
+                throw new Exceptions.PelnemexArgumentOutOfRangeException(e);
+            }
+            catch (ArgumentException e)
+            {
+                throw new Exceptions.PelnemexArgumentException(e);
+            }
+            catch (PathTooLongException e)
+            {
+                throw new Exceptions.PelnemexPathTooLongException(e);
+            }
+            catch (DirectoryNotFoundException e)
+            {
+                throw new Exceptions.PelnemexDirectoryNotFoundException(e);
+            }
+            catch (FileNotFoundException e)
+            {
+                throw new Exceptions.PelnemexFileNotFoundException(e);
+            }
+            catch (NotSupportedException e)
+            {
+                throw new Exceptions.PelnemexNotSupportedException(e);
+            }
+            catch (IOException e)
+            {
+                throw new Exceptions.PelnemexIOException(e);
+            }
+            catch (UnauthorizedAccessException e)
+            {
+                throw new Exceptions.PelnemexUnauthorizedAccessException(e);
+            }
+        }
+
+        public bool FileExists(string fullPath)
+        {
+            return File.Exists(fullPath);
+        }
+
+        public void DeleteFile(string filePath)
+        {
+            File.Delete(filePath);
+        }
+
+        public void MoveFile(string source, string destination)
+        {
+            File.Move(source, destination);
+        }
+
+        public DateTime GetLastWriteTime(string path)
+        {
+            return File.GetLastWriteTime(path);
+        }
+
+        public void SetCurrentDirectory(string path)
+        {
+            Directory.SetCurrentDirectory(path);
+        }
+
+        public string DirectorySeparatorChar => Path.DirectorySeparatorChar.ToString();
+
+        public string GetDirectoryName(string path)
+        {
+            return Path.GetDirectoryName(path);
+        }
+
+        public IFileInfoAdapter GetFileInfo(string filePath)
+        {
+            return new StorageFileInfo(filePath);
+        }
+    }
+}

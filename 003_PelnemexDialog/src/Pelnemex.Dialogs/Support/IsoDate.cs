@@ -1,0 +1,78 @@
+namespace Pelnemex.Dialog
+{
+    using System;
+    using System.Globalization;
+
+    public class IsoDate
+        // Class for parsing ISO8601 dates, negative years are allowed
+        // See http://en.wikipedia.org/wiki/ISO_8601 for more info
+    {
+        private readonly string isoDate;
+        private readonly string[] components;
+        private readonly CultureInfo cultureInfo;
+
+        public IsoDate(string date)
+        {
+            if (date == null)
+            {
+                throw new ArgumentNullException("string date");
+            }
+
+            this.IsNegative = date.StartsWith("-", StringComparison.OrdinalIgnoreCase);
+            char[] minus = { '-' };
+            this.isoDate = date.TrimStart(minus);
+            this.components = this.isoDate.Split(minus);
+
+            this.cultureInfo = CultureInfo.CreateSpecificCulture(string.Empty);
+            this.cultureInfo.DateTimeFormat.ShortDatePattern = "yyyy-MM:2-dd:2";
+        }
+
+        public bool IsNegative { get; private set; }
+
+        public override string ToString()
+        {
+            string date = string.Empty;
+
+            foreach (string component in this.components)
+            {
+                date += (string.IsNullOrEmpty(date) ? string.Empty : "-") + component;
+            }
+
+            return (this.IsNegative ? "-" : string.Empty) + date;
+        }
+
+        public bool IsValid
+        {
+            get
+            {
+                bool result = false;
+                string parseDate = this.isoDate;
+
+                switch (this.components.Length)
+                {
+                    case 1:
+                        parseDate += "-01-01";
+                        break;
+                    case 2:
+                        parseDate += "-01";
+                        break;
+                }
+
+                if (!string.IsNullOrEmpty(parseDate))
+                {
+                    try
+                    {
+                        DateTime.ParseExact(parseDate, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+                        result = true;
+                    }
+                    catch (FormatException)
+                    {
+                        result = false;
+                    }
+                }
+
+                return result;
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Pelnemex.Dialog.RecordLocks
+{
+    class LockReaderList : Dictionary<string, LockReader>
+    {
+        internal LockReaderList()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Pelnemex.Eval.Interfaces
+{
+	public interface IAdapl
+	{
+		IRecordStorage RecordStorage { get; }
+	}
+}

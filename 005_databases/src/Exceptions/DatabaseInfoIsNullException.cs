@@ -1,0 +1,8 @@
+namespace Pelnemex.Exceptions
+{
+    public class DatabaseInfoIsNullException : DatabaseEngineException
+    {
+        public DatabaseInfoIsNullException() : base("DatabaseInfo is null") 
+        { }
+    }
+}

@@ -1,0 +1,28 @@
+using Pelnemex.Interfaces;
+
+namespace Pelnemex.Exceptions
+{
+    public class DatabaseWriteException : DatabaseEngineException
+    {
+        public DatabaseWriteException()
+        {
+        }
+
+        public DatabaseWriteException(string message) : base(message)
+        {
+        }
+
+        public DatabaseWriteException(IPelnemexRecord record, string message)
+            : base(message)
+        {
+            Record = record;
+        }
+
+        public IPelnemexRecord Record { get; private set; }
+
+        public override string ToString()
+        {
+            return (Record != null) ? Record.ToString() : string.Empty;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Pelnemex.Exceptions
+{
+	public class InvalidUniqueKeyException : Exception
+	{
+		public InvalidUniqueKeyException() : base("Invalid unique key") { }
+	}
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace Pelnemex.Setup
+{
+	[Serializable]
+	public class RolesList : List<Role>
+	{
+		public RolesList()
+		{
+		}
+	}
+}

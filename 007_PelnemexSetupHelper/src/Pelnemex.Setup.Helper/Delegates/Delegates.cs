@@ -1,0 +1,11 @@
+using System.Runtime.InteropServices;
+
+namespace Pelnemex.Setup.Helper.Delegates
+{
+	public delegate void ErrorHandler([MarshalAs(UnmanagedType.I4)] int errorCode, System.IntPtr otherInfo);
+
+	public delegate void StatusInfo([MarshalAs(UnmanagedType.I4)] int recordCount, [MarshalAs(UnmanagedType.I4)] int totalSeconds, [MarshalAs(UnmanagedType.I4)] int lastSeconds, [MarshalAs(UnmanagedType.R4)] float averagePerMinute);
+
+	public delegate void ProgressInfo([MarshalAs(UnmanagedType.I4)] int minValue, [MarshalAs(UnmanagedType.I4)] int maxValue, [MarshalAs(UnmanagedType.I4)] int value);
+
+}
