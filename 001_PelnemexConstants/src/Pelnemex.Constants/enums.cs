@@ -328,6 +328,11 @@ namespace Pelnemex.Constants
         // internally used as index on stripped indexes
         IndexStripped = Stripped | IndexTerm,
         IndexTermUnique = Unique | WithSqlTruncation,
+
+        // normalization options of Telrarex.Normalization
+        INDEX_ALPHA = 0x20,
+        KEEP_FALSE = 0x40,
+        STRIP_QUESTIONMARK = 0x80,
     }
 
     public enum ObjectType

@@ -26,7 +26,7 @@ namespace Telrarex.Normalization
         {
             delegates.Add(new NormalizeDelegates { CanHandle = NormalizerScandinavia.CanHandle, Normalize = NormalizerScandinavia.Normalize, GetWordList = FreeText.GetWordList });
             delegates.Add(new NormalizeDelegates { CanHandle = NormalizerArabic.CanHandle, Normalize = NormalizerArabic.Normalise, GetWordList = FreeText.GetWordList });
-            delegates.Add(new NormalizeDelegates { CanHandle = delegate(CultureInfo lang) { return (lang.TwoLetterISOLanguageName == "zh" ? Match.DefaultMatch : Match.NoMatch); }, Normalize = NormalizerGeneric.Normalize, GetWordList = FreeTextChinese.GetWordList });
+            delegates.Add(new NormalizeDelegates { CanHandle = delegate(CultureInfo lang) { return (lang.TwoLetterISOLanguageName == "zh" ? Match.Partial : Match.None); }, Normalize = NormalizerGeneric.Normalize, GetWordList = FreeTextChinese.GetWordList });
             delegates.Add(new NormalizeDelegates { CanHandle = NormalizerGeneric.CanHandle, Normalize = NormalizerGeneric.Normalize, GetWordList = FreeText.GetWordList });
         }
         internal static NormalizeDelegates GetNormalizerDelegates(CultureInfo lang)
@@ -35,17 +35,17 @@ namespace Telrarex.Normalization
             {
                 NormalizeDelegates def;
                 if (delegateCache.TryGetValue(lang, out def)) return def;
-                Match match = Match.NoMatch;
+                Match match = Match.None;
                 foreach (NormalizeDelegates n in delegates)
                 {
                     Match newMatch = n.CanHandle(lang);
-                    if (newMatch == Match.NoMatch) continue;
+                    if (newMatch == Match.None) continue;
                     if (newMatch > match) 
                     {
                         match = newMatch;
                         def = n;
                     }
-                    if (newMatch == Match.ExactMatch) break;
+                    if (newMatch == Match.Exact) break;
                 }
                 delegateCache.Add(lang, def);
                 return def;

@@ -80,8 +80,8 @@ namespace Telrarex.Normalization
 
         internal static Match CanHandle(CultureInfo culture)
         {
-            if (culture.TwoLetterISOLanguageName != "ar") return Match.NoMatch;
-            return Match.DefaultMatch;
+            if (culture.TwoLetterISOLanguageName != "ar") return Match.None;
+            return Match.Partial;
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ namespace Telrarex.Normalization
             word2 = word2.ToLower(lang);
 
             //strip concatenators
-            if ((method & Method.STRIP_CONCATENATORS) == Method.STRIP_CONCATENATORS)
+            if ((method & Method.Stripped) == Method.Stripped)
             {
                 foreach (string c in FreeText.SeparatorsAndConcatenators) word2 = word2.Replace(c, string.Empty);
             }

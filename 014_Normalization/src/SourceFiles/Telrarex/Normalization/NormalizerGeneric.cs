@@ -9,7 +9,7 @@ namespace Telrarex.Normalization
     {
         internal static Match CanHandle(CultureInfo culture)
         {
-            return Match.DefaultMatch;
+            return Match.Partial;
         }
 
         internal static string Normalize(CultureInfo lang, string text, Method method)
@@ -86,7 +86,7 @@ namespace Telrarex.Normalization
                 }
                 inWhitespace = false;
             }
-            if ((method & Method.STRIP_CONCATENATORS) == Method.STRIP_CONCATENATORS)
+            if ((method & Method.Stripped) == Method.Stripped)
             {
                 foreach (string c in FreeText.SeparatorsAndConcatenators) output.Replace(c, string.Empty);
             }

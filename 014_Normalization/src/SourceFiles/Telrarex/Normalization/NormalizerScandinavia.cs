@@ -10,8 +10,8 @@ namespace Telrarex.Normalization
         internal static Match CanHandle(CultureInfo culture)
         {
             int lcid = culture.LCID;
-            if (lcid != 2077 && lcid != 1053 && lcid != 1044 && lcid != 2068 && lcid != 1030) return Match.NoMatch;
-            return Match.ExactMatch;
+            if (lcid != 2077 && lcid != 1053 && lcid != 1044 && lcid != 2068 && lcid != 1030) return Match.None;
+            return Match.Exact;
         }
         internal static string Normalize(CultureInfo lang, string text, Method method)
         {
@@ -99,7 +99,7 @@ namespace Telrarex.Normalization
                 }
                 inWhitespace = false;
             }
-            if ((method & Method.STRIP_CONCATENATORS) == Method.STRIP_CONCATENATORS)
+            if ((method & Method.Stripped) == Method.Stripped)
             {
                 foreach (string c in FreeText.SeparatorsAndConcatenators) output.Replace(c, string.Empty);
             }
