@@ -12,7 +12,7 @@ namespace Pelnemex.Setup.Application {
             elementCount = 33;
         }
         #region file access
-        public override void Reader(BinaryReader binaryReader, Constants.CharacterSet characterSet) {
+        public override void Reader(BinaryReader binaryReader, Pelnemex.Constants.CharacterSet characterSet) {
             listScreenOptional = binaryReader.ReadInt32() == 0;
             useBigButtons = binaryReader.ReadInt32() != 0;
             combineSearchDisplay = binaryReader.ReadInt32() != 0;
@@ -22,7 +22,7 @@ namespace Pelnemex.Setup.Application {
             useExpertHelp = binaryReader.ReadInt32() != 0;
             defaultFreeTextTruncation = binaryReader.ReadInt32() != 0;
             enableHelpKey = binaryReader.ReadInt32() != 0;
-            startUpLanguage = (Constants.LanguageType)binaryReader.ReadInt32();
+            startUpLanguage = (Pelnemex.Constants.LanguageType)binaryReader.ReadInt32();
             maxKeys = binaryReader.ReadInt32();
             maxRecords = binaryReader.ReadInt32();
             mileStone = binaryReader.ReadInt32();
@@ -41,11 +41,11 @@ namespace Pelnemex.Setup.Application {
             maxPrintRecords = binaryReader.ReadInt32();
             allowUserPrinterSelection = binaryReader.ReadInt32() != 0;
             if (elementCount > 27) {
-                applicationCharacterSet = (Constants.CharacterSet)binaryReader.ReadInt32();
-                helpTextCharacterSet = (Constants.CharacterSet)binaryReader.ReadInt32();
+                applicationCharacterSet = (Pelnemex.Constants.CharacterSet)binaryReader.ReadInt32();
+                helpTextCharacterSet = (Pelnemex.Constants.CharacterSet)binaryReader.ReadInt32();
             }
             if (elementCount > 29) {
-                defaultAccessRights = (Constants.AccessType)binaryReader.ReadInt32();
+                defaultAccessRights = (Pelnemex.Constants.AccessType)binaryReader.ReadInt32();
             }
             if (elementCount > 30) {
                 adaplTextFile = PelnemexFileIO.StringReader(binaryReader, characterSet);
@@ -57,7 +57,7 @@ namespace Pelnemex.Setup.Application {
                 applicationHelpFile = PelnemexFileIO.StringReader(binaryReader, characterSet);
             }
             if (elementCount > 33) {
-                authenticationType = (Constants.AuthenticationType)binaryReader.ReadInt32();
+                authenticationType = (Pelnemex.Constants.AuthenticationType)binaryReader.ReadInt32();
             }
             if (elementCount > 34) {
                 authenticationSource = PelnemexFileIO.StringReader(binaryReader, characterSet);
@@ -93,7 +93,7 @@ namespace Pelnemex.Setup.Application {
                 authenticationPhoneNumberField = PelnemexFileIO.StringReader(binaryReader, characterSet);
             }
             if (elementCount > 46) {
-                twoFactorAuthenticationProvider = (Constants.TwoFactorMethod)binaryReader.ReadInt32();
+                twoFactorAuthenticationProvider = (Pelnemex.Constants.TwoFactorMethod)binaryReader.ReadInt32();
             }
             if (elementCount > 47) {
                 smtpServer = PelnemexFileIO.StringReader(binaryReader, characterSet);
@@ -106,7 +106,7 @@ namespace Pelnemex.Setup.Application {
             }
         }
 
-        public override void Writer(BinaryWriter binaryWriter, Constants.CharacterSet characterSet) {
+        public override void Writer(BinaryWriter binaryWriter, Pelnemex.Constants.CharacterSet characterSet) {
             binaryWriter.Write((short)32);
             if (string.IsNullOrWhiteSpace(authenticationServerUrl)) {
                 elementCount = Math.Min(elementCount, 49);
@@ -114,7 +114,7 @@ namespace Pelnemex.Setup.Application {
                     elementCount = Math.Min(elementCount, 48);
                     if (string.IsNullOrWhiteSpace(smtpServer)) {
                         elementCount = Math.Min(elementCount, 47);
-                        if (twoFactorAuthenticationProvider == Constants.TwoFactorMethod.None) {
+                        if (twoFactorAuthenticationProvider == Pelnemex.Constants.TwoFactorMethod.None) {
                             elementCount = Math.Min(elementCount, 46);
                             if (string.IsNullOrWhiteSpace(authenticationPhoneNumberField)) {
                                 elementCount = Math.Min(elementCount, 45);
@@ -138,7 +138,7 @@ namespace Pelnemex.Setup.Application {
                                                                     elementCount = Math.Min(elementCount, 35);
                                                                     if (authenticationSource.Length == 0) {
                                                                         elementCount = Math.Min(elementCount, 34);
-                                                                        if (authenticationType == Constants.AuthenticationType.None) {
+                                                                        if (authenticationType == Pelnemex.Constants.AuthenticationType.None) {
                                                                             elementCount = Math.Min(elementCount, 33);
                                                                             if (applicationHelpFile.Length == 0) {
                                                                                 elementCount = Math.Min(elementCount, 32);
@@ -146,11 +146,11 @@ namespace Pelnemex.Setup.Application {
                                                                                     elementCount = Math.Min(elementCount, 31);
                                                                                     if (adaplTextFile.Length == 0) {
                                                                                         elementCount = Math.Min(elementCount, 30);
-                                                                                        if (defaultAccessRights == Constants.AccessType.None) {
+                                                                                        if (defaultAccessRights == Pelnemex.Constants.AccessType.None) {
                                                                                             elementCount = Math.Min(elementCount, 29);
-                                                                                            if (helpTextCharacterSet == Constants.CharacterSet.Ansi) {
+                                                                                            if (helpTextCharacterSet == Pelnemex.Constants.CharacterSet.Ansi) {
                                                                                                 elementCount = Math.Min(elementCount, 28);
-                                                                                                if (applicationCharacterSet == Constants.CharacterSet.Ansi) {
+                                                                                                if (applicationCharacterSet == Pelnemex.Constants.CharacterSet.Ansi) {
                                                                                                     elementCount = Math.Min(elementCount, 27);
                                                                                                 }
                                                                                             }
@@ -422,7 +422,7 @@ namespace Pelnemex.Setup.Application {
 
         private int timeOut = 5;
         [DataMember]
-        public Constants.LanguageType StartUpLanguage {
+        public Pelnemex.Constants.LanguageType StartUpLanguage {
             get => startUpLanguage;
             set {
                 if (startUpLanguage != value) {
@@ -432,9 +432,9 @@ namespace Pelnemex.Setup.Application {
             }
         }
 
-        private Constants.LanguageType startUpLanguage;
+        private Pelnemex.Constants.LanguageType startUpLanguage;
         [DataMember]
-        public Constants.CharacterSet ApplicationCharacterSet {
+        public Pelnemex.Constants.CharacterSet ApplicationCharacterSet {
             get => applicationCharacterSet;
             set {
                 if (applicationCharacterSet != value) {
@@ -444,9 +444,9 @@ namespace Pelnemex.Setup.Application {
             }
         }
 
-        private Constants.CharacterSet applicationCharacterSet = Constants.CharacterSet.Unicode;
+        private Pelnemex.Constants.CharacterSet applicationCharacterSet = Pelnemex.Constants.CharacterSet.Utf8;
         [DataMember]
-        public Constants.CharacterSet HelpTextCharacterSet {
+        public Pelnemex.Constants.CharacterSet HelpTextCharacterSet {
             get => helpTextCharacterSet;
             set {
                 if (helpTextCharacterSet != value) {
@@ -456,7 +456,7 @@ namespace Pelnemex.Setup.Application {
             }
         }
 
-        private Constants.CharacterSet helpTextCharacterSet = Constants.CharacterSet.Unicode;
+        private Pelnemex.Constants.CharacterSet helpTextCharacterSet = Pelnemex.Constants.CharacterSet.Utf8;
         [DataMember]
         public bool AllowEmptyKeySearch {
             get => allowEmptyKeySearch;
@@ -610,7 +610,7 @@ namespace Pelnemex.Setup.Application {
 
         private bool allowMarking = true;
         [DataMember]
-        public Constants.AccessType DefaultAccessRights {
+        public Pelnemex.Constants.AccessType DefaultAccessRights {
             get => defaultAccessRights;
             set {
                 if (defaultAccessRights != value) {
@@ -620,7 +620,7 @@ namespace Pelnemex.Setup.Application {
             }
         }
 
-        private Constants.AccessType defaultAccessRights = Constants.AccessType.AllOperations;
+        private Pelnemex.Constants.AccessType defaultAccessRights = Pelnemex.Constants.AccessType.Full;
         [DataMember]
         public string AdaplTextFile {
             get => adaplTextFile;
@@ -648,7 +648,7 @@ namespace Pelnemex.Setup.Application {
 
         private string applicationHelpFile = string.Empty;
         [DataMember]
-        public Constants.AuthenticationType AuthenticationType {
+        public Pelnemex.Constants.AuthenticationType AuthenticationType {
             get => authenticationType;
             set {
                 if (authenticationType != value) {
@@ -659,7 +659,7 @@ namespace Pelnemex.Setup.Application {
             }
         }
 
-        private Constants.AuthenticationType authenticationType;
+        private Pelnemex.Constants.AuthenticationType authenticationType;
         [DataMember]
         public string AuthenticationSource {
             get => authenticationSource;
@@ -808,7 +808,7 @@ namespace Pelnemex.Setup.Application {
 
         private string authenticationPhoneNumberField = string.Empty;
         [DataMember]
-        public Constants.TwoFactorMethod TwoFactorAuthenticationProvider {
+        public Pelnemex.Constants.TwoFactorMethod TwoFactorAuthenticationProvider {
             get => twoFactorAuthenticationProvider;
             set {
                 if (twoFactorAuthenticationProvider != value) {
@@ -819,7 +819,7 @@ namespace Pelnemex.Setup.Application {
             }
         }
 
-        private Constants.TwoFactorMethod twoFactorAuthenticationProvider;
+        private Pelnemex.Constants.TwoFactorMethod twoFactorAuthenticationProvider;
         [DataMember]
         public string SmtpServer {
             get => smtpServer;

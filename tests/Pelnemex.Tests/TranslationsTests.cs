@@ -33,7 +33,7 @@ namespace Pelnemex.Tests
 
             var sorted = new TranslatedAndSortedEnumCollection(typeof(AccessType), translator);
             Assert.Equal("Lezen", sorted.Find(v => (AccessType)v.ValueMember == AccessType.Read).DisplayMember);
-            Assert.Equal(new[] { "Full", "Lezen", "None", "Undefined", "Write" }, sorted.ConvertAll(v => v.DisplayMember).ToArray());
+            Assert.Equal(new[] { "Full", "Lezen", "None", "Restricted", "Undefined", "Write" }, sorted.ConvertAll(v => v.DisplayMember).ToArray());
         }
 
         [Fact]

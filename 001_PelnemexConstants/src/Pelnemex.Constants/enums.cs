@@ -9,13 +9,20 @@ namespace Pelnemex.Constants
         None = 1,
         Read = 2,
         Write = 3,
-        Full = 4
+        Full = 4,
+
+        // members used by other generations of the callers
+        Restricted = 5
     }
     public enum AdaplSymbolType
     {
         Integer = 261,
         Numeric = 262,
-        String = 263
+        String = 263,
+
+        // members used by other generations of the callers
+        Logical = 264,
+        Double = 265
     }
 
     public enum PelnemexXmlType
@@ -54,7 +61,12 @@ namespace Pelnemex.Constants
         None,
         Exclude,
         Include,
-        Rights
+        Rights,
+
+        // members used by other generations of the callers
+        Functional,
+        User,
+        Group
     }
 
     public enum AutomaticNumberAssignmentMomentType
@@ -63,7 +75,13 @@ namespace Pelnemex.Constants
         Never,
         DuringInputOrEdit,
         BeforeStorage,
-        OnDigitalAsset
+        OnDigitalAsset,
+
+        // members used by other generations of the callers
+        Manual,
+        External,
+        OnCheckIn,
+        OnCreation
     }
 
     public enum AutomaticNumberAssignmentType
@@ -195,7 +213,19 @@ namespace Pelnemex.Constants
         Html = 18,
         DatePeriod = 19,
         Group = 20,
-        GeoLocation = 21
+        GeoLocation = 21,
+
+        // members used by other generations of the callers
+        Double = 22,
+        HexAddress = 23,
+        MergeKey = 24,
+        Priref = 25,
+        Simple = 26,
+        TimeStamp = 27,
+        Timer = 28,
+        Unknown = 29,
+        VirtualLinked = 30,
+        DateOrTime = 31
     }
 
     public enum IOFileAccess
@@ -258,7 +288,14 @@ namespace Pelnemex.Constants
         // not to be used on top level index elements
         DatePeriod,
         Tree,
-        ReverseTree
+        ReverseTree,
+
+        // members used by other generations of the callers
+        Display,
+        CultureDateTimeDisplay,
+        NationalDateTimeDisplay,
+        DoubleDisplay,
+        LiteralDateAsNumber
     }
 
     public enum InternalLinkType
@@ -269,7 +306,21 @@ namespace Pelnemex.Constants
         Type3InternalLink,
         Type4InternalLink,
         Type5InternalLink,
-        Type6InternalLink
+        Type6InternalLink,
+
+        // members used by other generations of the callers
+        HierarchicalLink = Type1InternalLink,
+        Narrower = Type1InternalLink,
+        AssociationLink = Type2InternalLink,
+        Related = Type2InternalLink,
+        EquivalenceLink = Type3InternalLink,
+        Equivalent = Type3InternalLink,
+        EquivalenceActiveLink = Type4InternalLink,
+        UsedFor = Type4InternalLink,
+        SemanticLink = Type5InternalLink,
+        Pseudonym = Type6InternalLink,
+        Synonym,
+        Automatic
     }
 
     public enum IsoDateCompletionMethod
@@ -311,6 +362,9 @@ namespace Pelnemex.Constants
         MetaDataModificationDate,
         MetaDataCreationUser,
         MetaDataModificationUser,
+
+        // members used by other generations of the callers
+        Label,
     }
 
     [Flags]
@@ -456,6 +510,15 @@ namespace Pelnemex.Constants
         DoubleMetaphoneIndex = 6,
         DoubleIndex = 7,
         StrippedIndex = 8,
+
+        // members used by other generations of the callers
+        Exact = 9,
+        Synon = 10,
+        Lexan = 11,
+        Text = 12,
+        Date = 13,
+        Instype = 14,
+        Taxterm = 15
     }
 
     public enum PointerFileFieldNamesEnum

@@ -354,7 +354,7 @@ namespace Pelnemex.Database
         {
             var indexName = databaseInfo.BaseName + "_access_index";
             var tableName = databaseInfo.BaseName + "_record_access";
-            ExecuteNonQuery("create " + (databaseInfo.DataSourceType == DataSourceType.MsSqlServer ? " clustered " : string.Empty) + " index " + Name(indexName) + " on " + Name(tableName) + " (" + Name("priref") + ")");
+            ExecuteNonQuery("create " + (databaseInfo.DataSourceType == DataSourceType.SqlServerStorage ? " clustered " : string.Empty) + " index " + Name(indexName) + " on " + Name(tableName) + " (" + Name("priref") + ")");
         }
 
 

@@ -13,7 +13,7 @@ namespace Pelnemex.Database
             {
                 case DataSourceType.MicrosoftSqlServer:
                     return new MsSqlServer.MSRecordReader(databaseInfo);
-                case DataSourceType.Oracle:
+                case DataSourceType.OracleStorage:
                     return new Oracle.OracleRecordReader(databaseInfo);
 
             }

@@ -329,7 +329,7 @@ namespace Pelnemex.Database
 			switch (databaseInfo.AuthorizationType)
 			{
 				case AuthorizationType.DataBase:
-					if (databaseInfo.AuthorizationDefaultAccess != AccessType.NoAccess && !string.IsNullOrEmpty(User))
+					if (databaseInfo.AuthorizationDefaultAccess != AccessType.None && !string.IsNullOrEmpty(User))
 					{
 						string accessQuery = GenerateAccessQuery(databaseInfo, User, pelnemexSqlStatement);
 
@@ -816,7 +816,7 @@ namespace Pelnemex.Database
 		protected static string Param(string name)
 		{
 			// Oracle uses a colon as parameter prefix, the others an at sign
-			return string.Concat((DatabaseEngineBase.DatabaseType == DataSourceType.Oracle ? ':' : '@').ToString(), name);
+			return string.Concat((DatabaseEngineBase.DatabaseType == DataSourceType.OracleStorage ? ':' : '@').ToString(), name);
 		}
 
 		protected IDbCommand CreateCommand()

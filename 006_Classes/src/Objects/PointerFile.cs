@@ -11,6 +11,7 @@ namespace Pelnemex.Setup
 	using System.Text;
 	using System.Xml.Linq;
 	using Pelnemex.AddOn;
+	using Pelnemex.Dialog;
 	using Pelnemex.Constants;
 	using Pelnemex.Interfaces;
 	using Pelnemex.Setup.Constants;
@@ -843,7 +844,7 @@ namespace Pelnemex.Setup
               break;
             case MagicNumber.PointerFileDos:
               pelnemexFileIoEncoding = Encoding.GetEncoding (PelnemexFileIO.GetCodePageName (DosCodePage));
-              charSet = CharacterSet.Dos;
+              charSet = CharacterSet.Oem;
               break;
             default:
               throw new InvalidMagicException (magic, PhysicalPath);
@@ -997,7 +998,7 @@ namespace Pelnemex.Setup
 						charset = CharacterSet.Ansi;
 						break;
 					case MagicNumber.PointerFileDos:
-						charset = CharacterSet.Dos;
+						charset = CharacterSet.Oem;
 						break;
 					case MagicNumber.PointerFileUtf8:
 						charset = CharacterSet.Utf8;
@@ -1023,7 +1024,7 @@ namespace Pelnemex.Setup
 						}
 
 						foreach (AccessInfo accInfo in AccessList) {
-							accInfo.ObjectType = ObjectType.Role;
+							accInfo.ObjectType = ObjectType.PointerfileRole;
 							accInfo.Writer (binaryWriter, charset);
 						}
 					}

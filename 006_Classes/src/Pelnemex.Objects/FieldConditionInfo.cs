@@ -1,7 +1,6 @@
 using System;
 using Pelnemex.Exceptions;
 using Pelnemex.Interfaces;
-using Pelnemex.Objects;
 using Pelnemex.Constants;
 using Pelnemex.Setup.Constants;
 using System.IO;

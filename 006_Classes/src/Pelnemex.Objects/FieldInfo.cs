@@ -606,7 +606,7 @@ namespace Pelnemex.Setup.Database
 		#region IsFixedLength
 		public bool IsFixedLength
         {
-            get { return (type == FieldTypeEnum.Double) || (type == FieldTypeEnum.Date) || (type == FieldTypeEnum.Time) || (type == FieldTypeEnum.Timer) || (type == FieldTypeEnum.TimeStamp) || (type == FieldTypeEnum.Numeric) || (type == FieldTypeEnum.Unknown) || (type == FieldTypeEnum.Simple) || (type == FieldTypeEnum.Double) || (type == FieldTypeEnum.HexAddress); }
+            get { return (type == FieldTypeEnum.Double) || (type == FieldTypeEnum.DateGeneral) || (type == FieldTypeEnum.Time) || (type == FieldTypeEnum.Timer) || (type == FieldTypeEnum.TimeStamp) || (type == FieldTypeEnum.Numeric) || (type == FieldTypeEnum.Unknown) || (type == FieldTypeEnum.Simple) || (type == FieldTypeEnum.Double) || (type == FieldTypeEnum.HexAddress); }
         }
 
         #endregion
@@ -645,7 +645,7 @@ namespace Pelnemex.Setup.Database
 						case FieldTypeEnum.TimeStamp:
 						case FieldTypeEnum.Time:
 						case FieldTypeEnum.Timer:
-						case FieldTypeEnum.Date:
+						case FieldTypeEnum.DateGeneral:
 							length = 10;
 							break;
 						case FieldTypeEnum.Numeric:
@@ -728,7 +728,7 @@ namespace Pelnemex.Setup.Database
         #region IsDate
         public bool IsDate
         {
-            get { return type == FieldTypeEnum.Date ||
+            get { return type == FieldTypeEnum.DateGeneral ||
                           type == FieldTypeEnum.Time ||
                           type == FieldTypeEnum.Timer ||
                           type == FieldTypeEnum.TimeStamp; }
@@ -1631,7 +1631,7 @@ namespace Pelnemex.Setup.Database
 	
 		#region sortOrder
 
-		private SortOrderType sortOrder = SortOrderType.AlphabeticOrder;
+		private SortOrderType sortOrder = SortOrderType.Ascending;
 
 		[DataMember]
 		public SortOrderType SortOrder
@@ -1690,7 +1690,7 @@ namespace Pelnemex.Setup.Database
 
         public string GetEnumerationLanguageValue(int index, System.Globalization.CultureInfo cultureInfo)
         {
-            LanguageType language = LanguageType.NeutralValue;
+            LanguageType language = LanguageType.English;
             var pelnemexLanguage = new PelnemexLanguage(cultureInfo);
             if (pelnemexLanguage != null)
                 language = pelnemexLanguage.Language;
@@ -2750,7 +2750,7 @@ namespace Pelnemex.Setup.Database
 																														if (autoNumberStartValue == 0)
 																														{
 																															elementCount = Math.Min(elementCount, 64);
-																															if (enumerationSortOrder == EnumerationSortOrderType.None)
+																															if (enumerationSortOrder == EnumerationSortOrderType.Unsorted)
 																															{
 																																elementCount = Math.Min(elementCount, 63);
 																															}
@@ -2945,11 +2945,11 @@ namespace Pelnemex.Setup.Database
 
 			// merge fields
 			foreach (MergeInfo mergeInfo in mergeTagList)
-				mergeInfo.Writer(binaryWriter, characterSet, ObjectType.MergeInfoMergeFields);
+				mergeInfo.Writer(binaryWriter, characterSet, ObjectType.MergeTag);
 
 			// writeback fields
 			foreach (MergeInfo mergeInfo in writeBackTagList)
-				mergeInfo.Writer(binaryWriter, characterSet, ObjectType.MergeInfoData);
+				mergeInfo.Writer(binaryWriter, characterSet, ObjectType.WriteBackTag);
 
 			// object names
 			for (int language = 1; language < pelnemexObjectTextList.Count; language++)
@@ -2962,7 +2962,7 @@ namespace Pelnemex.Setup.Database
 			// Access rights
 			foreach (AccessInfo accessInfo in AccessList)
 			{
-				accessInfo.ObjectType = ObjectType.FieldAccessInfo;
+				accessInfo.ObjectType = ObjectType.FieldRole;
 				accessInfo.Writer(binaryWriter, characterSet);
 			}
 
@@ -2983,7 +2983,7 @@ namespace Pelnemex.Setup.Database
 			// merge list fields
 			foreach (MergeInfo mergeInfo in mergeListList)
 			{
-				mergeInfo.Writer(binaryWriter, characterSet, ObjectType.MergeInfoListMergeFields);
+				mergeInfo.Writer(binaryWriter, characterSet, ObjectType.MergeListTag);
 			}
 
 			// method names
@@ -3017,7 +3017,7 @@ namespace Pelnemex.Setup.Database
 			// role-specific right information
 			foreach (IAccessInfo recordTypeInfo in recordTypeRoles)
 			{
-				recordTypeInfo.ObjectType = ObjectType.FieldRecordTypeRoles;
+				recordTypeInfo.ObjectType = ObjectType.RecordTypeRole;
 				recordTypeInfo.Writer(binaryWriter, characterSet);
 			}
 
@@ -3026,7 +3026,7 @@ namespace Pelnemex.Setup.Database
 			{
 				foreach (var languageText in relationTextList)
 				{
-					binaryWriter.Write((short)ObjectType.FieldRelationshipText);
+					binaryWriter.Write((short)ObjectType.RelationText);
 					binaryWriter.Write((short)1);
 					PelnemexFileIO.StringWriter(binaryWriter, characterSet, languageText.Text);
 				}
@@ -3037,7 +3037,7 @@ namespace Pelnemex.Setup.Database
 			{
 				foreach (var languageText in reverseRelationTextList)
 				{
-					binaryWriter.Write((short)ObjectType.FieldReverseRelationshipText);
+					binaryWriter.Write((short)ObjectType.ReverseRelationText);
 					binaryWriter.Write((short)1);
 					PelnemexFileIO.StringWriter(binaryWriter, characterSet, languageText.Text);
 				}
@@ -3066,7 +3066,7 @@ namespace Pelnemex.Setup.Database
             {
                 if (!termIndexed.HasValue)
                 {
-                	termIndexed = indexList.Any(indexInfo => indexInfo.LogicalKeyType == IndexType.Key);
+                	termIndexed = indexList.Any(indexInfo => indexInfo.LogicalKeyType == IndexType.Text);
                 }
                 return termIndexed.Value;
             }
@@ -3078,7 +3078,7 @@ namespace Pelnemex.Setup.Database
             {
                 foreach (IndexInfo indexInfo in indexList)
                 {
-                    if (indexInfo.LogicalKeyType == IndexType.Key)
+                    if (indexInfo.LogicalKeyType == IndexType.Text)
                         return indexInfo;
                 }
                 return null;
@@ -3096,7 +3096,7 @@ namespace Pelnemex.Setup.Database
             {
 				if (!wordIndexed.HasValue)
 				{
-					wordIndexed = indexList.Any(indexInfo => indexInfo.LogicalKeyType == IndexType.FullText);
+					wordIndexed = indexList.Any(indexInfo => indexInfo.LogicalKeyType == IndexType.FreeText);
 				}
                 return wordIndexed.Value;
             }
@@ -3108,7 +3108,7 @@ namespace Pelnemex.Setup.Database
             {
                 foreach (IndexInfo indexInfo in indexList)
                 {
-                    if (indexInfo.LogicalKeyType == IndexType.FullText)
+                    if (indexInfo.LogicalKeyType == IndexType.FreeText)
                         return indexInfo;
                 }
                 return null;
@@ -3394,7 +3394,7 @@ namespace Pelnemex.Setup.Database
                     foreach (IAccessInfo ri in RecordTypeRoles.Where(x => x.Role == recordType))
                     {
                         // Check rights for specified record type
-                        if (ri.Rights != AccessType.No && ri.Rights != AccessType.Restricted)
+                        if (ri.Rights != AccessType.None && ri.Rights != AccessType.Restricted)
                             return true;
                         else
                             return false;
@@ -3403,7 +3403,7 @@ namespace Pelnemex.Setup.Database
                     foreach (IAccessInfo ri in RecordTypeRoles.Where(x => x.Role == recordType || x.Role == Rest))
                     {
                         // Check rights for specified record type
-                        if (ri.Rights != AccessType.No && ri.Rights != AccessType.Restricted)
+                        if (ri.Rights != AccessType.None && ri.Rights != AccessType.Restricted)
                             return true;
                         else
                             return false;
@@ -3420,7 +3420,7 @@ namespace Pelnemex.Setup.Database
                     if (ri.Rights == AccessType.Restricted)
                         return false;
 
-                    if (ri.Rights != AccessType.No)
+                    if (ri.Rights != AccessType.None)
                         return true;
                 }
 
@@ -3429,7 +3429,7 @@ namespace Pelnemex.Setup.Database
                     // Check rights for specified record type
                     if (ri.Rights == AccessType.Restricted)
                         safeResult = false;
-                    else if (ri.Rights != AccessType.No)
+                    else if (ri.Rights != AccessType.None)
                         safeResult = true;
                 }
             }

@@ -19,7 +19,7 @@ namespace Pelnemex.Setup
         public AccessInfo()
         {
             role = string.Empty;
-            rights = AccessType.NoAccess;
+            rights = AccessType.None;
             elementCount = 2;
         }
 

@@ -254,7 +254,7 @@ namespace ValidateDatabase
                     Tag = x,
                     Name = $"provisional_field_for_{name}",
                     Length = 0,
-                    Type = FieldTypeEnum.Date,
+                    Type = FieldTypeEnum.DateGeneral,
                     Repeated = true,
                     Exchangeable = true
                 });

@@ -229,7 +229,7 @@ namespace Pelnemex.Database.Oracle
         /// <param name="user">The database user</param>
         public OracleDatabaseEngine(string user) : base(user)
         {
-			DatabaseType = DataSourceType.Oracle;
+			DatabaseType = DataSourceType.OracleStorage;
         }
         #endregion
 
@@ -676,7 +676,7 @@ namespace Pelnemex.Database.Oracle
                         KeyInfo key = null;
                         switch (indexInfo.LogicalKeyType)
                         {
-                            case IndexType.Key:
+                            case IndexType.Text:
                                 key = new KeyInfo(indexInfo.DatabaseInfo) 
                                 	{ 
                                 		IndexInfo = indexInfo, 

@@ -401,7 +401,7 @@ namespace Pelnemex.Database
 
       switch (databaseInfo.DataSourceType)
       {
-        case DataSourceType.MsSqlServer:
+        case DataSourceType.SqlServerStorage:
           databaseEngine = new MsSqlDatabaseEngine(databaseInfo, user);
           break;
         default:
@@ -448,7 +448,7 @@ namespace Pelnemex.Database
 
       switch (dataSourceType)
       {
-        case DataSourceType.MsSqlServer:
+        case DataSourceType.SqlServerStorage:
           databaseEngine = new MsSqlDatabaseEngine(server, database, table, user, password);
           break;
         default:

@@ -29,6 +29,14 @@ namespace Pelnemex.Dialog
 
         public bool IsNegative { get; private set; }
 
+        /// <summary>
+        /// Gives a date as an ISO 8601 date (yyyy-MM-dd).
+        /// </summary>
+        public static string ToString(DateTime date)
+        {
+            return date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+        }
+
         public override string ToString()
         {
             string date = string.Empty;

@@ -834,7 +834,7 @@ namespace Pelnemex.Dialog.RecordEditor
                 {
                     switch (e.FieldInfo.Type)
                     {
-                        case FieldTypeEnum.Date:
+                        case FieldTypeEnum.DateGeneral:
                             string dateIso = PelnemexConverter.ToIsoDate(e.Data, e.FieldInfo);
                             if (this.record[e.FieldInfo.Tag, e.Occurrence] != dateIso)
                             {

@@ -9,6 +9,11 @@ namespace Pelnemex.Setup.Constants
     public enum DatabaseType
     {
         /// <summary>
+        /// Unknown
+        /// </summary>
+        Unknown = 0,
+
+        /// <summary>
         /// Norman Database
         /// </summary>
         NormalDatabase = 1,

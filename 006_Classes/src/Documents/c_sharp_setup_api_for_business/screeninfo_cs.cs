@@ -133,7 +133,7 @@ namespace Pelnemex.Setup.Screen
         public ScreenInfo(string screenName, IIOAdapter ioAdapter)
             : base(ioAdapter)
         {
-            this.PhysicalPath = AddExtension(screenName, new string[] { ".fmt" });
+            this.PhysicalPath = AddExtension(screenName, ".fmt");
             this.Reader();
         }
 
@@ -597,7 +597,7 @@ namespace Pelnemex.Setup.Screen
                         break;
 
                     case MagicNumber.ScreenInfoDos:
-                        this.pelnemexFileIoCharacterSet = CharacterSet.Dos;
+                        this.pelnemexFileIoCharacterSet = CharacterSet.Oem;
                         break;
 
                     case MagicNumber.ScreenInfoUtf8:
@@ -641,7 +641,7 @@ namespace Pelnemex.Setup.Screen
 
                 switch (objectType)
                 {
-                    case ObjectType.Screen:
+                    case ObjectType.ScreenInfo:
                         this.elementCount = localelementCount;
 
                         if (localelementCount > 0)
@@ -737,14 +737,14 @@ namespace Pelnemex.Setup.Screen
                         }
                         break;
 
-                    case ObjectType.FmtField:
+                    case ObjectType.ScreenFieldInfo:
                         parameter = new Parameter()
                         {
                             ElementCount = localelementCount,
                             ObjectChanged = this.ScreenInfo_ObjectChanged
                         };
                         fieldInfo = parameter;
-                        fieldInfo.Reader(this.binaryReader, this.PelnemexFileIoCharacterSet);
+                        fieldInfo.Reader(this.binaryReader, this.pelnemexFileIoCharacterSet);
                         switch (fieldInfo.Type)
                         {
                             case ScreenObjectType.ClearArea:
@@ -780,7 +780,7 @@ namespace Pelnemex.Setup.Screen
                         }
                         break;
 
-                    case ObjectType.Text:
+                    case ObjectType.FieldText:
                         parameter.AddText(PelnemexFileIO.StringReader(this.binaryReader, this.pelnemexFileIoCharacterSet));
                         break;
 
@@ -788,40 +788,40 @@ namespace Pelnemex.Setup.Screen
                         this.AddText(PelnemexFileIO.StringReader(this.binaryReader, this.pelnemexFileIoCharacterSet));
                         break;
 
-                    case ObjectType.Access:
+                    case ObjectType.ScreenRole:
                         AccessInfo accessInfo = new AccessInfo()
                         {
                             ElementCount = localelementCount,
                             ObjectChanged = this.ScreenInfo_ObjectChanged
                         };
-                        accessInfo.Reader(this.binaryReader, this.PelnemexFileIoCharacterSet);
+                        accessInfo.Reader(this.binaryReader, this.pelnemexFileIoCharacterSet);
                         this.AccessList.Add(accessInfo);
                         break;
 
-                    case ObjectType.FieldInvisible:
+                    case ObjectType.SuppressConditionInfo:
                         FieldConditionInfo conditionInfo = new FieldConditionInfo()
                         {
                             ElementCount = localelementCount
                         };
-                        conditionInfo.Reader(this.binaryReader, this.PelnemexFileIoCharacterSet);
+                        conditionInfo.Reader(this.binaryReader, this.pelnemexFileIoCharacterSet);
                         fieldInfo.SuppressConditionsList.Add(conditionInfo);
                         break;
 
-                    case ObjectType.FieldReadOnly:
+                    case ObjectType.ReadOnlyConditionInfo:
                         FieldConditionInfo conditionInfo2 = new FieldConditionInfo()
                         {
                             ElementCount = localelementCount
                         };
-                        conditionInfo2.Reader(this.binaryReader, this.PelnemexFileIoCharacterSet);
+                        conditionInfo2.Reader(this.binaryReader, this.pelnemexFileIoCharacterSet);
                         fieldInfo.ReadOnlyConditionsList.Add(conditionInfo2);
                         break;
 
-                    case ObjectType.ScreenInvisible:
+                    case ObjectType.SuppressScreenConditionInfo:
                         ScreenConditionInfo conditionInfo3 = new ScreenConditionInfo()
                         {
                             ElementCount = localelementCount
                         };
-                        conditionInfo3.Reader(this.binaryReader, this.PelnemexFileIoCharacterSet);
+                        conditionInfo3.Reader(this.binaryReader, this.pelnemexFileIoCharacterSet);
                         fieldInfo.SuppressScreenConditionsList.Add(conditionInfo3);
                         break;
 
@@ -850,7 +850,7 @@ namespace Pelnemex.Setup.Screen
             {
                 switch (this.pelnemexFileIoCharacterSet)
                 {
-                    case CharacterSet.Dos:
+                    case CharacterSet.Oem:
                         binaryWriter.Write((short)32766);
                         break;
 
@@ -910,7 +910,7 @@ namespace Pelnemex.Setup.Screen
                 this.elementCount = 10;
             }
 
-            binaryWriter.Write((short)ObjectType.Screen);
+            binaryWriter.Write((short)ObjectType.ScreenInfo);
             binaryWriter.Write((short)this.elementCount);
             binaryWriter.Write((short)this.screenBehaviour);
             PelnemexFileIO.StringWriter(binaryWriter, characterSet, this.pelnemexObjectName);
@@ -1020,7 +1020,7 @@ namespace Pelnemex.Setup.Screen
             // Access levels
             foreach (AccessInfo accessInfo in this.AccessList)
             {
-                accessInfo.ObjectType = ObjectType.Access;
+                accessInfo.ObjectType = ObjectType.ScreenRole;
                 accessInfo.Writer(binaryWriter, characterSet);
             }
         }

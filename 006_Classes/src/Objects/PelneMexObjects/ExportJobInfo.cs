@@ -267,11 +267,11 @@ namespace Pelnemex.Setup.ExportJob
         /// <inherit />
         public override void Reader()
         {
-            using (var stream = this.ioAdapter.OpenFile(this.PhysicalPath, IOFileMode.OpenExisting, IOFileAccess.ReadAccess))
+            using (var stream = this.ioAdapter.OpenFile(this.PhysicalPath, IOFileMode.Open, IOFileAccess.Read))
             {
                 using (this.binaryReader = new BinaryReader(stream))
                 {
-                    this.pelnemexFileIoCharacterSet = CharacterSet.Unicode;
+                    this.pelnemexFileIoCharacterSet = CharacterSet.Utf8;
                     this.Reader(this.binaryReader, this.pelnemexFileIoCharacterSet);
                 }
             }
@@ -310,7 +310,7 @@ namespace Pelnemex.Setup.ExportJob
 
                 switch (objectType)
                 {
-                    case ObjectType.ExportJobInfo:
+                    case ObjectType.ExportJob:
                         this.elementCount = elementCount;
 
                         if (elementCount > 0)
@@ -365,11 +365,11 @@ namespace Pelnemex.Setup.ExportJob
         /// <inherit />
         public override void Writer()
         {
-            using (var stream = this.ioAdapter.OpenFile(this.PhysicalPath, IOFileMode.CreateFile, IOFileAccess.WriteAccess))
+            using (var stream = this.ioAdapter.OpenFile(this.PhysicalPath, IOFileMode.Create, IOFileAccess.Write))
             {
                 using (var binaryWriter = new BinaryWriter(stream))
                 {
-                    this.pelnemexFileIoCharacterSet = CharacterSet.Unicode;
+                    this.pelnemexFileIoCharacterSet = CharacterSet.Utf8;
                     this.Writer(binaryWriter, this.pelnemexFileIoCharacterSet);
                     this.Modified = false;
                 }
@@ -383,7 +383,7 @@ namespace Pelnemex.Setup.ExportJob
         /// <param name="characterSet">The character set.</param>
         public override void Writer(BinaryWriter binaryWriter, CharacterSet characterSet)
         {
-            binaryWriter.Write((short)ObjectType.ExportJobInfo);
+            binaryWriter.Write((short)ObjectType.ExportJob);
             binaryWriter.Write((short)this.elementCount);
 
             if (this.elementCount > 0)

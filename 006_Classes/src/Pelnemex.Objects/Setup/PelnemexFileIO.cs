@@ -10,6 +10,7 @@ using Pelnemex.Constants;
 using Pelnemex.Exceptions;
 using Pelnemex.Interfaces;
 using Pelnemex.Setup.Constants;
+using Pelnemex.Setup.Delegates;
 
 namespace Pelnemex.Setup
 {
@@ -384,7 +385,7 @@ namespace Pelnemex.Setup
         {
             switch (characterSet)
             {
-                case CharacterSet.Dos: return DosCodePage;
+                case CharacterSet.Oem: return DosCodePage;
                 case CharacterSet.Ansi: return AnsiCodePage;
                 case CharacterSet.Utf8: return Utf8CodePage;
                 default: return 0;

@@ -121,7 +121,7 @@ namespace Pelnemex.Setup
         #region private PelnemexObject Culture2PelnemexObject(CultureInfo cultureInfo)
         private LanguageType Culture2PelnemexObject(CultureInfo cultureInfo)
         {
-            LanguageType result = LanguageType.LanguageEN; //default language
+            LanguageType result = LanguageType.English; //default language
             if (cultureInfo == null)
             {
                 return result;

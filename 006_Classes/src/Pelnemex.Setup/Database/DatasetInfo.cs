@@ -164,7 +164,7 @@ namespace Pelnemex.Setup.Database {
             }
 
             if (elementCount > 0) {
-                binaryWriter.Write((short)DatasetInfoTypes.Dataset);
+                binaryWriter.Write((short)ObjectType.Dataset);
                 binaryWriter.Write((short)elementCount);
                 StringWriter(binaryWriter, characterSet, name);
             }
@@ -178,7 +178,7 @@ namespace Pelnemex.Setup.Database {
             }
 
             foreach (AccessInfo accessInfo in AccessList) {
-                accessInfo.ObjectType = ObjectType.Dataset;
+                accessInfo.ObjectType = ObjectType.DatasetRole;
                 accessInfo.Writer(binaryWriter, characterSet);
             }
 

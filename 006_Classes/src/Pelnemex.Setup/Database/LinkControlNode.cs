@@ -156,7 +156,7 @@ namespace Pelnemex.Setup.Database {
                 }
             }
 
-            binaryWriter.Write((short)LinkInfoType.LinkControlInfo);
+            binaryWriter.Write((short)ObjectType.LinkControl);
             binaryWriter.Write((short)elementCount);
 
             // Write values based on calculated elementCount

@@ -92,7 +92,7 @@ namespace Pelnemex.Setup.Database {
         /// <param name="binaryWriter">Binary Writer instance</param>
         /// <param name="characterSet">The character set of the metadataset</param>
         public override void Writer(BinaryWriter binaryWriter, CharacterSet characterSet) {
-            binaryWriter.Write((short)RecordTypeInfos.RecordType);
+            binaryWriter.Write((short)ObjectType.RecordType);
             binaryWriter.Write((short)elementCount);
             StringWriter(binaryWriter, characterSet, Name);
 

@@ -270,7 +270,7 @@ namespace Pelnemex.Setup.Database
         {
             CheckParameterIsNotNullOrEmpty(fieldName, "fieldName");
             IFieldInfo fieldInfo = null;
-            if (language == LanguageType.NEUTRAL)
+            if (language == LanguageType.English)
             {
                 fieldInfo = GetByName(fieldName);
             }
@@ -328,7 +328,7 @@ namespace Pelnemex.Setup.Database
         /// <returns></returns>
         public IEnumerable<IFieldInfo> GetDefaultValueFields()
         {
-            return tagDictionary.Values.Where(fieldInfo => fieldInfo.DefaultType != Constants.DefaultType.NONE && fieldInfo.DefaultType != Constants.DefaultType.UNKNOWN);
+            return tagDictionary.Values.Where(fieldInfo => fieldInfo.DefaultType != Pelnemex.Constants.DefaultType.None && fieldInfo.DefaultType != Pelnemex.Constants.DefaultType.Undefined);
         }
 
         /// <summary>
@@ -370,12 +370,12 @@ namespace Pelnemex.Setup.Database
 
         public IEnumerable<IFieldInfo> GetAutomaticNumberingFields()
         {
-            return tagDictionary.Values.Where(fieldInfo => fieldInfo.AutoNumberCalculateMoment != AutomaticNumberAssignmentMomentType.NEVER && fieldInfo.AutoNumberCalculateMoment != AutomaticNumberAssignmentMomentType.NONE);
+            return tagDictionary.Values.Where(fieldInfo => fieldInfo.AutoNumberCalculateMoment != AutomaticNumberAssignmentMomentType.Never && fieldInfo.AutoNumberCalculateMoment != AutomaticNumberAssignmentMomentType.Undefined);
         }
 
         public IEnumerable<IFieldInfo> GetTemporaryFields()
         {
-            return tagDictionary.Values.Where(fieldInfo => fieldInfo.Type == FieldTypeEnum.TEMP);
+            return tagDictionary.Values.Where(fieldInfo => fieldInfo.Type == FieldTypeEnum.Temporary);
         }
 
         private void CreateNonPersistentList()
@@ -388,7 +388,7 @@ namespace Pelnemex.Setup.Database
                 {
                     nonPersistentList.Add(source);
                 }
-                else if (fi.Type == FieldTypeEnum.TEMP)
+                else if (fi.Type == FieldTypeEnum.Temporary)
                 {
                     nonPersistentList.Add(source);
                 }
@@ -479,7 +479,7 @@ namespace Pelnemex.Setup.Database
                     {
                         parentFi = fallbackCollection.GetByName(groupName);
                     }
-                    if (parentFi != null && parentFi.Type != FieldTypeEnum.GROUP)
+                    if (parentFi != null && parentFi.Type != FieldTypeEnum.Group)
                     {
                         groupName = "group." + groupName;
                         parentFi = GetByName(groupName);
@@ -496,7 +496,7 @@ namespace Pelnemex.Setup.Database
                             {
                                 Tag = CreateUniqueTag(fallbackCollection, "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ", ref seed),
                                 Name = groupName,
-                                Type = FieldTypeEnum.GROUP,
+                                Type = FieldTypeEnum.Group,
                                 DatabaseInfo = fi.DatabaseInfo
                             };
                             fieldsToCreate.Add(groupName, parentFi);

@@ -23,7 +23,7 @@ namespace Pelnemex.Setup.Database
 		private IList<IIndexTag> indexTags = new List<IIndexTag>();
 		private string domainNameTag = String.Empty;
 		private IPelnemexDatabaseInfo databaseInfo;
-		private IndexType logicalKeyType = IndexType.Key;
+		private IndexType logicalKeyType = IndexType.Text;
 		private string indexName;
 		private short blockSize;
 		private short nodesCached;
@@ -216,14 +216,14 @@ namespace Pelnemex.Setup.Database
 				{
 					case IndexType.Display:
 						break;
-					case IndexType.Key:
+					case IndexType.Text:
 						PhysicalKeySize = LogicalKeySize;
-						PhysicalKeyType = databaseInfo.LocaleID > 1 ? PhysicalIndexType.UnicodeFixed : PhysicalIndexType.Alpha;
+						PhysicalKeyType = databaseInfo.LocaleID > 1 ? PhysicalIndexType.Utf8Index : PhysicalIndexType.AsciiIndex;
 						break;
 					case IndexType.Date:
 						LogicalKeySize = 10;
 						PhysicalKeySize = 10;
-						PhysicalKeyType = databaseInfo.LocaleID > 1 ? PhysicalIndexType.UnicodeFixed : PhysicalIndexType.Alpha;
+						PhysicalKeyType = databaseInfo.LocaleID > 1 ? PhysicalIndexType.Utf8Index : PhysicalIndexType.AsciiIndex;
 						break;
 				}
 			}
@@ -231,12 +231,12 @@ namespace Pelnemex.Setup.Database
 			{
 				if(IsWordList)
 				{
-					PhysicalKeyType = databaseInfo.LocaleID > 1 ? PhysicalIndexType.UnicodeFixed : PhysicalIndexType.Alpha;
+					PhysicalKeyType = databaseInfo.LocaleID > 1 ? PhysicalIndexType.Utf8Index : PhysicalIndexType.AsciiIndex;
 					PhysicalKeySize = LogicalKeySize = 64;
 				}
 				else
 				{
-					PhysicalKeyType = PhysicalIndexType.Numeric;
+					PhysicalKeyType = PhysicalIndexType.LongIntegerIndex;
 					LogicalKeySize = 10;
 					PhysicalKeySize = 4;
 				}
@@ -253,8 +253,8 @@ namespace Pelnemex.Setup.Database
 
 			switch(sourceType)
 			{
-				case DataSourceType.File:
-					string filePath = ioAdapter.GetFileInfo(PhysicalPath).ChangeExtension();
+				case DataSourceType.PelnemexFileShareStorage:
+					string filePath = ioAdapter.GetFileInfo(PhysicalPath).ChangeExtension(null);
 					string tempPhysFilename = string.Format("{0}.{1:000}", filePath, fileNumber);
 
 					if (ioAdapter.FileExists(tempPhysFilename))
@@ -262,8 +262,8 @@ namespace Pelnemex.Setup.Database
 						ioAdapter.DeleteFile(tempPhysFilename);
 					}
 					break;
-				case DataSourceType.Odbc:
-				case DataSourceType.Oledb:
+				case DataSourceType.OracleStorage:
+				case DataSourceType.SqlServerStorage:
 					if(IsPrimaryIndex)
 					{
 					}
@@ -753,7 +753,7 @@ namespace Pelnemex.Setup.Database
 		{
 			get
 			{
-			    return databaseInfo.DataSourceType == DataSourceType.Oledb && HasDomain;
+			    return databaseInfo.DataSourceType == DataSourceType.SqlServerStorage && HasDomain;
 			}
 		}
 
@@ -764,12 +764,12 @@ namespace Pelnemex.Setup.Database
 		{
 			get
 			{
-                return databaseInfo.DataSourceType == DataSourceType.Oledb && (logicalKeyType == IndexType.NationalDateTimeDisplay ||
+                return databaseInfo.DataSourceType == DataSourceType.SqlServerStorage && (logicalKeyType == IndexType.NationalDateTimeDisplay ||
                                                                            logicalKeyType == IndexType.CultureDateTimeDisplay ||
                                                                            logicalKeyType == IndexType.DoubleDisplay ||
 																		   logicalKeyType == IndexType.Date ||
                                                                            logicalKeyType == IndexType.LiteralDateAsNumber ||
-                                                                           logicalKeyType == IndexType.Key);
+                                                                           logicalKeyType == IndexType.Text);
 			}
 		}
 

@@ -2,7 +2,7 @@ namespace Pelnemex.Setup
 {
 	public class KeyInfo
 	{
-        public KeyInfo(object displayKey, object convertedKey, string domain)
+        public KeyInfo(object displayKey, object convertedKey, string domain = null)
 		{
             DisplayKey = displayKey;
             ConvertedKey = convertedKey;

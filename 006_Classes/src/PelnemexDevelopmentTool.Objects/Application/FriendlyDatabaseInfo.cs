@@ -160,7 +160,7 @@ namespace Pelnemex.Setup.Application
 
         public override void Writer(BinaryWriter binaryWriter, CharacterSet characterSet)
         {
-            binaryWriter.Write((short)onrType.Database);
+            binaryWriter.Write((short)onrType.FriendlyDatabase);
             binaryWriter.Write((short)elementCount);
             PelnemexFileIO.StringWriter(binaryWriter, characterSet, databasePath);
             PelnemexFileIO.StringWriter(binaryWriter, characterSet, this.pelnemexObjectTextList[0].Text);
@@ -172,14 +172,14 @@ namespace Pelnemex.Setup.Application
 
             for (int i = 1; i < this.pelnemexObjectTextList.Count; i++)
             {
-                binaryWriter.Write((short)onrType.Text);
+                binaryWriter.Write((short)onrType.FriendlyDatabaseText);
                 binaryWriter.Write((short)1);
                 PelnemexFileIO.StringWriter(binaryWriter, characterSet, this.pelnemexObjectTextList[i].ToString());
             }
 
             foreach (AccessInfo accessInfo in AccessList)
             {
-                accessInfo.ObjectType = onrType.ExtraUserProfile;
+                accessInfo.ObjectType = onrType.FriendlyDatabaseRole;
                 accessInfo.Writer(binaryWriter, characterSet);
             }
         }

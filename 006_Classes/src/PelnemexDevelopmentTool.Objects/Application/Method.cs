@@ -434,17 +434,17 @@ namespace Pelnemex.Setup.Application
 
             if (searchScreenList.Count > 0 || listScreenList.Count > 0 || detailScreenList.Count > 0)
             {
-                binaryWriter.Write((short)onrType.Screen);
+                binaryWriter.Write((short)onrType.MethodScreen);
                 binaryWriter.Write((short)1);
                 PelnemexFileIO.StringWriter(binaryWriter, characterSet, searchScreenList.Count > 0 ? searchScreenList[0].ToString() : string.Empty);
 
-                binaryWriter.Write((short)onrType.Screen);
+                binaryWriter.Write((short)onrType.MethodScreen);
                 binaryWriter.Write((short)1);
                 PelnemexFileIO.StringWriter(binaryWriter, characterSet, listScreenList.Count > 0 ? listScreenList[0].ToString() : string.Empty);
                 
                 foreach (string detailScreen in detailScreenList)
                 {
-                    binaryWriter.Write((short)onrType.Screen);
+                    binaryWriter.Write((short)onrType.MethodScreen);
                     binaryWriter.Write((short)1);
                     PelnemexFileIO.StringWriter(binaryWriter, characterSet, detailScreen);
                 }                
@@ -452,7 +452,7 @@ namespace Pelnemex.Setup.Application
 
             for (int i = 1; i < this.pelnemexObjectTextList.Count; i++)
             {
-                binaryWriter.Write((short)onrType.UserText);
+                binaryWriter.Write((short)onrType.MethodText);
                 binaryWriter.Write((short)1);
                 PelnemexFileIO.StringWriter(binaryWriter, characterSet, this.pelnemexObjectTextList[i].ToString());
             }  
@@ -464,7 +464,7 @@ namespace Pelnemex.Setup.Application
 
             foreach (AccessInfo accessInfo in AccessList)
             {
-                accessInfo.ObjectType = onrType.Query;
+                accessInfo.ObjectType = onrType.MethodRole;
                 accessInfo.Writer(binaryWriter, characterSet);
             }                     
         }

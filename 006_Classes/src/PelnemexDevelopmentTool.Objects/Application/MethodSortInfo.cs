@@ -111,7 +111,7 @@ namespace Pelnemex.Setup.Application
 
         public override void Writer(BinaryWriter binaryWriter, CharacterSet characterSet)
         {
-            binaryWriter.Write((short)onrType.MethodSortSequence);
+            binaryWriter.Write((short)onrType.MethodSortSpecification);
             binaryWriter.Write((short)elementCount);
             PelnemexFileIO.StringWriter(binaryWriter, characterSet, tag);
             binaryWriter.Write((short)sortKeyType);

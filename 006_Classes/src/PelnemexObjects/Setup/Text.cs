@@ -32,7 +32,7 @@ namespace Pelnemex.Setup
             : this (ioAdapter)
 		{
 			PhysicalPath = pathName;
-			CharacterSet = CharacterSet.ansi;
+			CharacterSet = CharacterSet.Ansi;
 
             Reader();
         }
@@ -55,10 +55,10 @@ namespace Pelnemex.Setup
             var preamble = binaryReader.ReadBytes(3);
             if (preamble.Length == 3 && preamble[0] == 0xef && preamble[1] == 0xbb && preamble[2] == 0xbf)
             {
-                return CharacterSet.utf8;
+                return CharacterSet.Utf8;
             }
             binaryReader.BaseStream.Seek(0, SeekOrigin.Begin);
-            return CharacterSet.ansi;
+            return CharacterSet.Ansi;
 		}
 
 		public override void Delete()
@@ -86,14 +86,14 @@ namespace Pelnemex.Setup
 	        {
 				language = (int) item;
 				languagePaths.Add(string.Empty);
-		        encodings.Add(CharacterSet.ansi);
+		        encodings.Add(CharacterSet.Ansi);
 				var pelnemexLanguage = new PelnemexLanguage(item);
 				culture = pelnemexLanguage.Culture;
                 fileName = prefix + language + Extension;
                 // Get text for other language types if available
 				// If text for language default is not available check if non-language default is available and use it
 		        var fileExists = ioAdapter.FileExists(fileName);
-				if (!fileExists && item == LanguageType.Default)
+				if (!fileExists && item == LanguageType.English)
 				{
 					fileName = prefix + Extension;
 					fileExists = ioAdapter.FileExists(fileName);
@@ -114,7 +114,7 @@ namespace Pelnemex.Setup
 
         private string ReadLine(BinaryReader binaryReader, CharacterSet characterSet)
         {
-            var i = characterSet == CharacterSet.utf8
+            var i = characterSet == CharacterSet.Utf8
                 ? (int)binaryReader.ReadChar()
                 : binaryReader.ReadByte();
             var c = (char)i;
@@ -143,7 +143,7 @@ namespace Pelnemex.Setup
                 if (binaryReader.PeekChar() == -1)
                     break;
 
-                i = characterSet == CharacterSet.utf8
+                i = characterSet == CharacterSet.Utf8
                     ? (int)binaryReader.ReadChar()
                     : binaryReader.ReadByte();
             }
@@ -255,7 +255,7 @@ namespace Pelnemex.Setup
             for (var i = 0; i < text.Length; i++)
             {
                 var ch = text[i];
-                if (characterSet == CharacterSet.utf8)
+                if (characterSet == CharacterSet.Utf8)
                     binaryWriter.Write(ch);
                 else
                     binaryWriter.Write((byte)ch);
@@ -274,7 +274,7 @@ namespace Pelnemex.Setup
 			    using (var binaryWriter = new BinaryWriter(stream))
 			    {
 			        var encoding = encodings[language];
-			        if (encoding == CharacterSet.utf8)
+			        if (encoding == CharacterSet.Utf8)
 			        {
 			            binaryWriter.Write((byte) 0xef);
 			            binaryWriter.Write((byte) 0xbb);

@@ -81,7 +81,7 @@ namespace Pelnemex.Setup.Database
 		{
 			if (elementCount > 0)
 			{
-				binaryWriter.Write((short) ObjectType.EnumValueNV);
+				binaryWriter.Write((short) ObjectType.EnumerationValue);
 				binaryWriter.Write((short) elementCount);
 				StringWriter(binaryWriter, characterSet, _neutralValue);
 			}
@@ -90,7 +90,7 @@ namespace Pelnemex.Setup.Database
 			{
 				foreach (LanguageText languageText in pelnemexObjectTextList)
 				{
-					binaryWriter.Write((short) ObjectType.EnumValue);
+					binaryWriter.Write((short) ObjectType.EnumerationLanguageValue);
 					binaryWriter.Write((short) 1);
 					StringWriter(binaryWriter, characterSet, languageText.Text);
 				}
@@ -100,7 +100,7 @@ namespace Pelnemex.Setup.Database
 			{
 				foreach (IAccessInfo access in AccessList)
 				{
-					access.ObjectType = ObjectType.EnumAccess;
+					access.ObjectType = ObjectType.EnumerationValueRoleInfo;
 					access.Writer(binaryWriter, characterSet);
 				}
 			}
@@ -108,7 +108,7 @@ namespace Pelnemex.Setup.Database
 			// Record types
 			foreach (IAccessInfo access in _recordTypeRoles)
 			{
-				access.ObjectType = ObjectType.EnumRecordType;
+				access.ObjectType = ObjectType.EnumerationValueRecordTypeRole;
 				access.Writer(binaryWriter, characterSet);
 			}
 		}

@@ -233,7 +233,7 @@ namespace Pelnemex.Setup.Database
 				}
 			}
 
-			binaryWriter.Write((short) ObjectType.ExtSrc);
+			binaryWriter.Write((short) ObjectType.ExternalSourceInfo);
 			binaryWriter.Write((short) elementCount);
 
 			if (elementCount > 0)
@@ -269,7 +269,7 @@ namespace Pelnemex.Setup.Database
 
 			for (var i = 1; i < pelnemexObjectTextList.Count; i++)
 			{
-				binaryWriter.Write((short) ObjectType.ExtSrcName);
+				binaryWriter.Write((short) ObjectType.ExternalSourceNames);
 				binaryWriter.Write((short) 1);
 				StringWriter(binaryWriter, characterSet, pelnemexObjectTextList[i].Text);
 			}
@@ -429,9 +429,9 @@ namespace Pelnemex.Setup.Database
 		//----------------------------------
 		public override void Writer(BinaryWriter binaryWriter, CharacterSet characterSet)
 		{
-			binaryWriter.Write((short)ObjectType.ExtSort);
+			binaryWriter.Write((short)ObjectType.ExternalSourceSortInfo);
 
-			if (sortOrder == Setup.Constants.PelnemexSortOrder.ASCENDING)
+			if (sortOrder == Setup.Constants.PelnemexSortOrder.Ascending)
 			{
 				elementCount = Math.Min(elementCount, 2);
 				if (string.IsNullOrEmpty(sortPriority))
@@ -584,7 +584,7 @@ namespace Pelnemex.Setup.Database
 		//----------------------------------
 		public override void Writer(BinaryWriter binaryWriter, CharacterSet characterSet)
 		{
-			binaryWriter.Write((short)ObjectType.ExtSrcMap);
+			binaryWriter.Write((short)ObjectType.ExternalSourceMapping);
 
 			if (!flags)
 			{

@@ -683,10 +683,10 @@ namespace Pelnemex.Setup.Screen
 				switch (validation)
 				{
 					case (ScreenValidationType.BeforeEditAdapl):  //Before
-						validationOptions |= ScreenFieldValidationOptions.BeforeEdit;
+						validationOptions |= ScreenFieldValidationOptions.BeforeEditAdapl;
 						break;
 					case (ScreenValidationType.AfterEditAdapl):  //After
-						validationOptions |= ScreenFieldValidationOptions.AfterEdit;
+						validationOptions |= ScreenFieldValidationOptions.AfterEditAdapl;
 						break;
 					default:
 						break;
@@ -777,7 +777,7 @@ namespace Pelnemex.Setup.Screen
 					{
 						elementCount = Math.Min(elementCount, 37);
 
-						if (labelTextAlign <= JustificationType.NotSet)
+						if (labelTextAlign <= JustificationType.None)
 						{
 							elementCount = Math.Min(elementCount, 36);
 

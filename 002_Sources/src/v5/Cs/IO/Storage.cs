@@ -17,9 +17,18 @@ namespace Pelnemex.Database.IO
     [Serializable()]
     public class Storage : IIOAdapter
     {
+        /// <summary>
+        /// The path as this system writes it: the Windows separator '\\' that the setup objects write
+        /// becomes the system's separator where that is '/'.
+        /// </summary>
+        public static string SystemPath(string path)
+        {
+            return path == null || Path.DirectorySeparatorChar == '\\' ? path : path.Replace('\\', Path.DirectorySeparatorChar);
+        }
+
         public IDirectoryInfoAdapter CreateDirectoryInfo(string fullPath)
         {
-            return new StorageDirectoryInfo(fullPath);
+            return new StorageDirectoryInfo(SystemPath(fullPath));
         }
 
         public IStorageCard GetStorageCard(string name)
@@ -39,12 +48,12 @@ namespace Pelnemex.Database.IO
 
         public bool DirectoryExists(string fullPath)
         {
-            return Directory.Exists(fullPath);
+            return Directory.Exists(SystemPath(fullPath));
         }
 
         public void CreateDirectory(string fullPath)
         {
-            Directory.CreateDirectory(fullPath);
+            Directory.CreateDirectory(SystemPath(fullPath));
         }
 
         public virtual Stream OpenFile(string filePath, IOFileMode fileMode, IOFileAccess accessMode)
@@ -53,7 +62,7 @@ namespace Pelnemex.Database.IO
             var fa = (FileAccess)Enum.Parse(typeof(FileAccess), accessMode.ToString());
             try
             {
-                return File.Open(filePath, fm, fa);
+                return File.Open(SystemPath(filePath), fm, fa);
             }
             catch (SecurityException e)
             {
@@ -104,7 +113,7 @@ namespace Pelnemex.Database.IO
             var fs = (FileShare)Enum.Parse(typeof(FileShare), shareMode.ToString());
             try
             {
-                return File.Open(filePath, fm, fa, fs);
+                return File.Open(SystemPath(filePath), fm, fa, fs);
             }
             catch (SecurityException e)
             {
@@ -150,39 +159,39 @@ namespace Pelnemex.Database.IO
 
         public bool FileExists(string fullPath)
         {
-            return File.Exists(fullPath);
+            return File.Exists(SystemPath(fullPath));
         }
 
         public void DeleteFile(string filePath)
         {
-            File.Delete(filePath);
+            File.Delete(SystemPath(filePath));
         }
 
         public void MoveFile(string source, string destination)
         {
-            File.Move(source, destination);
+            File.Move(SystemPath(source), SystemPath(destination));
         }
 
         public DateTime GetLastWriteTime(string path)
         {
-            return File.GetLastWriteTime(path);
+            return File.GetLastWriteTime(SystemPath(path));
         }
 
         public void SetCurrentDirectory(string path)
         {
-            Directory.SetCurrentDirectory(path);
+            Directory.SetCurrentDirectory(SystemPath(path));
         }
 
         public string DirectorySeparatorChar => Path.DirectorySeparatorChar.ToString();
 
         public string GetDirectoryName(string path)
         {
-            return Path.GetDirectoryName(path);
+            return Path.GetDirectoryName(SystemPath(path));
         }
 
         public IFileInfoAdapter GetFileInfo(string filePath)
         {
-            return new StorageFileInfo(filePath);
+            return new StorageFileInfo(SystemPath(filePath));
         }
     }
 }

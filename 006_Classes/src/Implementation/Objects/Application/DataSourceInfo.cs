@@ -6,7 +6,6 @@ using Pelnemex.Interfaces;
 using System.Runtime.Serialization;
 using Pelnemex.Constants;
 using Pelnemex.Setup.Constants;
-using Pelnemex.Setup.Search;
 using Pelnemex.Setup.Screen;
 
 namespace Pelnemex.Setup.Application
@@ -635,7 +634,7 @@ namespace Pelnemex.Setup.Application
 
             foreach (AccessInfo accessInfo in AccessList)
             {
-                accessInfo.ObjectType = ObjectType.DataSource;
+                accessInfo.ObjectType = ObjectType.DataSourceRole;
                 accessInfo.Writer(binaryWriter, characterSet);
             }
 
@@ -1312,7 +1311,7 @@ namespace Pelnemex.Setup.Application
         /// </summary>
         public ExportInfo()
         {
-            objectType = ObjectType.ExportInfo;
+            objectType = ObjectType.ExportFormat;
             elementCount = 8;
         }
 

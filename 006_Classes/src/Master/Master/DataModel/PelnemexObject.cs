@@ -93,7 +93,7 @@ namespace Pelnemex.Setup
         }
 
         [IgnoreDataMember]
-        public string                       NeutralDescription  { get { return GetDescription(LanguageType.Neutral); } }
+        public string                       NeutralDescription  { get { return GetDescription(LanguageType.English); } }
 
         public void                         SetDescription(LanguageType language, string text)
         {
@@ -142,7 +142,7 @@ namespace Pelnemex.Setup
 
         public string                       GetDescription(CultureInfo cultureInfo)
         {
-            LanguageType language = LanguageType.Neutral;
+            LanguageType language = LanguageType.English;
             PelnemexLanguage pelnemexLanguage   = new PelnemexLanguage(cultureInfo);
 
             if (pelnemexLanguage != null)
@@ -225,7 +225,7 @@ namespace Pelnemex.Setup
                 if (accessInfo.Role == role.Name)
                     return accessInfo.Rights;
 
-            return AccessType.nothing;
+            return AccessType.Undefined;
         }
 
         public AccessType                   GetAccessRights(string roleName)
@@ -234,7 +234,7 @@ namespace Pelnemex.Setup
                 if (accessInfo.Role == roleName)
                     return accessInfo.Rights;
 
-            return AccessType.nothing;
+            return AccessType.Undefined;
         }
 
         public bool?                        NoAccess(string user, IEnumerable<string> groups)
@@ -261,32 +261,32 @@ namespace Pelnemex.Setup
         {
             switch (accessType)
             {
-                case AccessType.noaccess:  return NoAccess(user, groups);
-                case AccessType.@readonly: return ReadAccess(user, groups);
-                case AccessType.change:    return WriteAccess(user, groups);
-                case AccessType.full:      return FullAccess(user, groups);
+                case AccessType.None:  return NoAccess(user, groups);
+                case AccessType.Read: return ReadAccess(user, groups);
+                case AccessType.Write:    return WriteAccess(user, groups);
+                case AccessType.Full:      return FullAccess(user, groups);
                 default:                   return true;
             }
         }
 
         private bool                        NoAccess(AccessInfo accessInfo)
         {
-            return accessInfo.Rights == AccessType.noaccess;
+            return accessInfo.Rights == AccessType.None;
         }
 
         private bool                        ReadAccess(AccessInfo accessInfo)
         {
-            return accessInfo.Rights >= AccessType.@readonly;
+            return accessInfo.Rights >= AccessType.Read;
         }
 
         private bool                        WriteAccess(AccessInfo accessInfo)
         {
-            return accessInfo.Rights >= AccessType.change;
+            return accessInfo.Rights >= AccessType.Write;
         }
 
         private bool                        FullAccess(AccessInfo accessInfo)
         {
-            return accessInfo.Rights == AccessType.full;
+            return accessInfo.Rights == AccessType.Full;
         }
 
         private bool?                       CheckAccess(string user, IEnumerable<string> groups, AccessRights accessRights)

@@ -330,13 +330,13 @@ namespace Pelnemex.Setup.AdCirc
                     switch (magic)
                     {
                         case MagicNumber.ScreenInfoAnsi:
-                            pelnemexFileIoCharacterSet = CharacterSet.CharacterSetAnsi;
+                            pelnemexFileIoCharacterSet = CharacterSet.Ansi;
                             break;
                         case MagicNumber.ScreenInfoDos:
-                            pelnemexFileIoCharacterSet = CharacterSet.CharacterSetDOS;
+                            pelnemexFileIoCharacterSet = CharacterSet.Oem;
                             break;
                         case MagicNumber.ScreenInfoUtf8:
-                            pelnemexFileIoCharacterSet = CharacterSet.CharacterSetUTF8;
+                            pelnemexFileIoCharacterSet = CharacterSet.Utf8;
                             break;
                         default:
                             throw new InvalidMagicException(magic, PhysicalPath);
@@ -550,7 +550,7 @@ namespace Pelnemex.Setup.AdCirc
 
                 switch (objectType)
                 {
-                    case ObjectType.Settings:
+                    case ObjectType.AdloanParameters:
                     elementCount = objectLength;
                     processFines = binaryReader.ReadInt16() == 1;
                     useCalendarForFines = binaryReader.ReadInt16() == 1;
@@ -780,7 +780,7 @@ namespace Pelnemex.Setup.AdCirc
                         paymentsPerLocation = binaryReader.ReadInt16() == 1;
                     elementCount = 195;
                     break;
-                    case ObjectType.Library:
+                    case ObjectType.AdloanLibrary:
                         day = Days.Sunday;
                         useDefaultTable = false;
                         LibraryInfo libraryInfo = new LibraryInfo(string.Empty, objectLength);
@@ -793,7 +793,7 @@ namespace Pelnemex.Setup.AdCirc
                     }
                         break;
 
-                    case ObjectType.OpeningTime:
+                    case ObjectType.AdloanTime:
                         OpeningTimeInfo openingTime = new OpeningTimeInfo(day, 0, 0, 0, objectLength);
                         openingTime.ObjectChanged = AdCircInfo_ObjectChanged;
                         day = day + 1;
@@ -801,7 +801,7 @@ namespace Pelnemex.Setup.AdCirc
                         Add(openingTime);
                         break;
 
-                    case ObjectType.FineTable:
+                    case ObjectType.AdloanFine:
                         FineTableInfo fineTableInfo = new FineTableInfo(string.Empty, objectLength);
                         fineTableInfo.ObjectChanged = AdCircInfo_ObjectChanged;
                         fineTableInfo.Reader(binaryReader, characterSet);
@@ -815,7 +815,7 @@ namespace Pelnemex.Setup.AdCirc
                         }
                         break;
 
-                    case ObjectType.Fine:
+                    case ObjectType.AdloanFineDay:
                         FineInfo fineInfo = new FineInfo(objectLength);
                         fineInfo.ObjectChanged = AdCircInfo_ObjectChanged;
                         fineInfo.Reader(binaryReader, characterSet);
@@ -829,25 +829,25 @@ namespace Pelnemex.Setup.AdCirc
                         }
                         break;
 
-                    case ObjectType.LoanCategory:
+                    case ObjectType.AdLoanLoanCategory:
                         useDefaultTable = true;
                         loanCategories.Add(new LoanCategory(PelnemexFileIO.StringReader(binaryReader, characterSet)));
                         break;
 
-                    case ObjectType.PelnemexUser:
+                    case ObjectType.AdloanUser:
                         AdCircUserInfo userInfo = new AdCircUserInfo(objectLength);
                         userInfo.ObjectChanged = AdCircInfo_ObjectChanged;
                         userInfo.Reader(binaryReader, characterSet);
                         UserList.Add(userInfo);
                         break;
 
-                    case ObjectType.OpeningException:
+                    case ObjectType.AdloanException:
                         var openingExceptionInfo = new OpeningExceptionInfo(objectLength) {ObjectChanged = AdCircInfo_ObjectChanged };
                         openingExceptionInfo.Reader(binaryReader, characterSet);
                         Add( openingExceptionInfo );
                         break;
 
-                    case ObjectType.ClosedPeriod:
+                    case ObjectType.AdloanClosedPeriod:
                         var closedPeriodInfo = new ClosedPeriodInfo(objectLength) { ObjectChanged = AdCircInfo_ObjectChanged };
                         closedPeriodInfo.Reader(binaryReader, characterSet);
                         Add( closedPeriodInfo );
@@ -883,13 +883,13 @@ namespace Pelnemex.Setup.AdCirc
                 {
                     switch (pelnemexFileIoCharacterSet)
                     {
-                        case CharacterSet.CharacterSetDOS:
+                        case CharacterSet.Oem:
                             binaryWriter.Write((short)32766);
                             break;
-                        case CharacterSet.CharacterSetAnsi:
+                        case CharacterSet.Ansi:
                             binaryWriter.Write((short)32756);
                             break;
-                        case CharacterSet.CharacterSetUTF8:
+                        case CharacterSet.Utf8:
                             binaryWriter.Write((short)32746);
                             break;
                     }
@@ -916,7 +916,7 @@ namespace Pelnemex.Setup.AdCirc
                     elementCount = Math.Min(elementCount, 193);
                 }
             }
-            binaryWriter.Write((short)ObjectType.Settings);
+            binaryWriter.Write((short)ObjectType.AdloanParameters);
             binaryWriter.Write((short)elementCount);
             binaryWriter.Write(processFines ? (short)1 : (short)0);
             binaryWriter.Write(useCalendarForFines ? (short)1 : (short)0);
@@ -1003,7 +1003,7 @@ namespace Pelnemex.Setup.AdCirc
                 libraryInfo.Writer(binaryWriter, characterSet);
             foreach (LoanCategory loanCategory in loanCategories)
             {
-                binaryWriter.Write((short)ObjectType.LoanCategory);
+                binaryWriter.Write((short)ObjectType.AdLoanLoanCategory);
                 binaryWriter.Write((short)1);
                 PelnemexFileIO.StringWriter(binaryWriter, characterSet, loanCategory.Name);
             }

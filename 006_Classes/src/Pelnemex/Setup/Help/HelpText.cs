@@ -1,7 +1,7 @@
 using System.IO;
+using System.Windows.Forms;
 using Pelnemex.Constants;
 using Pelnemex.Interfaces;
-using Pelnemex.Setup.Text;
 
 namespace Pelnemex.Setup
 {
@@ -29,7 +29,7 @@ namespace Pelnemex.Setup
 
         public override void Reader()
 		{
-			pelnemexFileIoCharacterSet = CharacterSet.csANSI;
+			pelnemexFileIoCharacterSet = CharacterSet.Ansi;
 
 			//  Load using RTF load
 			isRtf = true;
@@ -41,7 +41,7 @@ namespace Pelnemex.Setup
 			{
 				isRtf = false;
 
-			    using(Stream stream = ioAdapter.OpenFile(PhysicalPath, IOFileMode.FmOPENEXISTING, IOFileAccess.FaREAD))
+			    using(Stream stream = ioAdapter.OpenFile(PhysicalPath, IOFileMode.Open, IOFileAccess.Read))
                 using (binaryReader = new BinaryReader(stream))
 			        Reader(binaryReader,pelnemexFileIoCharacterSet);
 				
@@ -69,7 +69,7 @@ namespace Pelnemex.Setup
 
 		public string FindHelpText(string helpKey)
 		{
-			int start = text.Find("!!" + helpKey, RichTextFinds.MatchCase);
+			int start = text.Find("!!" + helpKey, RichTextBoxFinds.MatchCase);
 			int end = 0;
 			if (start >= 0)
 			{
@@ -79,7 +79,7 @@ namespace Pelnemex.Setup
 
 				if (lineStart < text.Lines.Length)
 				{
-					start = text.Find(text.Lines[lineStart], start, RichTextFinds.MatchCase);
+					start = text.Find(text.Lines[lineStart], start, RichTextBoxFinds.MatchCase);
 					if (start > 0)
 					{
 						lineStart++;
@@ -88,7 +88,7 @@ namespace Pelnemex.Setup
 							lineStart++;
 
 						if (lineStart < text.Lines.Length)
-							end = text.Find(text.Lines[lineStart], start, RichTextFinds.MatchCase);
+							end = text.Find(text.Lines[lineStart], start, RichTextBoxFinds.MatchCase);
 						else
 							end = text.Rtf.Length;
 

@@ -55,7 +55,7 @@ namespace Pelnemex.Setup
             if (objectType == typeof(ScreenInfo))
                 pelnemexObject = new ScreenInfo(fileInfo.FullName, ioAdapter);
             else if (objectType == typeof(DatabaseInfo))
-                pelnemexObject = DatabaseInfo.CreateDatabaseInfo(fileInfo.FullName,ioAdapter, validate);
+                pelnemexObject = (TopPelnemexObject)DatabaseInfo.CreateDatabaseInfo(fileInfo.FullName,ioAdapter, validate);
             else if (objectType == typeof(ApplicationInfo)) 
                 pelnemexObject = new ApplicationInfo(fileInfo.FullName, ioAdapter);
             else if (objectType == typeof(ImportJobInfo)) 

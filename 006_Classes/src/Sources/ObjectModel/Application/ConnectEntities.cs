@@ -169,7 +169,7 @@ namespace Pelnemex.Setup.Application
 			if (elementCount > 0)
 			{
 				//- ID 
-				binaryWriter.Write((short)ObjectType.ConnectEntities);
+				binaryWriter.Write((short)ObjectType.ConnectEntitiesObject);
 				binaryWriter.Write((short)elementCount);
 				PelnemexFileIO.StringWriter(binaryWriter, characterSet, id);
 			}
@@ -202,11 +202,17 @@ namespace Pelnemex.Setup.Application
 			//- access list
 			foreach (AccessInfo access in AccessList)
 			{
-				access.ObjectType = ObjectType.ConnectEntitiesAccess;
+				access.ObjectType = ObjectType.ConnectEntitiesRole;
 				access.Writer(binaryWriter, characterSet);
 			}
 		}
 
+		/// <summary>
+		/// A connection has nothing to validate.
+		/// </summary>
+		public override void Validate()
+		{
+		}
 
 		#endregion //methods inherited from PelnemexObject
 	}

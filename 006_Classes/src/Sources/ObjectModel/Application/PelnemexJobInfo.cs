@@ -15,7 +15,7 @@ namespace Pelnemex.Setup.Application
 		protected ObjectType objectType;
 
 		TemplateType templateType;
-		XmlType xmlType = XmlType.NotApplicable;
+		PelnemexXmlType xmlType = PelnemexXmlType.Undefined;
 
 		String adapl = String.Empty;
 		String template = String.Empty;
@@ -135,7 +135,7 @@ namespace Pelnemex.Setup.Application
 		}
 
 		[DataMember]
-		public XmlType XmlType
+		public PelnemexXmlType XmlType
 		{
 			get { return xmlType; }
 			set
@@ -216,7 +216,7 @@ namespace Pelnemex.Setup.Application
 			// XML type
 			if (elementCount > 9)
 			{
-				xmlType = (XmlType)binaryReader.ReadInt16();
+				xmlType = (PelnemexXmlType)binaryReader.ReadInt16();
 			}
 
 			// Print Web Service
@@ -234,7 +234,7 @@ namespace Pelnemex.Setup.Application
 				elementCount = ((styleSheetList.Count == 0) ? Math.Min(elementCount, 8) : Math.Max(elementCount, 9));
 				if (elementCount > 9)
 				{
-					if (this.xmlType == XmlType.NotApplicable)
+					if (this.xmlType == PelnemexXmlType.Undefined)
 						elementCount = Math.Min(elementCount, 9);
 				}
 			}
@@ -279,14 +279,14 @@ namespace Pelnemex.Setup.Application
 			//- access list
 			foreach (AccessInfo access in AccessList)
 			{
-				access.ObjectType = ObjectType.Access;
+				access.ObjectType = ObjectType.OutputJobRole;
 				access.Writer(binaryWriter, characterSet);
 			}
 
 			//- Texts
 			for (int index = 1; index < pelnemexObjectTextList.Count; index++)
 			{
-				binaryWriter.Write((short)ObjectType.Text);
+				binaryWriter.Write((short)ObjectType.OutputJobTitle);
 				binaryWriter.Write((short)1);
 				PelnemexFileIO.StringWriter(binaryWriter, characterSet, pelnemexObjectTextList[index].Text);
 			}
@@ -294,7 +294,7 @@ namespace Pelnemex.Setup.Application
 			//- Comments
 			for (int index = 1; index < comments.Count; index++)
 			{
-				binaryWriter.Write((short)ObjectType.Comment);
+				binaryWriter.Write((short)ObjectType.OutputJobDescription);
 				binaryWriter.Write((short)1);
 				PelnemexFileIO.StringWriter(binaryWriter, characterSet, comments[index].Text);
 			}

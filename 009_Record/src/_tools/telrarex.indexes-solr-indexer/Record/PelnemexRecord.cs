@@ -1829,7 +1829,7 @@ namespace Pelnemex.Record
             case DefaultType.Time:
               switch (fieldInfo.Type)
               {
-                case FieldTypeEnum.Date:
+                case FieldTypeEnum.DateGeneral:
                   this[fieldInfo.Tag] = DateTime.Now.ToString("yyy-MM-dd");
                   break;
                 default:

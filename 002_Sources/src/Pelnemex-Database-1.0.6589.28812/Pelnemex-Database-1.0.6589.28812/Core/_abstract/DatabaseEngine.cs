@@ -175,7 +175,7 @@ namespace Pelnemex.Database
       {
         switch (fieldInfo.Type)
         {
-          case FieldTypeEnum.Date:
+          case FieldTypeEnum.DateGeneral:
           case FieldTypeEnum.BDate:
           case FieldTypeEnum.UsIsoDate:
             return "dd/MM/yyyy";

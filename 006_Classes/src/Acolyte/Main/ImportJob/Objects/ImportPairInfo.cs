@@ -70,7 +70,7 @@ namespace Pelnemex.Setup.ImportJob
         /// </summary>
         public override void Writer (BinaryWriter binaryWriter, CharacterSet characterSet)
         {
-            binaryWriter.Write ((Int16)ObjectType.PelnemexImportPairInfo);
+            binaryWriter.Write ((Int16)ObjectType.ImportTagPair);
             binaryWriter.Write ((Int16)elementCount);
 			if (elementCount > 0)
 				PelnemexFileIO.StringWriter (binaryWriter, characterSet, source);

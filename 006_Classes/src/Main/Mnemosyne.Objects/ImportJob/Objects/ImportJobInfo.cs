@@ -8,6 +8,7 @@ using Pelnemex.Constants;
 using Pelnemex.Setup.Constants;
 using Pelnemex.Setup.Exceptions;
 using Pelnemex.AddOn;
+using Pelnemex.Setup.Delegates;
 
 #endregion
 
@@ -533,7 +534,7 @@ namespace Pelnemex.Setup.ImportJob
         {
             elementCount = 21 ;
 
-            pelnemexFileIoCharacterSet = CharacterSet.UTF_8 ;
+            pelnemexFileIoCharacterSet = CharacterSet.Utf8 ;
 			pelnemexObjectName = string.Empty;
 			jobDescription = string.Empty;
 			InputFile = string.Empty;
@@ -572,10 +573,10 @@ namespace Pelnemex.Setup.ImportJob
         public override void Reader()
         {
             using (Stream stream =
-                ioAdapter.OpenFile (PhysicalPath, IOFileMode.OpenExisting, IOFileAccess.Read))
+                ioAdapter.OpenFile (PhysicalPath, IOFileMode.Open, IOFileAccess.Read))
             using (binaryReader = new BinaryReader (stream))
             {
-                pelnemexFileIoCharacterSet = CharacterSet.ANSEL ;
+                pelnemexFileIoCharacterSet = CharacterSet.Ansi ;
                 mappingList.Clear();
                 Reader (binaryReader, pelnemexFileIoCharacterSet);
             }
@@ -586,8 +587,8 @@ namespace Pelnemex.Setup.ImportJob
         /// </summary>
         public override void Reader (BinaryReader binaryReader, CharacterSet characterSet)
         {
-            var readType = ObjectType.Unknown;
-            var lastType = ObjectType.Unknown;
+            var readType = ObjectType.VoidObject;
+            var lastType = ObjectType.VoidObject;
             var lastElementCount = 0;
             var lastPos = (long)0;
             var missingElementCount = 0;
@@ -609,7 +610,7 @@ namespace Pelnemex.Setup.ImportJob
 
                 switch (readType)
                 {
-                    case ObjectType.PelnemexImportJob :
+                    case ObjectType.ImportJob :
                         elementCount = lastElementCount;
                         if (lastElementCount > 0)
                             pelnemexObjectName = PelnemexFileIO.StringReader (binaryReader, characterSet);
@@ -675,7 +676,7 @@ namespace Pelnemex.Setup.ImportJob
                             afterReadImportRecordAdapl = PelnemexFileIO.StringReader(binaryReader, characterSet);
                         break;
 
-                    case ObjectType.PelnemexImportPairInfo :
+                    case ObjectType.ImportTagPair :
                         var importPairInfo = new ImportPairInfo ();
                         importPairInfo.ElementCount = lastElementCount ;
                         importPairInfo.ObjectChanged += new ObjectChangedDelegate (ImportJobInfo_ObjectChanged);
@@ -712,7 +713,7 @@ namespace Pelnemex.Setup.ImportJob
         /// </summary>
         public override void Writer (BinaryWriter binaryWriter, CharacterSet characterSet)
         {
-            binaryWriter.Write ((Int16)ObjectType.PelnemexImportJob);
+            binaryWriter.Write ((Int16)ObjectType.ImportJob);
 
             if (string.IsNullOrEmpty(afterReadImportRecordAdapl))
             {

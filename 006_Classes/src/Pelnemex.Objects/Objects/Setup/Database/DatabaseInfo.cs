@@ -7,16 +7,11 @@ namespace Pelnemex.Setup.Database
     using System.Linq;
     using System.Runtime.Serialization;
     using Pelnemex.Constants;
-    using Pelnemex.Encryption;
     using Pelnemex.Interfaces;
-    using Pelnemex.Interfaces.Exceptions;
-    using Pelnemex.Interfaces.IO;
     using Pelnemex.Setup.Constants;
     using Pelnemex.Setup.Database;
-    using Pelnemex.Setup.Database.Types;
     using Pelnemex.Setup.Delegates;
     using Pelnemex.Setup.Exceptions;
-    using Pelnemex.Setup.IO;
     using Newtonsoft.Json;
 
     /// <summary>
@@ -233,7 +228,7 @@ namespace Pelnemex.Setup.Database
         private int minimumRecordSize = 512;
         private string loggingFileName = string.Empty;
         private string afterRetrievalAdapl = string.Empty;
-        private DataSourceType dataSourceType = DataSourceType.DatFile;
+        private DataSourceType dataSourceType = DataSourceType.PelnemexFileShareStorage;
         private string copyRecordAdapl = string.Empty;
         private string beforeInputAdapl = string.Empty;
         private string beforeEditAdapl = string.Empty;
@@ -242,7 +237,7 @@ namespace Pelnemex.Setup.Database
         private string externalTableName = string.Empty;
         private string userId = string.Empty;
         private string password = string.Empty;
-        private AccessType authorizationDefaultAccess = AccessType.Delete;
+        private AccessType authorizationDefaultAccess = AccessType.Full;
         private string authorizationRightsTag = string.Empty;
         private string recordOwnerTag = string.Empty;
         private string serverName = string.Empty;
@@ -1207,7 +1202,7 @@ namespace Pelnemex.Setup.Database
         // Methods
         public IndexInfo NewIndex(DatabaseInfo databaseInfo)
         {
-            return NewIndex(databaseInfo, IndexType.Character);
+            return NewIndex(databaseInfo, IndexType.Text);
         }
 
         public IndexInfo NewIndex(DatabaseInfo databaseInfo, IndexType indexType)
@@ -1223,7 +1218,7 @@ namespace Pelnemex.Setup.Database
             };
             indexInfo.IndexName = string.Format("Index{0}", indexInfo.FileNumber.ToString("000"));
             indexInfo.LogicalKeyType = indexType;
-            if (indexType == IndexType.Signed)
+            if (indexType == IndexType.Integer)
             {
                 indexInfo.LogicalKeySize = 11;
                 indexInfo.BlockSize = 512;
@@ -1374,7 +1369,7 @@ namespace Pelnemex.Setup.Database
             if (elementCount > 18)
             {
                 var sourceType = binaryReader.ReadInt16();
-                dataSourceType = sourceType >= 1 ? (DataSourceType) sourceType : DataSourceType.DatFile;
+                dataSourceType = sourceType >= 1 ? (DataSourceType) sourceType : DataSourceType.PelnemexFileShareStorage;
             }
             if (elementCount > 19) 
                 copyRecordAdapl = PelnemexFileIO.StringReader(binaryReader, characterSet);
@@ -1454,7 +1449,7 @@ namespace Pelnemex.Setup.Database
                                                 if (authorizationRightsTag.Length == 0)
                                                 {
                                                     elementCount = Math.Min(elementCount, 33);
-                                                    if (authorizationDefaultAccess != AccessType.Delete)
+                                                    if (authorizationDefaultAccess != AccessType.Full)
                                                     {
                                                         elementCount = Math.Min(elementCount, 32);
                                                         if (sortId == 0)
@@ -1612,7 +1607,7 @@ namespace Pelnemex.Setup.Database
                                 pelnemexFileIoCharacterSet = CharacterSet.Ansi;
                                 break;
                             case MagicNumber.DatabaseInfoDos:
-                                pelnemexFileIoCharacterSet = CharacterSet.Dos;
+                                pelnemexFileIoCharacterSet = CharacterSet.Oem;
                                 break;
                             case MagicNumber.DatabaseInfoUtf8:
                                 pelnemexFileIoCharacterSet = CharacterSet.Utf8;
@@ -1664,7 +1659,7 @@ namespace Pelnemex.Setup.Database
                     case ObjectType.Index:
                         indexInfo = new IndexInfo(this){ElementCount = n};
                         indexInfo.Reader(binaryReader, characterSet);
-                        if (dataSourceType == DataSourceType.DatFile)
+                        if (dataSourceType == DataSourceType.PelnemexFileShareStorage)
                         {
                             indexInfo.PhysicalPath =  string.Format("{0}.{1:000}", 
                                 ioAdapter.GetFileInfo(PhysicalPath).ChangeExtension(null), 
@@ -1690,11 +1685,11 @@ namespace Pelnemex.Setup.Database
                         }
                         break;
 
-                    case ObjectType.FieldText:
+                    case ObjectType.LanguageFieldNames:
                         var fieldText = PelnemexFileIO.StringReader(binaryReader, characterSet);
                         fieldInfo?.AddText(fieldText);
                         break;
-                    case ObjectType.FieldAccess:
+                    case ObjectType.FieldRole:
                         var accessInfo = new AccessInfo {ElementCount = n};
                         accessInfo.Reader(binaryReader, characterSet);
                         if (fieldInfo != null)
@@ -1707,23 +1702,23 @@ namespace Pelnemex.Setup.Database
                         var text2 = PelnemexFileIO.StringReader(binaryReader, characterSet);
                         fieldInfo?.AddMethodText(text2);
                         break;
-                    case ObjectType.FieldScreenLabel:
+                    case ObjectType.FieldLabelText:
                         var text3 = PelnemexFileIO.StringReader(binaryReader, characterSet);
                         fieldInfo?.AddScreenLabelText(text3);
                         break;
-                    case ObjectType.FieldRelation:
+                    case ObjectType.RelationText:
                         var text5 = PelnemexFileIO.StringReader(binaryReader, characterSet);
                         fieldInfo?.AddRelationText(text5);
                         break;
-                    case ObjectType.FieldReverseRelation:
+                    case ObjectType.ReverseRelationText:
                         var text6 = PelnemexFileIO.StringReader(binaryReader, characterSet);
                         fieldInfo?.AddReverseRelationText(text6);
                         break;
-                    case ObjectType.FieldDefault:
+                    case ObjectType.Defaults:
                         var text4 = PelnemexFileIO.StringReader(binaryReader, characterSet);
                         fieldInfo?.AddDefaultsText(text4);
                         break;
-                    case ObjectType.EnumValue:
+                    case ObjectType.EnumerationValue:
                         enumerationValueInfo = new EnumerationValueInfo {ElementCount = n};
                         enumerationValueInfo.Reader(binaryReader, characterSet);
                         enumerationValueInfo.ObjectChanged = DatabaseInfo_ObjectChanged;
@@ -1732,11 +1727,11 @@ namespace Pelnemex.Setup.Database
                             fieldInfo.EnumerationValueList.Add(enumerationValueInfo);
                         }
                         break;
-                    case ObjectType.EnumValueText:
+                    case ObjectType.EnumerationLanguageValue:
                         var text = PelnemexFileIO.StringReader(binaryReader, characterSet);
                         enumerationValueInfo?.AddText(text);
                         break;
-                    case ObjectType.FieldLinkReference:
+                    case ObjectType.MergeTag:
                         var mergeInfo = new MergeInfo {ElementCount = n};
                         mergeInfo.Reader(binaryReader, characterSet);
                         if (!string.IsNullOrWhiteSpace(mergeInfo.Source) && !string.IsNullOrWhiteSpace(mergeInfo.Destination))
@@ -1746,14 +1741,14 @@ namespace Pelnemex.Setup.Database
                             fieldInfo?.MergeTagList.Add(mergeInfo);
                         }
                         break;
-                    case ObjectType.WriteBackReference:
+                    case ObjectType.WriteBackTag:
                         var writeBackInfo = new MergeInfo {ElementCount = n};
                         writeBackInfo.Reader(binaryReader, characterSet);
                         writeBackInfo.PropertyChanged += (s, e) => OnObjectChanged(s);
                         writeBackInfo.ObjectChanged = DatabaseInfo_ObjectChanged;
                         fieldInfo?.WriteBackTagList.Add(writeBackInfo);
                         break;
-                    case ObjectType.SortReference:
+                    case ObjectType.MergeListTag:
                         var sortInfo = new MergeInfo {ElementCount = n};
                         sortInfo.Reader(binaryReader, characterSet);
                         sortInfo.PropertyChanged += (s, e) => OnObjectChanged(s);
@@ -1766,7 +1761,7 @@ namespace Pelnemex.Setup.Database
                         datasetInfo.ObjectChanged = DatabaseInfo_ObjectChanged;
                         datasetList.Add(datasetInfo);
                         break;
-                    case ObjectType.DatasetAccess:
+                    case ObjectType.DatasetRole:
                         var datasetAccessInfo = new AccessInfo {ElementCount = n, ObjectType = type};
                         datasetAccessInfo.Reader(binaryReader, characterSet);
                         datasetAccessInfo.ObjectChanged = DatabaseInfo_ObjectChanged;
@@ -1775,13 +1770,13 @@ namespace Pelnemex.Setup.Database
                             datasetInfo.AccessList.Add(datasetAccessInfo);
                         }
                         break;
-                    case ObjectType.PointerFileAccess:
+                    case ObjectType.DefaultPointerFileRole:
                         var pointerFileAccessInfo = new AccessInfo {ElementCount = n, ObjectType = type};
                         pointerFileAccessInfo.Reader(binaryReader, characterSet);
                         pointerFileAccessInfo.ObjectChanged = DatabaseInfo_ObjectChanged;
                         defaultPointerFileAccessList.Add(pointerFileAccessInfo);
                         break;
-                    case ObjectType.FieldRecordTypeAccess:
+                    case ObjectType.RecordTypeRole:
                         var fieldRecordTypeAccessInfo = new AccessInfo {ElementCount = n, ObjectType = type};
                         fieldRecordTypeAccessInfo.Reader(binaryReader, characterSet);
                         fieldRecordTypeAccessInfo.ObjectChanged = DatabaseInfo_ObjectChanged;
@@ -1793,48 +1788,48 @@ namespace Pelnemex.Setup.Database
                         internalLinkInfo.ObjectChanged = DatabaseInfo_ObjectChanged;
                         internalLinkList.Add(internalLinkInfo);
                         break;
-                    case ObjectType.Feedback:
+                    case ObjectType.FeedbackLink:
                         var feedbackDatabaseInfo = new FeedbackDatabaseInfo(this, ioAdapter) {ElementCount = n};
                         feedbackDatabaseInfo.Reader(binaryReader, characterSet);
                         feedbackDatabaseInfo.ObjectChanged = DatabaseInfo_ObjectChanged;
                         feedbackLinkList.Add(feedbackDatabaseInfo);
                         break;
-                    case ObjectType.DatabaseAccess:
-                        var databaseAccessInfo = new AccessInfo {ElementCount = n, ObjectType = ObjectType.DatabaseAccess};
+                    case ObjectType.DatabaseRole:
+                        var databaseAccessInfo = new AccessInfo {ElementCount = n, ObjectType = ObjectType.DatabaseRole};
                         databaseAccessInfo.Reader(binaryReader, characterSet);
                         databaseAccessInfo.ObjectChanged = DatabaseInfo_ObjectChanged;
                         AccessList.Add(databaseAccessInfo);
                         break;
-                    case ObjectType.LanguageTag:
+                    case ObjectType.LanguageFieldTag:
                         var languageTagInfo = new LanguageTagInfo {ElementCount = n};
                         languageTagInfo.Reader(binaryReader, characterSet);
                         languageTagInfo.ObjectChanged = DatabaseInfo_ObjectChanged;
                         fieldInfo?.LanguageTagList.Add(languageTagInfo);
                         break;
 
-                    case ObjectType.EnumAccess:
+                    case ObjectType.EnumerationValueRoleInfo:
                         var enumAccessInfo = new AccessInfo {ElementCount = n};
                         enumAccessInfo.Reader(binaryReader, characterSet);
                         enumAccessInfo.ObjectChanged = DatabaseInfo_ObjectChanged;
                         enumerationValueInfo?.AccessList.Add(enumAccessInfo);
                         break;
-                    case ObjectType.ExternalSource:
+                    case ObjectType.ExternalSourceInfo:
                         externalSourceInfo = new ExternalSourceInfo {ElementCount = n};
                         externalSourceInfo.Reader(binaryReader, characterSet);
                         externalSourceInfo.ObjectChanged = DatabaseInfo_ObjectChanged;
                         fieldInfo?.ExternalSourceList.Add(externalSourceInfo);
                         break;
-                    case ObjectType.ExternalSourceText:
+                    case ObjectType.ExternalSourceNames:
                         var externalSourceText = PelnemexFileIO.StringReader(binaryReader, characterSet);
                         externalSourceInfo?.AddText(externalSourceText);
                         break;
-                    case ObjectType.FieldCandidateTermAccess:
+                    case ObjectType.CandidateTermAccessRole:
                         var candidateTermAccessInfo = new AccessInfo {ElementCount = n, ObjectType = type};
                         candidateTermAccessInfo.Reader(binaryReader, characterSet);
                         candidateTermAccessInfo.ObjectChanged = DatabaseInfo_ObjectChanged;
                         candidateTermAccessList.Add(candidateTermAccessInfo);
                         break;
-                    case ObjectType.ExternalSourceSort:
+                    case ObjectType.ExternalSourceSortInfo:
                         var externalSourceSortInfo = new ExternalSourceSortInfo {ElementCount = n};
                         externalSourceSortInfo.Reader(binaryReader, characterSet);
                         externalSourceSortInfo.ObjectChanged = DatabaseInfo_ObjectChanged;
@@ -1846,7 +1841,7 @@ namespace Pelnemex.Setup.Database
                             externalSourceInfo.SortCollection.Add(externalSourceSortInfo);
                         }
                         break;
-                    case ObjectType.ExternalSourceMap:
+                    case ObjectType.ExternalSourceMapping:
                         var externalSourceMapping = new ExternalSourceMapping {ElementCount = n};
                         externalSourceMapping.Reader(binaryReader, characterSet);
                         externalSourceMapping.ObjectChanged = DatabaseInfo_ObjectChanged;
@@ -1857,12 +1852,12 @@ namespace Pelnemex.Setup.Database
                             externalSourceInfo.MappingCollection.Add(externalSourceMapping);
                         }
                         break;
-                    case ObjectType.FieldRecordTypes:
+                    case ObjectType.RecordType:
                         var recordTypeInfo = new RecordTypeInfo();
                         recordTypeInfo.Reader(binaryReader, characterSet);
                         recordTypeInfo.ObjectChanged = DatabaseInfo_ObjectChanged;
                         break;
-                    case ObjectType.InternalLinkChildStructure:
+                    case ObjectType.LinkControl:
                         var linkControlNode = new LinkControlNode {ElementCount = n};
                         linkControlNode.Reader(binaryReader, characterSet);
 
@@ -1870,13 +1865,13 @@ namespace Pelnemex.Setup.Database
 
                         linkControlNode.ObjectChanged = DatabaseInfo_ObjectChanged;
                         break;
-                    case ObjectType.DatabaseDefaultRecordTypeAccess:
+                    case ObjectType.DefaultRecordType:
                         var defaultRecordTypeAccessInfo = new AccessInfo {ElementCount = n, ObjectType = type};
                         defaultRecordTypeAccessInfo.Reader(binaryReader, characterSet);
                         defaultRecordTypeAccessInfo.ObjectChanged = DatabaseInfo_ObjectChanged;
                         defaultRecordTypes.Add(defaultRecordTypeAccessInfo);
                         break;
-                    case ObjectType.EnumRecordTypeAccess:
+                    case ObjectType.EnumerationValueRecordTypeRole:
                         var enumRecordTypeAccessInfo = new AccessInfo {ElementCount = n, ObjectType = type};
                         enumRecordTypeAccessInfo.Reader(binaryReader, characterSet);
                         enumRecordTypeAccessInfo.ObjectChanged = DatabaseInfo_ObjectChanged;
@@ -1940,7 +1935,7 @@ namespace Pelnemex.Setup.Database
                     StringWrite(binaryWriter, pelnemexFileIoCharacterSet, version, 6);
                     switch (pelnemexFileIoCharacterSet)
                     {
-                        case CharacterSet.Dos:
+                        case CharacterSet.Oem:
                             binaryWriter.Write((short)MagicNumber.DatabaseInfoDos);
                             break;
                         case CharacterSet.Ansi:
@@ -1988,7 +1983,7 @@ namespace Pelnemex.Setup.Database
             {
                 if (accessInfo != null)
                 {
-                    accessInfo.ObjectType = ObjectType.DatabaseAccess;
+                    accessInfo.ObjectType = ObjectType.DatabaseRole;
                     accessInfo.Writer(binaryWriter, characterSet);
                 }
             }
@@ -1997,7 +1992,7 @@ namespace Pelnemex.Setup.Database
             {
                 if (accessInfo != null)
                 {
-                    accessInfo.ObjectType = ObjectType.PointerFileAccess;
+                    accessInfo.ObjectType = ObjectType.DefaultPointerFileRole;
                     accessInfo.Writer(binaryWriter, characterSet);
                 }
             }
@@ -2006,7 +2001,7 @@ namespace Pelnemex.Setup.Database
             {
                 if (accessInfo != null)
                 {
-                    accessInfo.ObjectType = ObjectType.FieldCandidateTermAccess;
+                    accessInfo.ObjectType = ObjectType.CandidateTermAccessRole;
                     accessInfo.Writer(binaryWriter, characterSet);
                 }
             }
@@ -2015,7 +2010,7 @@ namespace Pelnemex.Setup.Database
             {
                 if (accessInfo != null)
                 {
-                    accessInfo.ObjectType = ObjectType.DatabaseDefaultRecordTypeAccess;
+                    accessInfo.ObjectType = ObjectType.DefaultRecordType;
                     accessInfo.Writer(binaryWriter, characterSet);
                 }
             }
@@ -2250,7 +2245,7 @@ namespace Pelnemex.Setup.Database
 
         public string GetFieldNameByTag(string tag)
         {
-            return GetFieldNameByTag(tag, LanguageType.Default);
+            return GetFieldNameByTag(tag, LanguageType.English);
         }
 
         public IEnumerable<IFieldInfo> GroupList(string groupName)

@@ -121,7 +121,7 @@ namespace Pelnemex.Setup.Application
             }
 
             // Write out custom proerties.
-            binaryWriter.Write((Int16)ObjectType.PrivateCloud);
+            binaryWriter.Write((Int16)ObjectType.PrivateCloudInfo);
             binaryWriter.Write((Int16)elementCount);
             if (elementCount > 0) PelnemexFileIO.StringWriter(binaryWriter, characterSet, baseUrl);
             if (elementCount > 1) PelnemexFileIO.StringWriter(binaryWriter, characterSet, styleSheet);
@@ -137,7 +137,7 @@ namespace Pelnemex.Setup.Application
             // Write out all the AccessInfo element
             foreach (AccessInfo accessInfo1 in AccessList)
             {
-                accessInfo1.ObjectType = ObjectType.PrivateCloudAccess;
+                accessInfo1.ObjectType = ObjectType.PrivateCloudRoleInfo;
                 accessInfo1.Writer(binaryWriter, characterSet);
             }
         }

@@ -114,7 +114,7 @@ namespace Pelnemex.Setup.Application
                 // add reverse relationship if requested
                 foreach (RelationshipInfo relationship in relationshipList)
                 {
-                    if (relationship.RelationshipType == RelationshipTypeEnum.Parent && relationship.ReverseRelationshipEnabled)
+                    if (relationship.RelationshipType == DatabaseRelationshipType.Normal && relationship.ReverseRelationshipEnabled)
                     {
                         RelationshipInfo inverse = relationship.CreateInverse();
                         if (!String.IsNullOrEmpty(relationship.ParentForeignDatabaseTag))

@@ -170,7 +170,7 @@ namespace Pelnemex.Setup.Application
             }
 
             // Write out custom proerties.
-            binaryWriter.Write((Int16)ObjectType.Task);
+            binaryWriter.Write((Int16)ObjectType.TaskInfo);
             binaryWriter.Write((Int16)elementCount);
             if (elementCount > 0) PelnemexFileIO.StringWriter(binaryWriter, characterSet, screenName);
             if (elementCount > 1) PelnemexFileIO.StringWriter(binaryWriter, characterSet, scriptName);
@@ -179,7 +179,7 @@ namespace Pelnemex.Setup.Application
             // Write out all the language text elements
             for (int i = 0; i < pelnemexObjectTextList.Count; i++)
             {
-                binaryWriter.Write((Int16)ObjectType.TaskText);
+                binaryWriter.Write((Int16)ObjectType.TaskInfoText);
                 binaryWriter.Write((Int16)1);
                 PelnemexFileIO.StringWriter(binaryWriter, characterSet, pelnemexObjectTextList[i].ToString());
             }
@@ -187,7 +187,7 @@ namespace Pelnemex.Setup.Application
             // Write out all the AccessInfo element
             foreach (AccessInfo accessInfo1 in AccessList)
             {
-                accessInfo1.ObjectType = ObjectType.TaskAccess;
+                accessInfo1.ObjectType = ObjectType.TaskInfoRole;
                 accessInfo1.Writer(binaryWriter, characterSet);
             }
             if (schema != null) schema.Writer(binaryWriter, characterSet);

@@ -649,7 +649,7 @@ namespace Pelnemex.Setup.Cbf
                     // Take account of the physical key type
                     switch ((PhysicalIndexType)indexInfo.PhysicalKeyType)
                     {
-                        case PhysicalIndexType.Int:
+                        case PhysicalIndexType.LongIntegerIndex:
                             try
                             {
                                 if ((IndexType)indexInfo.LogicalKeyType == IndexType.Date)
@@ -666,7 +666,7 @@ namespace Pelnemex.Setup.Cbf
                                 throw new Exception(string.Format("Key conversion failed for key '{0}' in index with tag '{1}', and type {2}", data, indexInfo.IndexTags.First(), indexInfo.PhysicalKeyType));
                             }
                             break;
-                        case PhysicalIndexType.Char:
+                        case PhysicalIndexType.AsciiIndex:
                         case PhysicalIndexType.Exact:
                         case PhysicalIndexType.Synon:
                         case PhysicalIndexType.Lexan:

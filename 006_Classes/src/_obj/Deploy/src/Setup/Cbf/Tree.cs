@@ -149,7 +149,7 @@ namespace Pelnemex.Setup.Cbf
             tree.Name = index.IndexInformation.IndexName;
             tree.BlockSize = index.IndexInformation.BlockSize;
             tree.KeyLength = index.IndexInformation.PhysicalKeySize;
-            if (index.IndexInformation.PhysicalKeyType != PhysicalIndexType.Int)
+            if (index.IndexInformation.PhysicalKeyType != PhysicalIndexType.LongIntegerIndex)
             {
                 tree.CellCount = (tree.BlockSize - 8 - 8) / (4 + tree.KeyLength + 1);
             }
@@ -169,7 +169,7 @@ namespace Pelnemex.Setup.Cbf
             {
                 // Go down the tree from the root until we find a leaf.
                 var node = new Node(this.rootNode, this);
-                while (node.NodeType == NodeType.Node)
+                while (node.NodeType == Setup.Constants.NodeType.Intermediate)
                 {
                     node = new Node(node.FindNextNode(priref), this);
                 }
@@ -217,7 +217,7 @@ namespace Pelnemex.Setup.Cbf
             {
                 // Loop until we find node that contains the number pair.
                 var s = searchValue.ToString().ToLower();
-                while (node.NodeType == NodeType.Node)
+                while (node.NodeType == Setup.Constants.NodeType.Intermediate)
                 {
                     int low = 0;
                     int high = node.NumberOfLeafs - 1;

@@ -9,9 +9,7 @@ using Pelnemex.Interfaces;
 using Pelnemex.AddOn;
 using Pelnemex.Setup.Constants;
 using Pelnemex.Setup.Database;
-using Pelnemex.Setup.Database.Converters;
 using Pelnemex.Setup.Exceptions;
-using Pelnemex.Setup.Interfaces;
 namespace Pelnemex.Setup.Application
 {
 	/// <summary>
@@ -240,7 +238,7 @@ namespace Pelnemex.Setup.Application
 							pelnemexFileIoCharacterSet = CharacterSet.Ansi;
 							break;
 						case MagicNumber.ApplicationInfoDos:
-							pelnemexFileIoCharacterSet = CharacterSet.Dos;
+							pelnemexFileIoCharacterSet = CharacterSet.Oem;
 							break;
 						case MagicNumber.ApplicationInfoUtf8:
 							pelnemexFileIoCharacterSet = CharacterSet.Utf8;
@@ -263,7 +261,7 @@ namespace Pelnemex.Setup.Application
 			int previousElementCount = 0;
 			int currentElementCount = 0;
 			long position = 0;
-			ObjectType outputOrExport = ObjectType.OutputInfo;
+			ObjectType outputOrExport = ObjectType.OutputFormat;
 			bool insideMethodContext = false;
 
 			DataSourceInfo dataSourceInfo = null;
@@ -288,11 +286,11 @@ namespace Pelnemex.Setup.Application
 
 				switch (currentObjectType)
 				{
-					case ObjectType.MethodInfo:
+					case ObjectType.Method:
 						insideMethodContext = true;
 						methodSequence = 0;
 						break;
-					case ObjectType.ScreenInfo:
+					case ObjectType.MethodScreen:
 						methodSequence++;
 						break;
 					default:
@@ -322,7 +320,7 @@ namespace Pelnemex.Setup.Application
 							DataSourceList.Add(dataSourceInfo);
 							break;
 						}
-					case ObjectType.MethodInfo:
+					case ObjectType.Method:
 						{
 							methodInfo = new MethodInfo()
 							{
@@ -332,7 +330,7 @@ namespace Pelnemex.Setup.Application
 							dataSourceInfo.MethodList.Add(methodInfo);
 							break;
 						}
-					case ObjectType.AccessInfo:
+					case ObjectType.MethodRole:
 						{
 							var accessInfo = new AccessInfo()
 							{
@@ -342,7 +340,7 @@ namespace Pelnemex.Setup.Application
 							methodInfo.AccessList.Add(accessInfo);
 							break;
 						}
-					case ObjectType.ScreenInfo:
+					case ObjectType.MethodScreen:
 						{
 							var screenInfo = PelnemexFileIO.StringReader(binaryReader, characterSet);
 							if (insideMethodContext)
@@ -377,7 +375,7 @@ namespace Pelnemex.Setup.Application
 							}
 							break;
 						}
-					case ObjectType.TopPelnemexText:
+					case ObjectType.DataBaseText:
 						{
 							var text = PelnemexFileIO.StringReader(binaryReader, characterSet);
 							if (dataSourceInfo == null)
@@ -395,7 +393,7 @@ namespace Pelnemex.Setup.Application
 							methodInfo.AddText(methodText);
 							break;
 						}
-					case ObjectType.MethodSortInfo:
+					case ObjectType.MethodSortSpecification:
 						{
 							MethodSortInfo methodSortInfo = new MethodSortInfo()
 							{
@@ -405,7 +403,7 @@ namespace Pelnemex.Setup.Application
 							methodInfo.SortList.Add(methodSortInfo);
 							break;
 						}
-					case ObjectType.OutputInfo:
+					case ObjectType.OutputFormat:
 						{
 							outputOrExport = currentObjectType;
 							outputInfo = new OutputInfo()
@@ -416,7 +414,7 @@ namespace Pelnemex.Setup.Application
 							dataSourceInfo.OutputJobList.Add(outputInfo);
 							break;
 						}
-					case ObjectType.ExportInfo:
+					case ObjectType.ExportFormat:
 						{
 							outputOrExport = currentObjectType;
 							exportInfo = new ExportInfo()
@@ -427,10 +425,10 @@ namespace Pelnemex.Setup.Application
 							dataSourceInfo.ExportJobList.Add(exportInfo);
 							break;
 						}
-					case ObjectType.OutputExportText:
+					case ObjectType.OutputJobTitle:
 						{
 							var outputExportText = PelnemexFileIO.StringReader(binaryReader, characterSet);
-							if (outputOrExport == ObjectType.OutputInfo)
+							if (outputOrExport == ObjectType.OutputFormat)
 							{
 								if (outputInfo == null)
 									continue;
@@ -446,10 +444,10 @@ namespace Pelnemex.Setup.Application
 							}
 							break;
 						}
-					case ObjectType.OutputExportComment:
+					case ObjectType.OutputJobDescription:
 						{
 							var outputExportComment = PelnemexFileIO.StringReader(binaryReader, characterSet);
-							if (outputOrExport == ObjectType.OutputInfo)
+							if (outputOrExport == ObjectType.OutputFormat)
 							{
 								if (outputInfo == null)
 									continue;
@@ -465,20 +463,20 @@ namespace Pelnemex.Setup.Application
 							}
 							break;
 						}
-					case ObjectType.OutputExportAccessInfo:
+					case ObjectType.OutputJobRole:
 						{
 							AccessInfo outputAccessInfo = new AccessInfo()
 							{
 								ElementCount = currentElementCount, ObjectChanged = ApplicationInfo_ObjectChanged
 							};
 							outputAccessInfo.Reader(binaryReader, characterSet);
-							if (outputOrExport == ObjectType.OutputInfo)
+							if (outputOrExport == ObjectType.OutputFormat)
 								outputInfo.AccessList.Add(outputAccessInfo);
 							else
 								exportInfo.AccessList.Add(outputAccessInfo);
 							break;
 						}
-					case ObjectType.AccessInfoDataSource:
+					case ObjectType.DataSourceRole:
 						{
 							AccessInfo dataSourceAccess = new AccessInfo()
 							{
@@ -488,7 +486,7 @@ namespace Pelnemex.Setup.Application
 							dataSourceInfo.AccessList.Add(dataSourceAccess);
 							break;
 						}
-					case ObjectType.FacsInfo:
+					case ObjectType.FacsName:
 						{
 							var facsInfo = new FacsInfo()
 							{
@@ -498,10 +496,10 @@ namespace Pelnemex.Setup.Application
 							FacsList.Add(facsInfo);
 							break;
 						}
-					case ObjectType.ApplicationInfoText:
+					case ObjectType.ApplicationTitle:
 						AddText((PelnemexFileIO.StringReader(binaryReader, characterSet)));
 						break;
-					case ObjectType.UserInfo:
+					case ObjectType.User:
 						var userInfo = new UserInfo()
 						{
 							ElementCount = currentElementCount, ObjectChanged = ApplicationInfo_ObjectChanged
@@ -509,7 +507,7 @@ namespace Pelnemex.Setup.Application
 						userInfo.Reader(binaryReader, characterSet);
 						UserList.Add(userInfo);
 						break;
-					case ObjectType.ParameterInfo:
+					case ObjectType.SearchParameters:
 						Parameters.ElementCount = currentElementCount;
 						Parameters.Reader(binaryReader, characterSet);
 						Parameters.ObjectChanged = ApplicationInfo_ObjectChanged;
@@ -529,7 +527,7 @@ namespace Pelnemex.Setup.Application
 
 						friendlyDatabase.AddText(text11);
 						break;
-					case ObjectType.FriendlyDatabaseAccessInfo:
+					case ObjectType.FriendlyDatabaseRole:
 						var friendlyAccessInfo = new AccessInfo()
 						{
 							ElementCount = currentElementCount, ObjectChanged = ApplicationInfo_ObjectChanged
@@ -559,7 +557,7 @@ namespace Pelnemex.Setup.Application
 							continue;
 						privateCloudInfo.AddText(privateCloudText);
 						break;
-					case ObjectType.PrivateCloudAccessInfo:
+					case ObjectType.PrivateCloudRoleInfo:
 						AccessInfo privateCloudAccessInfo = new AccessInfo()
 						{
 							ElementCount = currentElementCount, ObjectChanged = ApplicationInfo_ObjectChanged
@@ -567,7 +565,7 @@ namespace Pelnemex.Setup.Application
 						privateCloudAccessInfo.Reader(binaryReader, characterSet);
 						privateCloudInfo.AccessList.Add(privateCloudAccessInfo);
 						break;
-					case ObjectType.ObjectTaskInfo:
+					case ObjectType.TaskInfo:
 						taskInfo = new TaskInfo() {ElementCount = currentElementCount};
 						taskInfo.Reader(binaryReader, characterSet);
 						taskInfo.ObjectChanged = ApplicationInfo_ObjectChanged;
@@ -575,12 +573,12 @@ namespace Pelnemex.Setup.Application
 							continue;
 						dataSourceInfo.TaskList.Add(taskInfo);
 						break;
-					case ObjectType.ObjectTaskText:
+					case ObjectType.TaskInfoText:
 						if (taskInfo == null)
 							continue;
 						taskInfo.AddText(PelnemexFileIO.StringReader(binaryReader, characterSet));
 						break;
-					case ObjectType.ConnectEntities:
+					case ObjectType.ConnectEntitiesObject:
 						 connectEntities = new ConnectEntities() {ElementCount = currentElementCount};
 						 connectEntities.Reader(binaryReader, characterSet);
 						 connectEntities.ObjectChanged = ApplicationInfo_ObjectChanged;
@@ -593,7 +591,7 @@ namespace Pelnemex.Setup.Application
 							continue;
 						connectEntities.AddText(PelnemexFileIO.StringReader(binaryReader, characterSet));
 						break;
-					case ObjectType.FieldInfo:
+					case ObjectType.Field:
 						fieldInfo = new FieldInfo() {ElementCount = currentElementCount};
 						fieldInfo.Reader(binaryReader, characterSet);
 						fieldInfo.ObjectChanged = ApplicationInfo_ObjectChanged;
@@ -601,26 +599,26 @@ namespace Pelnemex.Setup.Application
 							continue;
 						taskInfo.AddField(fieldInfo);
 						break;
-					case ObjectType.EnumerationValueInfo:
+					case ObjectType.EnumerationValue:
 						enumerationValueInfo = new EnumerationValueInfo() {ElementCount = currentElementCount};
 						enumerationValueInfo.Reader(binaryReader, characterSet);
 						enumerationValueInfo.ObjectChanged = ApplicationInfo_ObjectChanged;
 						fieldInfo.EnumerationValueList.Add(enumerationValueInfo);
 						break;
-					case ObjectType.EnumerationValue:
+					case ObjectType.EnumerationLanguageValue:
 						enumerationValueInfo.AddText(PelnemexFileIO.StringReader(binaryReader, characterSet));
 						break;
-					case ObjectType.FieldInfoText:
-					case ObjectType.FieldInfoDefault:
-					case ObjectType.FieldInfoMethod:
-					case ObjectType.FieldInfoScreenLabel:
-					case ObjectType.FieldInfoRelation:
-					case ObjectType.FieldInfoReverseRelation:
-					case ObjectType.LanguageTag:
+					case ObjectType.LanguageFieldNames:
+					case ObjectType.Defaults:
+					case ObjectType.FieldMethodText:
+					case ObjectType.FieldLabelText:
+					case ObjectType.RelationText:
+					case ObjectType.ReverseRelationText:
+					case ObjectType.LanguageFieldTag:
 						if (AddFieldInfoObject(currentObjectType, fieldInfo, binaryReader, characterSet, currentElementCount))
 							continue;
 						break;
-					case ObjectType.TaskAccessInfo:
+					case ObjectType.TaskInfoRole:
 						AccessInfo connectEntitiesAccess = new AccessInfo()
 						{
 							ElementCount = currentElementCount, ObjectType = currentObjectType
@@ -629,7 +627,7 @@ namespace Pelnemex.Setup.Application
 						connectEntitiesAccess.ObjectChanged = ApplicationInfo_ObjectChanged;
 						taskInfo.AccessList.Add(connectEntitiesAccess);
 						break;
-					case ObjectType.ConnectEntitiesAccess:
+					case ObjectType.ConnectEntitiesRole:
 						AccessInfo connectEntitiesAccess2 = new AccessInfo()
 						{
 							ElementCount = currentElementCount, ObjectType = currentObjectType
@@ -640,7 +638,7 @@ namespace Pelnemex.Setup.Application
 							continue;
 						connectEntities.AccessList.Add(connectEntitiesAccess2);
 						break;
-					case ObjectType.OutputTag:
+					case ObjectType.FieldTag:
 						TagInfo tagInfo = new TagInfo()
 						{
 							ElementCount = currentElementCount
@@ -665,25 +663,25 @@ namespace Pelnemex.Setup.Application
 		{
 			switch (objectType)
 			{
-				case ObjectType.FieldInfoText:
+				case ObjectType.LanguageFieldNames:
 					fieldInfo?.AddText(PelnemexFileIO.StringReader(binaryReader, characterSet));
 					break;
-				case ObjectType.FieldInfoDefault:
+				case ObjectType.Defaults:
 					fieldInfo?.AddDefaultsText(PelnemexFileIO.StringReader(binaryReader, characterSet));
 					break;
-				case ObjectType.FieldInfoMethod:
+				case ObjectType.FieldMethodText:
 					fieldInfo?.AddMethodText(PelnemexFileIO.StringReader(binaryReader, characterSet));
 					break;
-				case ObjectType.FieldInfoScreenLabel:
+				case ObjectType.FieldLabelText:
 					fieldInfo?.AddScreenLabelText(PelnemexFileIO.StringReader(binaryReader, characterSet));
 					break;
-				case ObjectType.FieldInfoRelation:
+				case ObjectType.RelationText:
 					fieldInfo?.AddRelationText(PelnemexFileIO.StringReader(binaryReader, characterSet));
 					break;
-				case ObjectType.FieldInfoReverseRelation:
+				case ObjectType.ReverseRelationText:
 					fieldInfo?.AddReverseRelationText(PelnemexFileIO.StringReader(binaryReader, characterSet));
 					break;
-				case ObjectType.LanguageTag:
+				case ObjectType.LanguageFieldTag:
 					LanguageTagInfo languageTagInfo = new LanguageTagInfo() {ElementCount = elementCount};
 					languageTagInfo.Reader(binaryReader, characterSet);
 					fieldInfo.LanguageTagList.Add(languageTagInfo);
@@ -711,13 +709,13 @@ namespace Pelnemex.Setup.Application
 
 		public override void Writer()
 		{
-			using (Stream stream = ioAdapter.OpenFile(PhysicalPath, IOFileMode.OtherOrAppend, IOFileAccess.Other))
+			using (Stream stream = ioAdapter.OpenFile(PhysicalPath, IOFileMode.Create, IOFileAccess.Write))
 			{
 				using (BinaryWriter binaryWriter = new BinaryWriter(stream))
 				{
 					switch (pelnemexFileIoCharacterSet)
 					{
-						case CharacterSet.Dos:
+						case CharacterSet.Oem:
 							binaryWriter.Write((short) MagicNumber.ApplicationInfoDos);
 							break;
 						case CharacterSet.Ansi:
@@ -749,8 +747,8 @@ namespace Pelnemex.Setup.Application
 			// Writes the description
 			for (int i = 1; i < pelnemexObjectTextList.Count; i++)
 			{
-				binaryWriter.Write((Int16) ObjectType.ApplicationInfoText);
-				binaryWriter.Write((Int16) ElementType.TEXT);
+				binaryWriter.Write((Int16) ObjectType.ApplicationTitle);
+				binaryWriter.Write((Int16) ObjectType.ApplicationTitle);
 				PelnemexFileIO.StringWriter(binaryWriter, characterSet, pelnemexObjectTextList[i].Text);
 			}
 
@@ -922,7 +920,7 @@ namespace Pelnemex.Setup.Application
 
 		public bool IsMultiLingual => Parameters.DataLanguages.Count > 0;
 
-	    public bool UsesTwoFactor => Parameters.TwoFactorAuthenticationProvider != TwoFactorAuthenticationProvider.None;
+	    public bool UsesTwoFactor => Parameters.TwoFactorAuthenticationProvider != TwoFactorMethod.None;
 
 	    //==========================
 		#region Reload

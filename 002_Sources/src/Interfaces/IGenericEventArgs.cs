@@ -1,0 +1,7 @@
+namespace Pelnemex.Interfaces
+{
+	public interface IGenericEventArgs<T>
+	{
+		T Value { get; }
+	}
+}

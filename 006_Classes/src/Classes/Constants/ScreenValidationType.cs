@@ -1,0 +1,28 @@
+namespace Pelnemex.Setup.Constants
+{
+	/// <summary>
+	/// Validation of a screen field.
+	/// </summary>
+	public enum ScreenValidationType
+	{
+		/// <summary>
+		/// The field may not be empty.
+		/// </summary>
+		NotEmpty = 0,
+
+		/// <summary>
+		/// An ADAPL procedure validates the field.
+		/// </summary>
+		Adapl = 1,
+
+		/// <summary>
+		/// An ADAPL procedure runs before the field is edited.
+		/// </summary>
+		BeforeEditAdapl = 2,
+
+		/// <summary>
+		/// An ADAPL procedure runs after the field is edited.
+		/// </summary>
+		AfterEditAdapl = 3
+	}
+}

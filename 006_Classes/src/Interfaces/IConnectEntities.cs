@@ -1,0 +1,7 @@
+namespace Pelnemex.Interfaces
+{
+	public interface IConnectEntities
+	{
+		string Id { get; set; }
+	}
+}

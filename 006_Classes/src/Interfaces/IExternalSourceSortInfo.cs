@@ -1,0 +1,6 @@
+namespace Pelnemex.Interfaces
+{
+	public interface IExternalSourceSortInfo
+	{
+	}
+}

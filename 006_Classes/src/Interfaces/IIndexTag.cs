@@ -1,0 +1,7 @@
+namespace Pelnemex.Interfaces
+{
+	public interface IIndexTag
+	{
+		string Text { get; set; }
+	}
+}

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Pelnemex.Interfaces
+{
+	public interface ILanguageTagCollection : IList<ILanguageTagInfo>
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace Pelnemex.Interfaces
+{
+	public interface ILanguageTagInfo
+	{
+		string Tag { get; set; }
+	}
+}

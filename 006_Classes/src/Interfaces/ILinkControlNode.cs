@@ -1,0 +1,11 @@
+using System;
+
+namespace Pelnemex.Interfaces
+{
+	public interface ILinkControlNode
+	{
+		Guid ID { get; set; }
+		ILinkControlNodeCollection Nodes { get; set; }
+		Guid ParentId { get; set; }
+	}
+}

@@ -1,0 +1,10 @@
+using System.Collections.Specialized;
+using System.Collections.Generic;
+
+namespace Pelnemex.Interfaces
+{
+	public interface IMergeList : IList<IMergeInfo>
+	{
+		event NotifyCollectionChangedEventHandler CollectionChanged;
+	}
+}

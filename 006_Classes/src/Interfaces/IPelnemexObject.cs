@@ -1,0 +1,7 @@
+namespace Pelnemex.Interfaces
+{
+	public interface IPelnemexObject
+	{
+		IAccessInfoList AccessList { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace Pelnemex.Interfaces
+{
+	public interface IPointerFile
+	{
+		int Number { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace Pelnemex.Interfaces
+{
+	public interface IPointerFileHit
+	{
+		int Priref { get; set; }
+	}
+}

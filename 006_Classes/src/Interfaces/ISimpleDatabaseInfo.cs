@@ -1,0 +1,7 @@
+namespace Pelnemex.Interfaces
+{
+	public interface ISimpleDatabaseInfo
+	{
+		string BaseName { get; }
+	}
+}

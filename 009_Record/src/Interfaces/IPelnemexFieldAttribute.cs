@@ -1,0 +1,7 @@
+namespace Pelnemex.Interfaces
+{
+	public interface IPelnemexFieldAttribute
+	{
+		string Data { get; set; }
+	}
+}

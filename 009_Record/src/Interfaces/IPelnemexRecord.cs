@@ -1,0 +1,7 @@
+namespace Pelnemex.Interfaces
+{
+	public interface IPelnemexRecord
+	{
+		int Priref { get; set; }
+	}
+}
