@@ -81,7 +81,9 @@ namespace Pelnemex.Constants
         Manual,
         External,
         OnCheckIn,
-        OnCreation
+        OnCreation,
+        DerivalEvaluateAlways,
+        DerivalEvaluateNonValue
     }
 
     public enum AutomaticNumberAssignmentType
@@ -158,7 +160,10 @@ namespace Pelnemex.Constants
         CurrentDate = 2,
         CurrentTime = 3,
         UserName = 4,
-        Value = 5
+        Value = 5,
+
+        // members used by other generations of the callers
+        AutomaticSerialNumber
     }
 
     public enum ErrorCode
@@ -295,7 +300,15 @@ namespace Pelnemex.Constants
         CultureDateTimeDisplay,
         NationalDateTimeDisplay,
         DoubleDisplay,
-        LiteralDateAsNumber
+        LiteralDateAsNumber,
+        MultilineListIndex,
+        OffsetListIndex,
+        StreamedListIndex,
+        TreeText,
+        PicturePointer,
+        PredictionDictionary,
+        CalculatedKey,
+        ComtradeKey
     }
 
     public enum InternalLinkType
@@ -518,7 +531,12 @@ namespace Pelnemex.Constants
         Text = 12,
         Date = 13,
         Instype = 14,
-        Taxterm = 15
+        Taxterm = 15,
+        SpecialOne = 16,
+        SpecialTwo = 17,
+        SpecialFour = 18,
+        SpecialFive = 19,
+        Comtrade = 20
     }
 
     public enum PointerFileFieldNamesEnum

@@ -8,4 +8,9 @@ namespace Pelnemex.Setup.Helper.Delegates
 
 	public delegate void ProgressInfo([MarshalAs(UnmanagedType.I4)] int minValue, [MarshalAs(UnmanagedType.I4)] int maxValue, [MarshalAs(UnmanagedType.I4)] int value);
 
+	/// <summary>
+	/// Asked by pelnemexU.dll's ImportEx whether to stop the import (PelnemexJob.AbortHandlerFunc's form).
+	/// </summary>
+	public delegate int AbortFunction();
+
 }

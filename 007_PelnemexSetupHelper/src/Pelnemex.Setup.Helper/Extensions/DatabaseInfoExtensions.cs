@@ -39,7 +39,7 @@ namespace Pelnemex.Setup.Helper.Extensions
                 PelnemexDocumentationXml.SetAttribute(authorizationTypeNode, "name", databaseInfo.AuthorizationDefaultAccess.ToString());
             }
 
-            if (databaseInfo.Encryption != EncryptionType.NO_ENCRYPTION)
+            if (databaseInfo.Encryption != EncryptionType.None)
             {
                 rightNode = PelnemexDocumentationXml.CreateSubNode(databaseInfoNode, "encryption", ((int)databaseInfo.Encryption).ToString());
                 PelnemexDocumentationXml.SetAttribute(rightNode, "name", databaseInfo.Encryption.ToString());

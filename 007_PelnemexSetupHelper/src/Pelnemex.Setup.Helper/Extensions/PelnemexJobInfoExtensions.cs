@@ -13,7 +13,7 @@ namespace Pelnemex.Setup.Helper.Extensions
     {
         public static XElement ToXml(this PelnemexJobInfo pelnemexJobInfo, string applicationPath, IIOAdapter ioAdapter)
         {
-            XElement jobInfo = PelnemexDocumentationXml.CreateElement(pelnemexJobInfo.TypeOfObject == ObjectType.OUTPUTJOBINFO ? "output-job" : "export-job", string.Empty);
+            XElement jobInfo = PelnemexDocumentationXml.CreateElement(pelnemexJobInfo.TypeOfObject == ObjectType.OutputFormat ? "output-job" : "export-job", string.Empty);
             PelnemexDocumentationXml.CreateSubNode(jobInfo, "procedure", pelnemexJobInfo.Adapl, false);
 
             XElement titleList = PelnemexDocumentationXml.CreateElement("procedure-titles", string.Empty);
@@ -56,7 +56,7 @@ namespace Pelnemex.Setup.Helper.Extensions
             PelnemexDocumentationXml.SetAttribute(PelnemexDocumentationXml.CreateSubNode(jobInfo, "type", ((int)pelnemexJobInfo.TemplateType).ToString()), "name", pelnemexJobInfo.TemplateType.ToString());
             PelnemexDocumentationXml.CreateSubNode(titleList, "path", pelnemexJobInfo.Template, false);
 
-            titleList = PelnemexDocumentationXml.CreateSubNode(jobInfo, "xmltype", Enum.GetName(typeof(XmlType), pelnemexJobInfo.XmlType));
+            titleList = PelnemexDocumentationXml.CreateSubNode(jobInfo, "xmltype", Enum.GetName(typeof(PelnemexXmlType), pelnemexJobInfo.XmlType));
 
             titleList = PelnemexDocumentationXml.CreateSubNode(jobInfo, "job-titles", string.Empty);
             int textNumber = 0;

@@ -53,7 +53,7 @@ namespace Pelnemex.Setup.Helper.Extensions
 			PelnemexDocumentationXml.CreateSubNode(currentNode, "auto-reindex", importJobinfo.ReIndexAutomatically.ToString());
 
 			string fullDirPath = Path.Combine(Path.GetDirectoryName(importJobinfo.PhysicalPath), importJobinfo.DestinationDirectory);
-			IPelnemexDatabaseInfo dbInfo = string.IsNullOrWhiteSpace(importJobinfo.DestinationDatabase) ? null : DatabaseInfo.CreateDatabaseInfo(Path.Combine(fullDirPath, importJobinfo.DestinationDatabase), ioAdapter, loadExtendedInfo: true);
+			IPelnemexDatabaseInfo dbInfo = string.IsNullOrWhiteSpace(importJobinfo.DestinationDatabase) ? null : DatabaseInfo.CreateDatabaseInfo(Path.Combine(fullDirPath, importJobinfo.DestinationDatabase), ioAdapter, validate: true);
 			if (dbInfo != null && !string.IsNullOrWhiteSpace(importJobinfo.DestinationDataset))
 			{
 				dbInfo.CurrentDataset = importJobinfo.DestinationDataset;

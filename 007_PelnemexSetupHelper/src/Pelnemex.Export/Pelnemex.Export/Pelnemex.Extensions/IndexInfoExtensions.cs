@@ -13,7 +13,7 @@ namespace Pelnemex.Setup.Helper.Extensions
         {
             XElement rootNode = PelnemexDocumentationXml.CreateElement("index", string.Empty);
 
-            PelnemexDocumentationXml.CreateSubNode(rootNode, "name", indexInfo.IndexName, cdataSection: false);
+            PelnemexDocumentationXml.CreateSubNode(rootNode, "name", indexInfo.IndexName, addEmpty: false);
             PelnemexDocumentationXml.CreateSubNode(rootNode, "blocksize", indexInfo.BlockSize.ToString());
 
             XElement nodeType = PelnemexDocumentationXml.CreateSubNode(rootNode, "type", ((int)indexInfo.LogicalKeyType).ToString());
@@ -27,7 +27,7 @@ namespace Pelnemex.Setup.Helper.Extensions
             foreach (Interfaces.IIndexTag baseIndexTag in indexInfo.IndexTags)
             {
                     IndexTag currentInfo = (IndexTag)baseIndexTag;
-                    PelnemexDocumentationXml.CreateSubNode(indexTagListNode, "tag", currentInfo.Text, cdataSection: false);
+                    PelnemexDocumentationXml.CreateSubNode(indexTagListNode, "tag", currentInfo.Text, addEmpty: false);
             }
 
             return rootNode;
@@ -39,9 +39,9 @@ namespace Pelnemex.Setup.Helper.Extensions
             {
                 switch (indexInfo.LogicalKeyType)
                 {
-                    case IndexType.ListIndex:
+                    case IndexType.Text:
                         indexInfo.PhysicalKeySize = (int)indexInfo.LogicalKeySize;
-                        indexInfo.PhysicalKeyType = indexInfo.DatabaseInfo.LocaleID > 1 ? PhysicalIndexType.Double : PhysicalIndexType.Simple;
+                        indexInfo.PhysicalKeyType = indexInfo.DatabaseInfo.LocaleID > 1 ? PhysicalIndexType.Utf8Index : PhysicalIndexType.AsciiIndex;
                         break;
                     case IndexType.MultilineListIndex:
                         indexInfo.PhysicalKeySize = (int)4;
@@ -53,15 +53,15 @@ namespace Pelnemex.Setup.Helper.Extensions
                         break;
                     case IndexType.StreamedListIndex:
                         indexInfo.PhysicalKeySize = (int)10;
-                        indexInfo.PhysicalKeyType = indexInfo.DatabaseInfo.LocaleID > 1 ? PhysicalIndexType.Double : PhysicalIndexType.Simple;
+                        indexInfo.PhysicalKeyType = indexInfo.DatabaseInfo.LocaleID > 1 ? PhysicalIndexType.Utf8Index : PhysicalIndexType.AsciiIndex;
                         break;
                     case IndexType.TreeText:
                         indexInfo.PhysicalKeySize = (int)4;
                         indexInfo.PhysicalKeyType = PhysicalIndexType.SpecialOne;
                         break;
-                    case IndexType.WordListIndex:
-                        indexInfo.PhysicalKeyType = indexInfo.DatabaseInfo.LocaleID > 1 ? PhysicalIndexType.Double : PhysicalIndexType.Simple;
-                        indexInfo.PhysicalKeySize = (short)(indexInfo.PhysicalKeyType == PhysicalIndexType.Simple ? 1 : 3);
+                    case IndexType.FreeText:
+                        indexInfo.PhysicalKeyType = indexInfo.DatabaseInfo.LocaleID > 1 ? PhysicalIndexType.Utf8Index : PhysicalIndexType.AsciiIndex;
+                        indexInfo.PhysicalKeySize = (short)(indexInfo.PhysicalKeyType == PhysicalIndexType.AsciiIndex ? 1 : 3);
                         break;
                     case IndexType.PicturePointer:
                         indexInfo.PhysicalKeySize = (int)8;

@@ -22,26 +22,26 @@ namespace Pelnemex.Setup.Helper.Extensions
                 switch (internalLinkInfo.LinkType)
                 {
                     case Pelnemex.Constants.InternalLinkType.HierarchicalLink:
-                    PelnemexDocumentationXml.CreateSubNode(rootNode, "broader-term-tag", internalLinkInfo.BroaderTermTag, cdataSection: false);
-                    PelnemexDocumentationXml.CreateSubNode(rootNode, "narrower-term-tag", internalLinkInfo.NarrowerTermTag, cdataSection: false);
+                    PelnemexDocumentationXml.CreateSubNode(rootNode, "broader-term-tag", internalLinkInfo.BroaderTermTag, addEmpty: false);
+                    PelnemexDocumentationXml.CreateSubNode(rootNode, "narrower-term-tag", internalLinkInfo.NarrowerTermTag, addEmpty: false);
                         break;
 
                     case Pelnemex.Constants.InternalLinkType.AssociationLink:
-                    PelnemexDocumentationXml.CreateSubNode(rootNode, "related-term-tag", internalLinkInfo.RelatedTermTag, cdataSection: false);
+                    PelnemexDocumentationXml.CreateSubNode(rootNode, "related-term-tag", internalLinkInfo.RelatedTermTag, addEmpty: false);
                         break;
 
                     case Pelnemex.Constants.InternalLinkType.EquivalenceLink:
-                    PelnemexDocumentationXml.CreateSubNode(rootNode, "equivalent-term-tag", internalLinkInfo.EquivalentTermTag, cdataSection: false);
+                    PelnemexDocumentationXml.CreateSubNode(rootNode, "equivalent-term-tag", internalLinkInfo.EquivalentTermTag, addEmpty: false);
                         break;
 
                     case Pelnemex.Constants.InternalLinkType.EquivalenceActiveLink:
-                    PelnemexDocumentationXml.CreateSubNode(rootNode, "use-term-tag", internalLinkInfo.UseTermTag, cdataSection: false);
-                    PelnemexDocumentationXml.CreateSubNode(rootNode, "used-for-term-tag", internalLinkInfo.UsedForTag, cdataSection: false);
+                    PelnemexDocumentationXml.CreateSubNode(rootNode, "use-term-tag", internalLinkInfo.UseTermTag, addEmpty: false);
+                    PelnemexDocumentationXml.CreateSubNode(rootNode, "used-for-term-tag", internalLinkInfo.UsedForTag, addEmpty: false);
                         break;
 
                     case Pelnemex.Constants.InternalLinkType.SemanticLink:
-                    PelnemexDocumentationXml.CreateSubNode(rootNode, "semantic-factor-term-tag", internalLinkInfo.SemanticFactorTag, cdataSection: false);
-                    PelnemexDocumentationXml.CreateSubNode(rootNode, "semantic-factor-for-term-tag", internalLinkInfo.SemanticFactorForTag, cdataSection: false);
+                    PelnemexDocumentationXml.CreateSubNode(rootNode, "semantic-factor-term-tag", internalLinkInfo.SemanticFactorTag, addEmpty: false);
+                    PelnemexDocumentationXml.CreateSubNode(rootNode, "semantic-factor-for-term-tag", internalLinkInfo.SemanticFactorForTag, addEmpty: false);
                         break;
                 }
 

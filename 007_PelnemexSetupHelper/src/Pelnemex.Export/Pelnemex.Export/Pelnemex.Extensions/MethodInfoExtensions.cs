@@ -23,9 +23,9 @@ namespace Pelnemex.Setup.Helper.Extensions
                 index++;
             }
 
-			PelnemexDocumentationXml.CreateSubNode(rootNode, "index", methodInfo.IndexTag, cdataSection: false);
+			PelnemexDocumentationXml.CreateSubNode(rootNode, "index", methodInfo.IndexTag, addEmpty: false);
             
-            PelnemexDocumentationXml.CreateSubNode(rootNode, "helpkey", methodInfo.HelpKey, cdataSection: false);
+            PelnemexDocumentationXml.CreateSubNode(rootNode, "helpkey", methodInfo.HelpKey, addEmpty: false);
 
             if (methodInfo.SearchScreenList.Count > 0)
             {
@@ -33,7 +33,7 @@ namespace Pelnemex.Setup.Helper.Extensions
 
                 foreach (string item in methodInfo.SearchScreenList)
                 {
-                    PelnemexDocumentationXml.CreateSubNode(listNode, "search-screen", item, cdataSection: false);
+                    PelnemexDocumentationXml.CreateSubNode(listNode, "search-screen", item, addEmpty: false);
                 }
 
                 if (listNode.Elements().Count() > 1)
@@ -48,7 +48,7 @@ namespace Pelnemex.Setup.Helper.Extensions
 
                 foreach (string item in methodInfo.ListScreenList)
                 {
-                    PelnemexDocumentationXml.CreateSubNode(listNode, "list-screen", item, cdataSection: false);
+                    PelnemexDocumentationXml.CreateSubNode(listNode, "list-screen", item, addEmpty: false);
                 }
 
                 if (listNode.Elements().Count() > 1)
@@ -63,7 +63,7 @@ namespace Pelnemex.Setup.Helper.Extensions
 
                 foreach (string item in methodInfo.DetailScreenList)
                 {
-                    PelnemexDocumentationXml.CreateSubNode(listNode, "detail-screen", item, cdataSection: false);
+                    PelnemexDocumentationXml.CreateSubNode(listNode, "detail-screen", item, addEmpty: false);
                 }
 
                 if (listNode.Elements().Count() > 1)
@@ -72,7 +72,7 @@ namespace Pelnemex.Setup.Helper.Extensions
                 }
             }
 
-            PelnemexDocumentationXml.CreateSubNode(rootNode, "sort-procedure", methodInfo.SortAdapl, cdataSection: false);
+            PelnemexDocumentationXml.CreateSubNode(rootNode, "sort-procedure", methodInfo.SortAdapl, addEmpty: false);
 
 			if (methodInfo.SortList.Count > 0)
 			{
@@ -107,7 +107,7 @@ namespace Pelnemex.Setup.Helper.Extensions
             listNode = PelnemexDocumentationXml.CreateSubNode(rootNode, "default-truncation", ((int)methodInfo.Truncation).ToString());
             PelnemexDocumentationXml.SetAttribute(listNode, "name", methodInfo.Truncation.ToString());
 
-            PelnemexDocumentationXml.CreateSubNode(rootNode, "domain-name", methodInfo.DomainName, cdataSection: false);
+            PelnemexDocumentationXml.CreateSubNode(rootNode, "domain-name", methodInfo.DomainName, addEmpty: false);
 
             return rootNode;
         }

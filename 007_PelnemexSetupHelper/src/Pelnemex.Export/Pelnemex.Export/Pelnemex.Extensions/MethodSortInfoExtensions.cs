@@ -10,7 +10,7 @@ namespace Pelnemex.Setup.Helper.Extensions
 		{
             XElement rootNode = PelnemexDocumentationXml.CreateElement("method-sort-info", string.Empty);
 
-            PelnemexDocumentationXml.CreateSubNode(rootNode, "tag", methodSortInfo.Tag, cdataSection: false);
+            PelnemexDocumentationXml.CreateSubNode(rootNode, "tag", methodSortInfo.Tag, addEmpty: false);
 
             PelnemexDocumentationXml.CreateSubNode(rootNode, "sort-all-occurrences", methodSortInfo.SortAll.ToString());
 

@@ -10,7 +10,7 @@ namespace Pelnemex.Setup.Helper.Extensions
 		{
             XElement rootNode = PelnemexDocumentationXml.CreateElement("application-parameters", string.Empty);
 
-            PelnemexDocumentationXml.CreateSubNode(rootNode, "identification", parameterInfo.ApplicationId, cdataSection: false);
+            PelnemexDocumentationXml.CreateSubNode(rootNode, "identification", parameterInfo.ApplicationId, addEmpty: false);
 
             XElement subRootNode = PelnemexDocumentationXml.CreateSubNode(rootNode, "display-parameters", string.Empty);
             PelnemexDocumentationXml.CreateSubNode(subRootNode, "list-screen-optional", parameterInfo.ListScreenOptional.ToString());
@@ -48,15 +48,15 @@ namespace Pelnemex.Setup.Helper.Extensions
             PelnemexDocumentationXml.CreateSubNode(subRootNode, "maximum-number-of-records-to-print", parameterInfo.MaxPrintRecords.ToString());
             PelnemexDocumentationXml.CreateSubNode(subRootNode, "user-may-select-printer", parameterInfo.AllowUserPrinterSelection.ToString());
 
-			listNode = PelnemexDocumentationXml.CreateSubNode(rootNode, "default-access-rights", ((int)parameterInfo.DefaultAccessRights).ToString(), cdataSection: false);
+			listNode = PelnemexDocumentationXml.CreateSubNode(rootNode, "default-access-rights", ((int)parameterInfo.DefaultAccessRights).ToString(), addEmpty: false);
 
             if (listNode != null)
             {
                 PelnemexDocumentationXml.SetAttribute(listNode, "name", parameterInfo.DefaultAccessRights.ToString());
             }
 
-            PelnemexDocumentationXml.CreateSubNode(rootNode, "default-adapl-text-file", parameterInfo.AdaplTextFile, cdataSection: false);
-            PelnemexDocumentationXml.CreateSubNode(rootNode, "default-help-file", parameterInfo.ApplicationHelpFile, cdataSection: false);
+            PelnemexDocumentationXml.CreateSubNode(rootNode, "default-adapl-text-file", parameterInfo.AdaplTextFile, addEmpty: false);
+            PelnemexDocumentationXml.CreateSubNode(rootNode, "default-help-file", parameterInfo.ApplicationHelpFile, addEmpty: false);
 
             return rootNode;
 		}

@@ -5,7 +5,6 @@ using System.Linq;
 using Pelnemex.Interfaces;
 using Pelnemex.Setup.Constants;
 using Pelnemex.Setup.ExportJob;
-using Pelnemex.Setup.Helper.Constants;
 using Pelnemex.Setup.Application;
 using MethodInfo = Pelnemex.Setup.Application.MethodInfo;
 
@@ -27,7 +26,7 @@ namespace Pelnemex.Setup.Helper.Extensions
 		/// <returns>The serialized Xml element</returns>
 		public static XElement ToXml(this DataSourceInfo dataSourceInfo, string applicationPath, IIOAdapter ioAdapter)
 		{
-			if (dataSourceInfo.DatabaseType != DatabaseType.None)
+			if (dataSourceInfo.DatabaseType != DatabaseType.Unknown)
 			{
 				XElement node = PelnemexDocumentationXml.CreateElement("data-source", string.Empty);
 

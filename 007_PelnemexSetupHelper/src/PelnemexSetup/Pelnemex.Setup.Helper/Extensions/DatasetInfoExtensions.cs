@@ -4,7 +4,6 @@ using System.Xml.Linq;
 using Pelnemex.Interfaces;
 using Pelnemex.Setup.Constants;
 using Pelnemex.Setup.Database;
-using Pelnemex.Setup.Helper.Constants;
 
 #endregion
 

@@ -3,7 +3,6 @@
 using System.Xml.Linq;
 using Pelnemex.Interfaces;
 using Pelnemex.Setup.ExportJob;
-using Pelnemex.Setup.Helper.Constants;
 
 #endregion
 

@@ -4,7 +4,6 @@ using System.Xml.Linq;
 using System.Linq;
 
 using Pelnemex.Setup.Application;
-using Pelnemex.Setup.Helper.Constants;
 
 #endregion
 

@@ -3,7 +3,6 @@
 using System.Xml.Linq;
 using Pelnemex.Setup.Constants;
 using Pelnemex.Setup.Database;
-using Pelnemex.Setup.Helper.Constants;
 
 #endregion
 

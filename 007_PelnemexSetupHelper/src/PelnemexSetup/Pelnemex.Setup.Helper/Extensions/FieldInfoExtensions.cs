@@ -3,11 +3,9 @@
 using System.Xml.Linq;
 using System.Linq;
 using Pelnemex.Interfaces;
-using Pelnemex.Util;
 using Pelnemex.Constants;
 using Pelnemex.Setup.Constants;
 using Pelnemex.Setup.Database;
-using Pelnemex.Setup.Helper.Constants;
 
 #endregion
 
@@ -172,7 +170,7 @@ namespace Pelnemex.Setup.Helper.Extensions
 			nameListNode = PelnemexDocumentationXml.CreateElement("default-values", string.Empty);
 			PelnemexDocumentationXml.SetAttribute(nameListNode, "type", fieldInfo.DefaultType.ToString());
 
-			if (fieldInfo.DefaultType == DefaultType.DefaultValueList)
+			if (fieldInfo.DefaultType == DefaultType.Value)
 			{
 				language = 0;
 				foreach (LanguageText languageText in fieldInfo.DefaultsList)
