@@ -1,6 +1,12 @@
+using System.IO;
 using System.Linq;
 using Pelnemex.Constants;
+using Pelnemex.Database.IO;
+using Pelnemex.Setup;
+using Pelnemex.Setup.ExportJob;
+using Pelnemex.Setup.Helper;
 using Pelnemex.Setup.Helper.Extensions;
+using Pelnemex.Setup.ImportJob;
 using Xunit;
 
 namespace Pelnemex.Tests
@@ -23,6 +29,38 @@ namespace Pelnemex.Tests
             Assert.Equal(new[] { "nu", "ti" }, indexes.Keys.OrderBy(t => t));
             Assert.Equal("Integer", (string)indexes["nu"].Element("type").Attribute("name"));
             Assert.Equal("books", (string)xml.Element("dataset-list").Element("dataset").Element("name"));
+        }
+
+        /// <summary>
+        /// Export and import jobs run through pelnemexU's stand-in (stubs/pelnemexU), which reports once and answers 9999.
+        /// </summary>
+        [Fact]
+        public void ExportAndImportJobsRunThroughTheEngineAndEnd()
+        {
+            string folder = DatabaseInfoTests.NewFolder(), currentDirectory = Directory.GetCurrentDirectory();
+            var exportJob = new ExportJobInfo(new Storage()) { PhysicalPath = Path.Combine(folder, "books.exp") };
+            var importJob = new ImportJobInfo(new Storage()) { PhysicalPath = Path.Combine(folder, "books.imp"), ExclusiveAccess = true };
+            int ended = 0;
+            exportJob.JobEnded += (s, e) => ended++;
+            importJob.JobEnded += (s, e) => ended++;
+            try
+            {
+                Assert.Equal(9999, new RunableExportJob(exportJob).Run());
+                Assert.Equal(9999, new RunableImportJob(importJob).Run(runAsAdministrator: true));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(currentDirectory);
+            }
+
+            Assert.Equal(2, ended);
+            foreach (PelnemexJob job in new PelnemexJob[] { exportJob, importJob })
+            {
+                Assert.Equal(9999, job.Status);
+                Assert.Equal(1, job.ErrorCount);
+                Assert.Equal(1, job.ProgressValue);
+                Assert.Contains(job.PhysicalPath + ": not available", job.ErrorMessage);
+            }
         }
     }
 }
