@@ -1,6 +1,7 @@
 using System;
 using Pelnemex.Interfaces;
 using Pelnemex.AddOn;
+using Pelnemex.Dialog;
 
 namespace Pelnemex.Record
 {

@@ -31,7 +31,16 @@ namespace Pelnemex.Constants
         Unstructured = 1,
         Structured = 2,
         Grouped = 3,
-        Diagnostic = 4
+        Diagnostic = 4,
+
+        // members used by other generations of the callers
+        ADLIBXML,
+        FieldDefinitions,
+        Inverted,
+        Mixed,
+        PelnemexXmlM3,
+        ResultRecords,
+        brief
     }
 
     public enum AuthenticationStatus
@@ -66,7 +75,13 @@ namespace Pelnemex.Constants
         // members used by other generations of the callers
         Functional,
         User,
-        Group
+        Group,
+        Application,
+        DataBase,
+        Record,
+        SeparateTables,
+        VISIBLE,
+        VisualSoft
     }
 
     public enum AutomaticNumberAssignmentMomentType
@@ -99,7 +114,15 @@ namespace Pelnemex.Constants
         Or = 1,
         Not = 2,
         When = 3,
-        WhenNot = 4
+        WhenNot = 4,
+
+        // members used by other generations of the callers
+        Except,
+        Nand,
+        NonBoolean,
+        None,
+        WhenAnd,
+        WhenNand
     }
 
     [Flags]
@@ -109,6 +132,9 @@ namespace Pelnemex.Constants
         Lower = 2,
         Accent = 4,
         True = 8,
+
+        // members used by other generations of the callers
+        ToUpperFirstOnly
     }
 
     public enum CharacterSet
@@ -150,7 +176,10 @@ namespace Pelnemex.Constants
         FileName = 1,
         LineNumber = 2,
         BreakPoint = 4,
-        Gosub = 8
+        Gosub = 8,
+
+        // members used by other generations of the callers
+        SubroutineEnd
     }
 
     public enum DefaultType
@@ -163,7 +192,9 @@ namespace Pelnemex.Constants
         Value = 5,
 
         // members used by other generations of the callers
-        AutomaticSerialNumber
+        AutomaticSerialNumber,
+        Hour,
+        KeyWord
     }
 
     public enum ErrorCode
@@ -181,6 +212,10 @@ namespace Pelnemex.Constants
         MailError = 332,
         SmtpHostnameNotFoundError = 361,
         SmtpHostConnectionError = 362,
+
+        // members used by other generations of the callers
+        FdWrongInterface,
+        RepeatReadNotDone
     }
 
     [Flags]
@@ -193,6 +228,13 @@ namespace Pelnemex.Constants
         UseFloat = 16,
         UseInt = 32,
         Where = 512,
+
+        // members used by other generations of the callers
+        First = 1024,
+        ForeignKey = 2048,
+        MfnOnly = 4096,
+        MfnPri = 8192,
+        PriOnly = 16384
     }
 
     public enum FieldTypeEnum
@@ -230,7 +272,12 @@ namespace Pelnemex.Constants
         Timer = 28,
         Unknown = 29,
         VirtualLinked = 30,
-        DateOrTime = 31
+        DateOrTime = 31,
+        BDate,
+        DateTime,
+        ExpansionField,
+        PelnemexDateUsa,
+        UsIsoDate
     }
 
     public enum IOFileAccess
@@ -275,6 +322,9 @@ namespace Pelnemex.Constants
         IntegerConversionError = 2,
         GeneralError = 3,
         Info = 4,
+
+        // members used by other generations of the callers
+        TableCreateError
     }
 
     public enum IndexType
@@ -308,7 +358,44 @@ namespace Pelnemex.Constants
         PicturePointer,
         PredictionDictionary,
         CalculatedKey,
-        ComtradeKey
+        ComtradeKey,
+        ApproximateIsoDate,
+        Boolean,
+        Compound,
+        Dates,
+        Decimal,
+        Enum,
+        Exact,
+        FREE_TEXT,
+        File,
+        Free,
+        Iso,
+        IsoUsDate,
+        IsoYear,
+        Link,
+        LoanDates,
+        LocateBottom,
+        LocateInbox,
+        LocateNear,
+        LocateRight,
+        LocateTop,
+        Location,
+        NumLogic,
+        PaddedInteger,
+        Pointersystem,
+        STARTANDENDDATE,
+        STEMMEDSEARCH,
+        Sequence,
+        Term,
+        Time,
+        Value,
+        Word,
+        WordGroup,
+        _Free_,
+        term,
+        liaison,
+        DateTime,
+        WordList
     }
 
     public enum InternalLinkType
@@ -333,7 +420,9 @@ namespace Pelnemex.Constants
         SemanticLink = Type5InternalLink,
         Pseudonym = Type6InternalLink,
         Synonym,
-        Automatic
+        Automatic,
+        GetPreferred,
+        MultipleValueSearch
     }
 
     public enum IsoDateCompletionMethod
@@ -395,6 +484,8 @@ namespace Pelnemex.Constants
         // internally used as index on stripped indexes
         IndexStripped = Stripped | IndexTerm,
         IndexTermUnique = Unique | WithSqlTruncation,
+        FreeText = 0x01,
+        FreeTextUnique = FreeText | Unique,
 
         // normalization options of Telrarex.Normalization
         INDEX_ALPHA = 0x20,
@@ -582,6 +673,10 @@ namespace Pelnemex.Constants
         AfterDelete = 15,
         AfterFieldEdit = 21,
         AfterReadImportRecord = 27,
+
+        // members used by other generations of the callers
+        BeforeWriteSuggestName,
+        JustBeforeWriteSuggestName
     }
 
     [Flags]
@@ -602,6 +697,25 @@ namespace Pelnemex.Constants
         KeepDirtyFields = 2048,
         DoNotRunStorageAdaplOnNestedWrite = 4096,
         DoNotResolveLinks = 8192,
+
+        // members used by other generations of the callers
+        DisableModificationAndCreationDate = 16384,
+        DisablePreferredRecord = 32768,
+        ExitLanguages = 65536,
+        ForceLinksWhenDataIsProvided = 131072,
+        IgnoreTagNotFoundErrors = 262144,
+        NoEmptyLinkRefResets = 524288,
+        NoGroupInitialization = 1048576,
+        NoInheritance = 2097152,
+        NoLinkRefLookup = 4194304,
+        NoWriteJournalEntry = 8388608,
+        NormalizedForGeneration = 16777216,
+        ReadLinkedFields = 33554432,
+        ReadLinkedRecordRaw = 67108864,
+        UpdateFailWhenNoRecordIsFound = 134217728,
+        UseFirstMatchingRecord = 268435456,
+        Validated = 536870912,
+        WithLinkedData = 1073741824
     }
 
     [Flags]
@@ -636,6 +750,9 @@ namespace Pelnemex.Constants
         Pointer,
         Profile,
         Dataset,
+
+        // members used by other generations of the callers
+        Elvis
     }
 
     public enum SearchOperator
@@ -673,7 +790,28 @@ namespace Pelnemex.Constants
         /// <summary>
         /// ":"
         /// </summary>
-        Hierarchical = 15
+        Hierarchical = 15,
+
+        // members used by other generations of the callers
+        BroaderEqual,
+        ContainsWith,
+        GreaterThanEqualWith,
+        GreaterThanWith,
+        LessThanWith,
+        NotEqualWith,
+        StartsNearWith,
+        FirstWord,
+        NarrowerAll,
+        NarrowerEqual,
+        None,
+        RelatedTerm,
+        RelevantEquals,
+        RelevantWord,
+        Segmented,
+        SortEq,
+        Stemmed,
+        Word,
+        UsedFor
     }
 
     public enum SearchSetFunctions
@@ -689,6 +827,10 @@ namespace Pelnemex.Constants
         Unsorted,
         Ascending,
         Descending,
+
+        // members used by other generations of the callers
+        AscendOnValue,
+        DescendOnValue
     }
 
     public enum SortSequence
@@ -709,7 +851,16 @@ namespace Pelnemex.Constants
         Version63,
         Version64,
         Version66,
-        Version66M
+        Version66M,
+
+        // members used by other generations of the callers
+        OriginalVersion,
+        SqlStructureVersion1,
+        WordListWithLanguage,
+        PointerHitListTableHasMetaData,
+        PointerTableHasCreationModificationDate,
+        V2,
+        V3
     }
 
     public enum TermStatus

@@ -6,7 +6,6 @@ using System.Xml;
 using Pelnemex.Constants;
 using Pelnemex.Exceptions;
 using Pelnemex.Interfaces;
-using Pelnemex.Objects;
 using Pelnemex.Query;
 using Pelnemex.Record;
 using Pelnemex.Setup.Database;

@@ -2,5 +2,7 @@ namespace Pelnemex.Interfaces
 {
 	public interface ICommonTableExpression
 	{
+		string Name { get; }
+		string Sql { get; set; }
 	}
 }

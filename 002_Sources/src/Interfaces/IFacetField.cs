@@ -2,5 +2,6 @@ namespace Pelnemex.Interfaces
 {
 	public interface IFacetField
 	{
+		int Limit { get; }
 	}
 }

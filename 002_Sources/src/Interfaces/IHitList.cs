@@ -1,6 +1,10 @@
+using System;
+
 namespace Pelnemex.Interfaces
 {
-	public interface IHitList
+	public interface IHitList : IDisposable
 	{
+		int Hits { get; set; }
+		string TableName { get; set; }
 	}
 }

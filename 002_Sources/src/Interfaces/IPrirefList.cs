@@ -1,6 +1,9 @@
+using System.Collections.Generic;
+
 namespace Pelnemex.Interfaces
 {
-	public interface IPrirefList
+	public interface IPrirefList : IList<int>
 	{
+		IPrirefList Limit(int startFrom, int limit);
 	}
 }

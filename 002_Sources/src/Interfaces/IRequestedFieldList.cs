@@ -1,6 +1,11 @@
+using System.Collections.Generic;
+
 namespace Pelnemex.Interfaces
 {
-	public interface IRequestedFieldList
+	public interface IRequestedFieldList : IEnumerable<IRequestedField>
 	{
+		int Count { get; }
+		IRequestedField GetFieldByName(string fieldName);
+		bool ReturnField(IFieldInfo fieldInfo);
 	}
 }

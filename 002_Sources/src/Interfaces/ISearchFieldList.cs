@@ -1,6 +1,7 @@
 namespace Pelnemex.Interfaces
 {
-	public interface ISearchFieldList
+	public interface ISearchFieldList : IRequestedFieldList
 	{
+		string AddToQuery { get; }
 	}
 }

@@ -2,5 +2,7 @@ namespace Pelnemex.Interfaces
 {
 	public interface ISearchParameter
 	{
+		int Size { get; set; }
+		object Value { get; set; }
 	}
 }

@@ -264,7 +264,7 @@ namespace Pelnemex.Database
             {
                 try
                 {
-                    record = recordReader.GetRecord(null, RecordProcessingOptions.NoLinkResolving | RecordProcessingOptions.NoInheritance);
+                    record = recordReader.GetRecord(null, RecordProcessingOptions.DoNotResolveLinks | RecordProcessingOptions.NoInheritance);
                     if (record == null)
                     {
                         break;

@@ -11,7 +11,7 @@ namespace Pelnemex.Database
         {
             switch (databaseInfo.DataSourceType)
             {
-                case DataSourceType.MicrosoftSqlServer:
+                case DataSourceType.SqlServerStorage:
                     return new MsSqlServer.MSRecordReader(databaseInfo);
                 case DataSourceType.OracleStorage:
                     return new Oracle.OracleRecordReader(databaseInfo);

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 namespace Pelnemex.Database
@@ -12,6 +13,15 @@ namespace Pelnemex.Database
                     return rtf.Text;
             }
             return data;
+        }
+
+        /// <summary>
+        /// Whether a text matches a pattern in which '*' stands for any characters and '?' for one character.
+        /// </summary>
+        public static bool Match(this string text, string pattern, bool caseSensitive = true)
+        {
+            string regex = "^" + Regex.Escape(pattern).Replace(@"\*", ".*").Replace(@"\?", ".") + "$";
+            return Regex.IsMatch(text ?? string.Empty, regex, caseSensitive ? RegexOptions.Singleline : RegexOptions.Singleline | RegexOptions.IgnoreCase);
         }
     }
 }

@@ -174,7 +174,7 @@ namespace Pelnemex.Database
             var freeTextValue = GetWordTruncatedSearchValue(searchValue, truncate);
             var freeTextIndexes = GetFreeTextIndexes(searchFields);
             foreach (string freeTextIndex in freeTextIndexes)
-                searchPage |= SearchLeaf.CreateSearchLeaf( databaseInfo, freeTextIndex, SearchOperator.Eq, freeTextValue);
+                searchPage |= SearchLeaf.CreateSearchLeaf( databaseInfo, freeTextIndex, SearchOperator.Equals, freeTextValue);
             return searchPage;
         }
         
@@ -208,7 +208,7 @@ namespace Pelnemex.Database
                     case IndexType._Free_:
                         continue;
                 }
-                searchPage |= SearchLeaf.CreateSearchLeaf(databaseInfo, field.LinkedSearch, SearchOperator.Eq, termValue);
+                searchPage |= SearchLeaf.CreateSearchLeaf(databaseInfo, field.LinkedSearch, SearchOperator.Equals, termValue);
             }
             return searchPage;
         }

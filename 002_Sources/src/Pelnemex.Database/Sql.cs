@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Pelnemex.Exceptions;
+using Pelnemex.Constants;
 using Pelnemex.Interfaces;
 
 namespace Pelnemex.Database
@@ -82,7 +83,7 @@ namespace Pelnemex.Database
         {
             switch (op)
             {
-                case SearchOperator.Eq:
+                case SearchOperator.Equals:
                 case SearchOperator.SortEq:
                 case SearchOperator.FirstWord:
                 case SearchOperator.Stemmed:
@@ -91,13 +92,13 @@ namespace Pelnemex.Database
                 case SearchOperator.RelevantEquals:
                 case SearchOperator.RelevantWord:
                     return Eq;
-                case SearchOperator.Gt:
+                case SearchOperator.Greater:
                     return Gt;
-                case SearchOperator.Ge:
+                case SearchOperator.From:
                     return Ge;
-                case SearchOperator.Lt:
+                case SearchOperator.Smaller:
                     return Lt;
-                case SearchOperator.Le:
+                case SearchOperator.To:
                     return Le;
                 default:
                     throw new UnImplementedCompareOperatorException(op);

@@ -8,9 +8,7 @@ using Pelnemex.Constants;
 using System.Text.RegularExpressions;
 using Pelnemex.AddOn;
 using Pelnemex.Exceptions;
-using Pelnemex.Exceptions.Error;
 using Pelnemex.Interfaces;
-using Pelnemex.Log;
 using Pelnemex.Query;
 using Pelnemex.Record;
 using Pelnemex.Setup.Database;
@@ -47,7 +45,7 @@ namespace Pelnemex.Database
 					return GenerateIsoDateSearch(searchLeaf, indexInfo, pelnemexSqlStatement);
 				case IndexType.Boolean:
 					return GenerateLogicalSearch(searchLeaf, indexInfo);
-				case IndexType.Alphanumeric:
+				case IndexType.AlphaNumeric:
 					return GenerateAlphaNumericSearch(searchLeaf, indexInfo, pelnemexSqlStatement);
 				default:
 					throw new Exception(string.Format("Invalid index type '{0}' ", indexInfo.LogicalKeyType));
@@ -217,7 +215,7 @@ namespace Pelnemex.Database
 						case IndexType.Integer:
 						case IndexType.IsoDate:
 						case IndexType.STARTANDENDDATE:
-						case IndexType.Alphanumeric:
+						case IndexType.AlphaNumeric:
 							sql.Append(string.Format("{0}.term", sortField.SortTable));
 							break;
 
@@ -279,7 +277,7 @@ namespace Pelnemex.Database
 
 				string recordAccessTable = Name(databaseInfo.BaseName + "_record_access");
 
-				if (databaseInfo.AuthorizationDefaultAccess == AccessType.ReadAccess)
+				if (databaseInfo.AuthorizationDefaultAccess == AccessType.Read)
 				{
 					return string.Format("\n intersect \nselect priref from {0} where role in ({1}) and rights > '0'", recordAccessTable, sql);
 				}
@@ -298,7 +296,7 @@ namespace Pelnemex.Database
 			// No dataset is set, select all
 			if (string.IsNullOrEmpty(datasetName))
 			{
-				if (databaseInfo.JournalType != JournalType.NonJournal)
+				if (databaseInfo.JournalType != JournalType.None)
 				{
 					return string.Format("select priref from {0} where priref > 0", Name(baseName));
 				}
@@ -433,7 +431,7 @@ namespace Pelnemex.Database
 								// Check limit
 								if (limit < 1 || counter - startFrom < limit)
 								{
-									PelnemexRecord record = new PelnemexRecord(null);
+									PelnemexRecord record = new PelnemexRecord((IPelnemexDatabaseInfo)null);
 									CreateFieldMetaData(fieldInfo, record);
 									pelnemexRecordList.AddRecord(record);
 								}
@@ -551,7 +549,7 @@ namespace Pelnemex.Database
 			string data = field.Data;
 
 			// But if this is meta data we do something different here
-			if (indexInfo.MetaDataType != MetaDataType.None)
+			if (indexInfo.MetaDataType != MetaDataType.MetaDataNone)
 			{
 				data = GetMedatDataValue(field, indexInfo);
 			}
@@ -561,7 +559,7 @@ namespace Pelnemex.Database
 
 			if (fieldInfo != null)
 			{
-				if (fieldInfo.Type == FieldTypeEnum.RichText)
+				if (fieldInfo.Type == FieldTypeEnum.Rtf)
 				{
 					if (!string.IsNullOrWhiteSpace(data) && data.StartsWith(@"{\rtf"))
 					{
@@ -584,7 +582,7 @@ namespace Pelnemex.Database
 				switch (indexInfo.LogicalKeyType)
 				{
 					case IndexType.Text:
-					case IndexType.Alphanumeric:
+					case IndexType.AlphaNumeric:
 					case IndexType.Location:
 						ProccessTextKeys(record, keyList, indexInfo, tag, occurrence, data, language);
 						break;
@@ -622,7 +620,7 @@ namespace Pelnemex.Database
 							IndexInfo = indexInfo,
 							Tag = tag,
 							Occ = occurrence,
-							Data = PelnemexDateKey(data, databaseInfo.FindFieldFromDictionary(tag)),
+							Data = PelnemexDateKey(data, databaseInfo.FindFieldFromDictionary(tag)).ToString(),
 							DisplayTerm = data,
 							Priref = record.Priref
 						});
@@ -640,13 +638,13 @@ namespace Pelnemex.Database
 			// The returned string will contain date in ISO or domain (= user name)
 			switch (indexInfo.MetaDataType)
 			{
-				case MetaDataType.DateCreated:
+				case MetaDataType.MetaDataCreationDate:
 					return field.CreatedIsoDate;
-				case MetaDataType.UserCreated:
+				case MetaDataType.MetaDataCreationUser:
 					return field.CreationUser;
-				case MetaDataType.DateModified:
+				case MetaDataType.MetaDataModificationDate:
 					return field.ModifiedIsoDate;
-				case MetaDataType.UserModified:
+				case MetaDataType.MetaDataModificationUser:
 					return field.ModificationUser;
 				default:
 					return string.Empty;

@@ -1486,13 +1486,13 @@ namespace Pelnemex.Eval
             var text = string.Empty;
             switch (type)
             {
-                case DebugInfoEnum.StatementCount:
+                case DebugInfoEnum.LineNumber:
                     text = string.Format("Adapl executing line: {0}", value);
                     break;
-                case DebugInfoEnum.SubroutineStart:
+                case DebugInfoEnum.Gosub:
                     text = string.Format("Adapl calling subroutine: {0}", value);
                     break;
-                case DebugInfoEnum.SourceFile:
+                case DebugInfoEnum.FileName:
                 case DebugInfoEnum.SubroutineEnd:
                     // no-op (yet)
                     break;
@@ -1596,7 +1596,7 @@ namespace Pelnemex.Eval
             {
                 StatusbarText(this, new StringEventArgs(text));
             }
-            return ErrorCode.Success;
+            return ErrorCode.NoError;
         }
         #endregion
 
@@ -1620,7 +1620,7 @@ namespace Pelnemex.Eval
                 }
                 else
                 {
-                    return ErrorCode.MailSmartHostMissing;
+                    return ErrorCode.SmtpHostnameNotFoundError;
                 }
             }
             try
@@ -1656,11 +1656,11 @@ namespace Pelnemex.Eval
                 }
 
                 smtpClient.Send(mailMessage);
-                return ErrorCode.Success;
+                return ErrorCode.NoError;
             }
             catch (Exception)
             {
-                return ErrorCode.MailSendFailed;
+                return ErrorCode.MailError;
             }
 
         }
@@ -1722,15 +1722,15 @@ namespace Pelnemex.Eval
         {
             var updatedString = s;
 
-            if ((option & Case.ToUpper) == Case.ToUpper) // Upper case
+            if ((option & Case.Upper) == Case.Upper) // Upper case
             {
                 updatedString = updatedString.ToUpperInvariant();
             }
-            if ((option & Case.ToLower) == Case.ToLower) // Lower case
+            if ((option & Case.Lower) == Case.Lower) // Lower case
             {
                 updatedString = updatedString.ToLowerInvariant();
             }
-            if ((option & Case.RemoveAccents) == Case.RemoveAccents) // Remove accents
+            if ((option & Case.Accent) == Case.Accent) // Remove accents
             {
                 updatedString = updatedString.StripAccents();
             }
@@ -1747,15 +1747,15 @@ namespace Pelnemex.Eval
         {
             if (string.IsNullOrEmpty(path) || ((options & 1) != 1))
             {
-                this.RecordStorage.ErrorCode = (double)ErrorCode.FileNotOpened;
+                this.RecordStorage.ErrorCode = (double)ErrorCode.InvalidFdNameError;
                 return;
             }
-            this.RecordStorage.ErrorCode = (double)ErrorCode.Success;
+            this.RecordStorage.ErrorCode = (double)ErrorCode.NoError;
         }
         
         private void FacsCloseAll()
         {
-            this.RecordStorage.ErrorCode = (double)ErrorCode.Success;
+            this.RecordStorage.ErrorCode = (double)ErrorCode.NoError;
         }
         
         private void FacsClear(string path)
@@ -1794,7 +1794,7 @@ namespace Pelnemex.Eval
                     var facs = this.RecordStorage[fdname];
                     if (facs == null)
                     {
-                        this.RecordStorage.ErrorCode = (double) ErrorCode.FileNotOpened;
+                        this.RecordStorage.ErrorCode = (double) ErrorCode.InvalidFdNameError;
                         return;
                     }
                     var e = new FacsReadEventArgs(fdname, fieldtag, options, tag, useObject, facs);
@@ -1815,13 +1815,13 @@ namespace Pelnemex.Eval
                 var record = this.RecordStorage[fdname];
                 if (record == null)
                 {
-                    this.RecordStorage.ErrorCode = (double)ErrorCode.FileNotOpened;
+                    this.RecordStorage.ErrorCode = (double)ErrorCode.InvalidFdNameError;
                     return;
                 }
                 var e = new FacsWriteEventArgs(fdname, options, record);
                 this.Write(this, e);
                 // Automatically delete lock entry from the table IFF storage updated successfully
-                if (e.ErrorCode == ErrorCode.Success)
+                if (e.ErrorCode == ErrorCode.NoError)
                 {
                     FacsUnlock(path);
                 }
@@ -1838,7 +1838,7 @@ namespace Pelnemex.Eval
                 var record = this.RecordStorage[fdname];
                 if (record == null)
                 {
-                    this.RecordStorage.ErrorCode = (double)ErrorCode.FileNotOpened;
+                    this.RecordStorage.ErrorCode = (double)ErrorCode.InvalidFdNameError;
                     return 0;
                 }
                 var e = new FacsWriteEventArgs(fdname, 0, record);
@@ -1856,7 +1856,7 @@ namespace Pelnemex.Eval
                 var record = this.RecordStorage[fdname];
                 if (record == null)
                 {
-                    this.RecordStorage.ErrorCode = (double)ErrorCode.FileNotOpened;
+                    this.RecordStorage.ErrorCode = (double)ErrorCode.InvalidFdNameError;
                     return;
                 }
                 var e = new FacsEventArgs(fdname, record);
@@ -1874,7 +1874,7 @@ namespace Pelnemex.Eval
                 var record = this.RecordStorage[fdname];
                 if (record == null)
                 {
-                    this.RecordStorage.ErrorCode = (double)ErrorCode.FileNotOpened;
+                    this.RecordStorage.ErrorCode = (double)ErrorCode.InvalidFdNameError;
                     return;
                 }
                 var e = new FacsLockEventArgs(fdname, record) { AdaplName = this.adaplInfo.Name };
@@ -1892,7 +1892,7 @@ namespace Pelnemex.Eval
                 var record = this.RecordStorage[fdname];
                 if (record == null)
                 {
-                    this.RecordStorage.ErrorCode = (double)ErrorCode.FileNotOpened;
+                    this.RecordStorage.ErrorCode = (double)ErrorCode.InvalidFdNameError;
                     return;
                 }
                 var e = new FacsLockEventArgs(fdname, record) { AdaplName = this.adaplInfo.Name };

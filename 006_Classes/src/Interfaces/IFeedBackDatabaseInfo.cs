@@ -7,5 +7,6 @@ namespace Pelnemex.Interfaces
 	{
 		object Clone();
 		void Writer(BinaryWriter binaryWriter, CharacterSet characterSet);
+		IPelnemexDatabaseInfo DatabaseInfo { get; }
 	}
 }

@@ -55,5 +55,33 @@ namespace Pelnemex.Interfaces
 		void Writer(BinaryWriter binaryWriter, CharacterSet characterSet);
 		bool IsInheritable { get; set; }
 		bool IsLinkRef { get; }
+		string AutoNumberEndString { get; set; }
+		string AutoNumberStartString { get; set; }
+		bool BroaderSearchPossible { get; }
+		string ContextTag { get; set; }
+		bool EquivalentSearchPossible { get; }
+		IEnumerationValueInfo FindEnumerationValue(string value);
+		bool Indexed { get; }
+		bool IsDate { get; }
+		bool IsMergedField { get; }
+		string LinkDomainName { get; set; }
+		string LinkDomainTag { get; set; }
+		IFieldInfo LinkFieldInfo { get; }
+		string LinkReverseTag { get; set; }
+		IIndexInfo MergedIndex { get; }
+		bool MultiOccurrenceLink { get; set; }
+		bool NarrowerSearchPossible { get; }
+		bool PseudonymSearchPossible { get; }
+		bool RelatedSearchPossible { get; }
+		ILanguageTextCollection ScreenLabelTextList { get; }
+		SortOrderType SortOrder { get; set; }
+		string AutoNumberFormatString { get; set; }
+		int AutoNumberIncrement { get; set; }
+		int AutoNumberStartValue { get; set; }
+		string AutomaticNumber(string number);
+		ILanguageTextCollection DefaultsList { get; }
+		string FormatString { get; set; }
+		string RetrievalPath { get; set; }
+		string ThumbnailRetrievalPath { get; set; }
 	}
 }

@@ -24,5 +24,7 @@ namespace Pelnemex.Interfaces
 		void Remove(IFieldInfo fieldInfo);
 		IEnumerable<IFieldInfo> Values { get; set; }
 		void Refresh();
+		bool IsMultiLingual(string tag);
+		bool IsNonPersistent(string tag);
 	}
 }

@@ -21,5 +21,19 @@ namespace Pelnemex.Interfaces
 		void Reader(BinaryReader binaryReader, CharacterSet characterSet);
 		bool UniqueKeys { get; set; }
 		void Writer(BinaryWriter binaryWriter, CharacterSet characterSet);
+		IsoDateCompletionMethod DateCompletionMethod { get; set; }
+		string DomainNameTag { get; set; }
+		bool HasDomain { get; }
+		bool HasDomainColumn { get; }
+		bool IndexFirstOccOnly { get; set; }
+		bool IsPrimaryIndex { get; }
+		bool IsWordList { get; }
+		long KeysDeleted { get; set; }
+		long KeysWritten { get; set; }
+		int LogicalKeySize { get; set; }
+		MetaDataType MetaDataType { get; set; }
+		bool SystemIndex { get; }
+		string TableName { get; }
+		string TruncateKey(string data);
 	}
 }

@@ -13,5 +13,6 @@ namespace Pelnemex.Interfaces
 		string RelatedTag(string termTag);
 		string UseTag(string termTag);
 		string UsedForTag(string termTag);
+		bool ContainsField(IFieldInfo field);
 	}
 }

@@ -2,5 +2,7 @@ namespace Pelnemex.Interfaces
 {
 	public interface IPointerFileSearchLeaf
 	{
+		IPelnemexDatabaseInfo DatabaseInfo { get; set; }
+		int Number { get; set; }
 	}
 }

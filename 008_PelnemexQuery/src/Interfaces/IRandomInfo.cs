@@ -1,6 +1,10 @@
+using Newtonsoft.Json.Linq;
+
 namespace Pelnemex.Interfaces
 {
 	public interface IRandomInfo
 	{
+		int Sample { get; set; }
+		JProperty ToJSon();
 	}
 }

@@ -1,6 +1,11 @@
+using Pelnemex.Constants;
+
 namespace Pelnemex.Interfaces
 {
 	public interface ISearchNode
 	{
+		BooleanOperator BooleanOperator { get; }
+		ISearchPage Lhs { get; }
+		ISearchPage Rhs { get; }
 	}
 }

@@ -1,6 +1,11 @@
+using System.Collections.Generic;
+
 namespace Pelnemex.Interfaces
 {
 	public interface ISecurityInfo
 	{
+		string UserName { get; }
+		string CurrentRole { get; }
+		IEnumerable<string> Groups { get; }
 	}
 }

@@ -1,3 +1,4 @@
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 
@@ -5,5 +6,6 @@ namespace Pelnemex.Interfaces
 {
 	public interface ISortFieldList : IList<ISortField>
 	{
+		JProperty ToJSon();
 	}
 }

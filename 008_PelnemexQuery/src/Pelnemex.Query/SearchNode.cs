@@ -33,7 +33,7 @@ namespace Pelnemex.Query {
                     return "and";
                 case Constants.BooleanOperator.Or:
                     return "or";
-                case Constants.BooleanOperator.AndNot:
+                case Constants.BooleanOperator.Not:
                     return "and not";
                 case Constants.BooleanOperator.When:
                     return "when";

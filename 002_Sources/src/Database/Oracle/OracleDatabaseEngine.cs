@@ -418,6 +418,104 @@ namespace Pelnemex.Database.Oracle
         {
             get { return "user_indexes"; }
         }
+
+        /// <summary>
+        /// Gets the tables.
+        /// </summary>
+        /// <returns>A list of all tables</returns>
+        public override IEnumerable<string> GetTables()
+        {
+            return ReadNames("select table_name from " + TablesMetaDataTable, null);
+        }
+
+        /// <summary>
+        /// Gets the indexes.
+        /// </summary>
+        /// <param name="tableName">Name of the table.</param>
+        /// <returns>A list of indexes for the given table</returns>
+        public override IEnumerable<string> GetIndexes(string tableName)
+        {
+            return ReadNames("select index_name from " + IndexesMetaDataTable + " where table_name = " + Param("p"), tableName);
+        }
+
+        /// <summary>
+        /// Gets the name of the primary index of the given table.
+        /// </summary>
+        /// <param name="tableName">Name of the table.</param>
+        /// <returns>The name of the primary index, or null if the table has none</returns>
+        public override string GetPrimaryIndex(string tableName)
+        {
+            return ReadNames("select index_name from user_constraints where table_name = " + Param("p") + " and constraint_type = 'P'", tableName).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Reads the names (first column) the given metadata query returns.
+        /// </summary>
+        /// <param name="query">The query.</param>
+        /// <param name="tableName">The table name (upper case) given as parameter "p", if not null.</param>
+        private List<string> ReadNames(string query, string tableName)
+        {
+            var names = new List<string>();
+            using (var command = CreateTransactionalCommand())
+            {
+                command.CommandText = query;
+                if (tableName != null)
+                {
+                    command.Parameters.Add(Parameter("p", tableName.ToUpperInvariant()));
+                }
+                using (IDataReader reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        names.Add(reader.GetString(0));
+                    }
+                }
+            }
+            return names;
+        }
+
+        /// <summary>
+        /// Checks that no other record holds the key in the key's unique index
+        /// (within the key's domain when the index has domains).
+        /// </summary>
+        /// <param name="keyInfo">The key to check.</param>
+        /// <exception cref="DuplicateKeyException">Another record holds the key.</exception>
+        protected override void UniqueCheck(IKeyInfo keyInfo)
+        {
+            var indexInfo = keyInfo.IndexInfo;
+            using (var command = CreateTransactionalCommand())
+            {
+                command.CommandText = "select count(*) from " + Name(indexInfo.TableName)
+                                      + " where " + Name(TermParameter) + " = " + Param(TermParameter)
+                                      + (indexInfo.HasDomain ? " and " + Name(DomainParameter) + " = " + Param(DomainParameter) : string.Empty)
+                                      + " and " + Name("priref") + " <> " + Param(PrirefParameter);
+                command.Parameters.Add(Parameter(TermParameter, indexInfo.TruncateKey(keyInfo.Term)));
+                if (indexInfo.HasDomain)
+                {
+                    command.Parameters.Add(Parameter(DomainParameter, keyInfo.Domain ?? string.Empty));
+                }
+                command.Parameters.Add(Parameter(PrirefParameter, keyInfo.Priref));
+                if (Convert.ToInt32(command.ExecuteScalar()) > 0)
+                {
+                    throw new DuplicateKeyException(keyInfo.Term, keyInfo.Priref, indexInfo.IndexName, keyInfo.Tag);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Returns the records of the linked database whose link key (the field's link index) is the given value.
+        /// </summary>
+        /// <param name="fieldInfo">The linked field.</param>
+        /// <param name="value">The value of the field.</param>
+        protected override IEnumerable<IPelnemexRecord> ValidateLinkedField(IFieldInfo fieldInfo, string value)
+        {
+            var linkedDatabaseInfo = fieldInfo.LinkedDatabaseInfo;
+            if (linkedDatabaseInfo == null)
+            {
+                throw new DatabaseInfoIsNullException();
+            }
+            return FindRecords(linkedDatabaseInfo, fieldInfo.LinkIndexTag, null, value);
+        }
         #endregion
 
         #region Additional constructors
@@ -466,7 +564,7 @@ namespace Pelnemex.Database.Oracle
         /// <param name="priref">The priref of the record to get the index keys for</param>
         protected override ListOfKeys GetTermIndexKeys(IIndexInfo indexInfo, int priref)
         {
-            if (SqlStructureVersion < 1)
+            if ((int)SqlStructureVersion < 1)
             {
                 return Get63TermIndexKeys(indexInfo, priref);
             }

@@ -1,4 +1,3 @@
-using Pelnemex.AddOn.FormatString;
 using Pelnemex.Constants;
 using Pelnemex.Exceptions;
 using Pelnemex.Interfaces;
@@ -116,8 +115,8 @@ namespace Pelnemex.Database
                 {
                     roles.Add(user);
                 }
-                char rightsSign = databaseInfo.AuthorizationDefaultAccess == AccessType.ALLOW ? '>' : '=';
-                string notExists = databaseInfo.AuthorizationDefaultAccess == AccessType.ALLOW ? string.Empty : " not ";
+                char rightsSign = databaseInfo.AuthorizationDefaultAccess == AccessType.Full ? '>' : '=';
+                string notExists = databaseInfo.AuthorizationDefaultAccess == AccessType.Full ? string.Empty : " not ";
                 return string.Format(" and priref {0} in (select priref from {1} where role in ({2}) and priref = {3} and rights {4} 0)",
                     notExists, Name(databaseInfo.BaseName + "_record_access"), RolesParameters(pelnemexSqlStatement, roles), NextParameter(priref, pelnemexSqlStatement), rightsSign);
             }
@@ -137,7 +136,7 @@ namespace Pelnemex.Database
                 using (IDbCommand command = CreateTransactionalCommand())
                 {
                     pelnemexSqlStatement.ParameterList.Clear();
-                    char rightsSign = databaseInfo.AuthorizationDefaultAccess == AccessType.ALLOW ? '>' : '=';
+                    char rightsSign = databaseInfo.AuthorizationDefaultAccess == AccessType.Full ? '>' : '=';
                     command.CommandText = string.Format("select priref from {0} where role in ({1}) and priref = {2} and rights {3} 0",
                         Name(databaseInfo.BaseName + "_record_access"), RolesParameters(pelnemexSqlStatement, roles), NextParameter(priref, pelnemexSqlStatement), rightsSign);
                     foreach (string key in pelnemexSqlStatement.ParameterList.Keys)
@@ -145,7 +144,7 @@ namespace Pelnemex.Database
                         command.Parameters.Add(Parameter(key, pelnemexSqlStatement.ParameterList[key].Value));
                     }
                     object scalar = command.ExecuteScalar();
-                    return databaseInfo.AuthorizationDefaultAccess == AccessType.ALLOW ? scalar != null : scalar == null;
+                    return databaseInfo.AuthorizationDefaultAccess == AccessType.Full ? scalar != null : scalar == null;
                 }
             }
             return true;

@@ -4,13 +4,9 @@ using System.Linq;
 using System.Text;
 using Pelnemex.Constants;
 using Pelnemex.Exceptions;
-using Pelnemex.Objects.RecordFields;
 using Pelnemex.Interfaces;
-using Pelnemex.Objects;
 using Pelnemex.Query;
 using Pelnemex.AddOn;
-using RecordHelper = Pelnemex.Objects.RecordFields.RecordHelper;
-using RecordIterator = Pelnemex.Objects.RecordFields.RecordIterator;
 
 namespace Pelnemex.Database {
     /// <summary>
@@ -64,7 +60,7 @@ namespace Pelnemex.Database {
                     groups.ToList().ForEach(x => rolesList.Add("'" + x.Replace("'", "''") + "'"));
                 }
                 string roles = string.Join(",",rolesList);
-                if (databaseInfo.AuthorizationDefaultAccess == AccessType.All) {
+                if (databaseInfo.AuthorizationDefaultAccess == AccessType.Full) {
                     return " intersect " + " (select priref from " + Name(databaseInfo.BaseName + "_record_access") + " where role in " + " (" + roles + ") and rights > 0)";
                 }
                     return Except + " (select priref from " + Name(databaseInfo.BaseName + "_record_access") + " where role in " + " (" + roles + ") and rights = 0)";
@@ -92,6 +88,19 @@ namespace Pelnemex.Database {
             return string.Format("select priref from {0} where {1} {2} {3}", Name(databaseInfo.BaseName),
                 Name(searchLeaf.TargetField.FieldName), Sql.Compare(searchLeaf.Operator),
                 NextParameter(searchLeaf.Value, pelnemexSqlStatement));
+        }
+
+        /// <summary>
+        /// Generates the SQL of a part of a search tree: a node or a leaf.
+        /// </summary>
+        private string GenerateSql(IPelnemexDatabaseInfo databaseInfo, ISearchPage searchPage,
+            IPelnemexSqlStatement pelnemexSqlStatement, BooleanOperator? nodeOperator = null) {
+            var searchNode = searchPage as ISearchNode;
+            if (searchNode != null) {
+                return GenerateSearch(databaseInfo, searchNode, pelnemexSqlStatement);
+            }
+            var searchLeaf = searchPage as SearchLeaf;
+            return searchLeaf != null ? GenerateSearch(databaseInfo, searchLeaf, pelnemexSqlStatement, nodeOperator) : string.Empty;
         }
 
         private string GenerateSearch(IPelnemexDatabaseInfo databaseInfo, ISearchNode searchNode,
@@ -283,7 +292,7 @@ namespace Pelnemex.Database {
                 for (int i = 1; i < terms.Count; i++) {
                     stringBuilder.Append(string.Format(" or {0} = {1}",searchField, NextParameter(terms[i], pelnemexSqlStatement)));
                 }
-                if (searchLeaf.Operator == SearchOperator.NotEqual) {
+                if (searchLeaf.Operator == SearchOperator.NotEquals) {
                     return string.Format("select priref from {0} {1} ({2})", databaseInfo.BaseName, " except ", stringBuilder);
                 }
                 return stringBuilder.ToString();
@@ -298,15 +307,15 @@ namespace Pelnemex.Database {
             }
             switch (searchOperator) {
                 case SearchOperator.Smaller:
-                case SearchOperator.SmallerOrEqual:
-                case SearchOperator.GreaterOrEqual:
+                case SearchOperator.To:
+                case SearchOperator.From:
                 case SearchOperator.Greater:
                     if (Compare(searchTerm, searchOperator, matchTerm)) {
                         terms.Add(insertTerm);
                     }
                     break;
-                case SearchOperator.NotEqual:
-                case SearchOperator.Equal:
+                case SearchOperator.NotEquals:
+                case SearchOperator.Equals:
                     if (searchTerm.Match(matchTerm)) {
                         terms.Add(insertTerm);
                     }
@@ -320,7 +329,7 @@ namespace Pelnemex.Database {
             int compareResult = string.Compare(searchTerm, matchTerm, StringComparison.InvariantCultureIgnoreCase);
             bool result = false;
             switch (searchOperator) {
-                case SearchOperator.SmallerOrEqual:
+                case SearchOperator.To:
                     result = (compareResult <= 0);
                     break;
                 case SearchOperator.Smaller:
@@ -329,7 +338,7 @@ namespace Pelnemex.Database {
                 case SearchOperator.Greater:
                     result = (compareResult >  0);
                     break;
-                case SearchOperator.GreaterOrEqual:
+                case SearchOperator.From:
                     result = (compareResult >= 0);
                     break;
             }
@@ -379,7 +388,7 @@ namespace Pelnemex.Database {
             string[] followingTerms = searchLeaf.SearchValue.Split(new[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
             string narrowerTag = databaseInfo.BroaderTag(fieldInfo.Tag);
             if (followingTerms.Length > 1) {
-                string narrowerTable = this.RelationTable(databaseInfo, narrowerTag);
+                string narrowerTable = RelationTable(databaseInfo, narrowerTag);
                 ICommonTableExpression tableExpression = pelnemexSqlStatement.CommonTableExpressions.Add(
                     GenerateTextSearch(searchLeaf, indexInfo, pelnemexSqlStatement, followingTerms[0]));
                 ICommonTableExpression retval = pelnemexSqlStatement.CommonTableExpressions.Add(

@@ -560,7 +560,7 @@ namespace Pelnemex.Database
             if (pointerFile != null)
             {
                 StringBuilder sql = new StringBuilder();
-                bool hasMetaData = SqlStructureVersion >= SqlStructureVersion.V3;
+                bool hasMetaData = SqlStructureVersion >= SqlStructureVersionEnum.V3;
 
                 sql.Append(string.Format("select priref{0} from {1} where pfnumber = {2}",
                                           hasMetaData ? ", metadata" : string.Empty,
@@ -677,7 +677,7 @@ namespace Pelnemex.Database
             Type type = pointerFile.GetType();
             foreach (var column in headerColumns.Select(c => new { c.Column, c.Property, c.CopyFrom }))
             {
-                if (column.Column == CreationParameter && SqlStructureVersion < SqlStructureVersion.V2)
+                if (column.Column == CreationParameter && SqlStructureVersion < SqlStructureVersionEnum.V2)
                 {
                     continue;
                 }
@@ -701,7 +701,7 @@ namespace Pelnemex.Database
         /// <param name="pointerFile">Pointer file object.</param>
         private void WritePointerFileHitList(IDbCommand command, string databaseName, IPointerFile pointerFile)
         {
-            bool hasMetaData = SqlStructureVersion > SqlStructureVersion.V3;
+            bool hasMetaData = SqlStructureVersion > SqlStructureVersionEnum.V3;
             string extraColumns = hasMetaData ? ", metadata" : string.Empty;
             List<string> values = new List<string>();
 

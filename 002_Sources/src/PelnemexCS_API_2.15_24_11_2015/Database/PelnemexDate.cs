@@ -27,7 +27,7 @@ namespace Pelnemex.Database
                     this.ParseIncompleteUsaDate();
                     break;
 
-                case FieldTypeEnum.IsoDate:
+                case FieldTypeEnum.DateIso:
                     this.ParseIncompleteIsoDate();
                     break;
 
@@ -122,7 +122,7 @@ namespace Pelnemex.Database
 
         public string ToString(FieldTypeEnum outputType)
         {
-            if (outputType == FieldTypeEnum.IsoDate)
+            if (outputType == FieldTypeEnum.DateIso)
             {
                 var sb = new StringBuilder();
                 sb.Append(this.Year);
@@ -136,7 +136,7 @@ namespace Pelnemex.Database
 
         public override string ToString()
         {
-            return this.ToString(FieldTypeEnum.IsoDate);
+            return this.ToString(FieldTypeEnum.DateIso);
         }
 
         public long Year { get; private set; }

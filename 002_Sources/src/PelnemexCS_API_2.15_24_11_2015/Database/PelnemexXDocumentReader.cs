@@ -10,7 +10,7 @@ namespace Pelnemex.Database
         {
             switch (databaseInfo.DataSourceType)
             {
-                case Constants.DataSourceType.SqlServerStorage:
+                case Pelnemex.Constants.DataSourceType.SqlServerStorage:
                     return new MSxDocumentReader(databaseInfo);
 
                 default:

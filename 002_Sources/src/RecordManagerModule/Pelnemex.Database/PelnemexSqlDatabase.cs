@@ -1,16 +1,9 @@
 namespace Pelnemex.Database
 {
     using Pelnemex.AddOn;
-    using Pelnemex.AddOn.DirectoryServices;
-    using Pelnemex.AddOn.FormatString;
-    using Pelnemex.AddOn.Math;
-    using Pelnemex.AddOn.Text;
+    using Pelnemex.Constants;
     using Pelnemex.Exceptions;
     using Pelnemex.Interfaces;
-    using Pelnemex.Interfaces.Internal;
-    using Pelnemex.Record.Tokens;
-    using Pelnemex.Server;
-    using Pelnemex.Server.AddOn.Filters;
     using Pelnemex.Setup;
     using Pelnemex.Setup.Exceptions;
     using Pelnemex.Stemming;
@@ -117,7 +110,7 @@ namespace Pelnemex.Database
             StringBuilder sqlBuilder = new StringBuilder();
 
             sqlBuilder.AppendFormat("select distinct priref from {0} where", Name(indexInfo.TableName));
-            if (searchLeaf.Operator == SearchOperator.Phonetics)
+            if (searchLeaf.Operator == SearchOperator.Phonetic)
             {
                 sqlBuilder.Append(PhoneticSelectionStatement(searchValue ?? searchLeaf.Value, indexInfo.TableName, pelnemexSqlStatement));
             }
@@ -210,7 +203,7 @@ namespace Pelnemex.Database
                             sqlBuilder.Append(" intersect ");
                         }
                         sqlBuilder.Append(string.Format("select distinct priref from {0} inner join wordlist on {0}.term = wordlist.wordnumber where ", tableName));
-                        if (searchLeaf.Operator == SearchOperator.Phonetics)
+                        if (searchLeaf.Operator == SearchOperator.Phonetic)
                         {
                             sqlBuilder.Append(PhoneticSelectionStatement(token, "wordlist", pelnemexSqlStatement));
                         }
@@ -237,35 +230,35 @@ namespace Pelnemex.Database
         {
             switch (searchLeaf.Operator)
             {
-                case SearchOperator.Phonetics:
+                case SearchOperator.Phonetic:
                     return GeneratePhoneticLinkedSearch(searchLeaf, indexInfo, linkedIndexInfo, pelnemexSqlStatement);
 
-                case SearchOperator.GenericSearch:
+                case SearchOperator.Generic:
                     return GenerateGenericSearchStatement(searchLeaf, fieldInfo, linkedDatabaseInfo, linkedIndexInfo, pelnemexSqlStatement);
 
-                case SearchOperator.HierarchicalBroaderTerm:
+                case SearchOperator.Broader:
                     return GenerateBroaderSearch(searchLeaf, fieldInfo, linkedDatabaseInfo, linkedIndexInfo, pelnemexSqlStatement);
 
-                case SearchOperator.HierarchicalNarrowerTerm:
+                case SearchOperator.Narrower:
                     return GenerateNarrowerSearch(searchLeaf, fieldInfo, linkedDatabaseInfo, linkedIndexInfo, pelnemexSqlStatement);
 
                 case SearchOperator.UsedFor:
                     return GenerateEquivalentSearch(searchLeaf, fieldInfo, linkedDatabaseInfo, linkedIndexInfo, pelnemexSqlStatement);
 
-                case SearchOperator.Associated:
+                case SearchOperator.Related:
                     return GenerateRelatedSearch(searchLeaf, fieldInfo, linkedDatabaseInfo, linkedIndexInfo, pelnemexSqlStatement);
 
                 case SearchOperator.Pseudonym:
                     return GeneratePseudonymSearch(searchLeaf, fieldInfo, linkedDatabaseInfo, linkedIndexInfo, pelnemexSqlStatement);
 
-                case SearchOperator.InHierarchy:
+                case SearchOperator.Hierarchical:
                     return GenerateHierarchicalStatement(searchLeaf, fieldInfo, linkedDatabaseInfo, linkedIndexInfo, pelnemexSqlStatement);
 
                 case SearchOperator.Equals:
-                case SearchOperator.GreaterThan:
-                case SearchOperator.GreaterThanOrEquals:
-                case SearchOperator.LessThan:
-                case SearchOperator.LessThanOrEquals:
+                case SearchOperator.Greater:
+                case SearchOperator.From:
+                case SearchOperator.Smaller:
+                case SearchOperator.To:
                     return GenerateEqualsLinkedSearch(searchLeaf, fieldInfo, linkedDatabaseInfo, linkedIndexInfo, pelnemexSqlStatement);
 
                 default:

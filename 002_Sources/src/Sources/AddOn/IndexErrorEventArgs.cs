@@ -9,7 +9,7 @@ namespace Pelnemex.Database
   /// </summary>
   public class IndexErrorEventArgs : EventArgs, IIndexErrorEventArgs
   {
-    public IndexErrorEventArgs( Constants.IndexErrorType indexErrorType, IIndexInfo indexInfo, KeyInfo keyInfo )
+    public IndexErrorEventArgs( Pelnemex.Constants.IndexErrorType indexErrorType, IIndexInfo indexInfo, KeyInfo keyInfo )
     {
       IndexErrorType = indexErrorType;
       IndexInfo      = indexInfo;
@@ -19,7 +19,7 @@ namespace Pelnemex.Database
     /// <summary>
     /// Type of the index error
     /// </summary>
-    public Constants.IndexErrorType IndexErrorType { get; private set; }
+    public Pelnemex.Constants.IndexErrorType IndexErrorType { get; private set; }
 
     /// <summary>
     /// Info of the index in which the error occurred

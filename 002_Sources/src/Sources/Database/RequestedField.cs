@@ -63,7 +63,7 @@ namespace Pelnemex.Database
     /// <summary>
     /// Indicates how a field need to be truncated
     /// </summary>
-    public Constants.Truncate Truncation { get; set; }
+    public Pelnemex.Constants.Truncate Truncation { get; set; }
 
     /// <summary>
     /// Indicates if pelnemex tags must be placed around the sub fields of the field

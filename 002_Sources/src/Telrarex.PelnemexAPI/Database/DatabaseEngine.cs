@@ -5,7 +5,6 @@ namespace Pelnemex.Database
   using System.Data;
   using System.DirectoryServices.AccountManagement;
   using System.Linq;
-  using Pelnemex.AddOn.FormatString;
   using Pelnemex.Constants;
   using Pelnemex.Database.IO;
   using Pelnemex.Database.MsSqlServer;
@@ -210,7 +209,7 @@ namespace Pelnemex.Database
           this.Name(indexInfo.TableName),
           Param("1"),
           domainClause,
-          this.DatasetLimitFilter(databaseInfo.CurrentDatasetInfo, "and"));
+          DatasetLimitFilter(databaseInfo.CurrentDatasetInfo, "and"));
       }
 
       command.Parameters.Add(this.Parameter("1", value));
@@ -367,7 +366,7 @@ namespace Pelnemex.Database
     /// </returns>
     public static IDatabaseEngine CreateDatabaseEngine(string databaseInfoPath, string user)
     {
-      IPelnemexDatabaseInfo databaseInfo = DatabaseInfo.CreateDatabaseInfo(databaseInfoPath, new Storage(), true);
+      IPelnemexDatabaseInfo databaseInfo = Pelnemex.Setup.Database.DatabaseInfo.CreateDatabaseInfo(databaseInfoPath, new Storage(), true);
       IDatabaseEngine databaseEngine = CreateDatabaseEngine(databaseInfo, user);
 
       databaseEngine.DatabaseInfo = databaseInfo;
@@ -559,7 +558,7 @@ namespace Pelnemex.Database
           string normalizedValue = Normalize.Term(
             databaseInfo.LocaleID <= 1 ? new System.Globalization.CultureInfo("en-US") : new System.Globalization.CultureInfo((int)databaseInfo.LocaleID), 
             searchParameter.Value.ToString(),
-            Method.Sorting);
+            Method.Sort);
 
           command.Parameters.Add(this.Parameter(key, normalizedValue, searchParameter.Size));
 
@@ -708,7 +707,7 @@ namespace Pelnemex.Database
     /// ReIndex account; default is false.
     /// If true all existing records are removed prior to fixing.
     /// </param>
-    public void CheckIndexes(IPelnemexRecord record, IPelnemexRecord oldRecord, IEnumerable<string> tagList, bool fix, bool reIndex)
+    public void CheckIndexes(IPelnemexRecord record, IPelnemexRecord oldRecord, IEnumerable<string> tagList, bool fix, bool reIndex = false)
     {
       IEnumerable<IIndexInfo> indexList;
       IPelnemexDatabaseInfo databaseInfo = record.DatabaseInfo;
@@ -947,7 +946,7 @@ namespace Pelnemex.Database
             key.Data = string.Concat(key.WordNumber >= 0 ? (object)this.FindWordListTerm(key.WordNumber) : key.Term, ", wordNumber = ", key.WordNumber);
           }
 
-          IndexError(this, new IndexErrorEventArgs(IndexErrorType.KeyMissing, indexInfo, key));
+          IndexError(this, new IndexErrorEventArgs(IndexErrorType.MissingIndexValue, indexInfo, key));
         }
 
         try
@@ -972,7 +971,7 @@ namespace Pelnemex.Database
           // we can avoid throwing exception if error is just invalid link
           if (IndexError != null)
           {
-            IndexError(this, new IndexErrorEventArgs(IndexErrorType.KeyError, indexInfo, key) { Info = e.Message });
+            IndexError(this, new IndexErrorEventArgs(IndexErrorType.GeneralError, indexInfo, key) { Info = e.Message });
           }
           else
           {
@@ -990,7 +989,7 @@ namespace Pelnemex.Database
       {
         if (IndexError != null)
         {
-          IndexError(this, new IndexErrorEventArgs(IndexErrorType.SuperfluousKey, indexInfo, key));
+          IndexError(this, new IndexErrorEventArgs(IndexErrorType.ExtraIndexValue, indexInfo, key));
         }
 
         if (!fix)

@@ -30,6 +30,24 @@ namespace Pelnemex.Dialog
         public bool IsNegative { get; private set; }
 
         /// <summary>
+        /// Completes an ISO 8601 date that gives only a year or a year and month
+        /// to the first or the last day of that period; a full date stays as it is.
+        /// </summary>
+        public static string CompleteIsoDate(string date, Pelnemex.Constants.IsoDateCompletionMethod completionMethod)
+        {
+            bool last = completionMethod == Pelnemex.Constants.IsoDateCompletionMethod.LastDayOfPeriod;
+            string[] parts = date.TrimStart('-').Split('-');
+            int year;
+            if (parts.Length > 2 || !int.TryParse(parts[0], out year) || year == 0)
+            {
+                return date;
+            }
+            int month = parts.Length > 1 ? int.Parse(parts[1], CultureInfo.InvariantCulture) : (last ? 12 : 1);
+            int day = last ? DateTime.DaysInMonth(year, month) : 1;
+            return string.Format(CultureInfo.InvariantCulture, "{0}{1}-{2:00}-{3:00}", date.StartsWith("-") ? "-" : string.Empty, parts[0], month, day);
+        }
+
+        /// <summary>
         /// Gives a date as an ISO 8601 date (yyyy-MM-dd).
         /// </summary>
         public static string ToString(DateTime date)

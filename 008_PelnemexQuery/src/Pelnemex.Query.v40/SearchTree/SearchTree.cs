@@ -92,7 +92,7 @@ namespace Pelnemex.Query
 
 		public bool IsPrirefSearch
 		{
-			get { return Root is SearchOnFieldLeaf l && l.TargetField.FieldName == Priref && l.Operator == SO.Equal; }
+			get { return Root is SearchOnFieldLeaf l && l.TargetField.FieldName == Priref && l.Operator == SO.Equals; }
 		}
 
 	    private bool HasRights(AccessType accessType, IPelnemexObject testObject)
@@ -442,7 +442,7 @@ namespace Pelnemex.Query
 		    switch (currentToken)
 			{
 				case EqualTo:
-					currentSearchOperator = SO.Equal;
+					currentSearchOperator = SO.Equals;
 					GetToken();
 					return true;
 				case GreaterThan:
@@ -450,19 +450,19 @@ namespace Pelnemex.Query
 					GetToken();
 					if (Accept(EqualTo))
 					{
-						currentSearchOperator = SO.GreaterEqual;
+						currentSearchOperator = SO.From;
 					}
 					return true;
 				case LessThan:
-					currentSearchOperator = SO.Less;
+					currentSearchOperator = SO.Smaller;
 					GetToken();
 					if (Accept(EqualTo))
 					{
-						currentSearchOperator = SO.LessEqual;
+						currentSearchOperator = SO.To;
 					}
 					else if (Accept(">"))
 					{
-						currentSearchOperator = SO.Different;
+						currentSearchOperator = SO.NotEquals;
 					}
 					return true;
 				case Exclamation:
@@ -470,7 +470,7 @@ namespace Pelnemex.Query
 					GetToken();
 					if (Accept(EqualTo))
 					{
-                        currentSearchOperator = SO.Different;
+                        currentSearchOperator = SO.NotEquals;
 					}
 					return true;
                 case Contains:
@@ -588,7 +588,7 @@ namespace Pelnemex.Query
 			{
 				var fieldType = fieldInfo.Type;
 
-				if (fieldType == FieldTypeEnum.DATE)
+				if (fieldType == FieldTypeEnum.DateGeneral)
 				{
 					return date.ToString("yyy-MM-dd");
 				}
@@ -625,7 +625,7 @@ namespace Pelnemex.Query
                     {
 						switch (fieldInfo.Type)
 						{
-							case FieldTypeEnum.INTEGER:
+							case FieldTypeEnum.Integer:
 								var num = 0;
 
 								if (int.TryParse(currentTokenValue, out num))
@@ -637,13 +637,13 @@ namespace Pelnemex.Query
 									throw new InvalidSearchValueException(fieldInfo, currentTokenValue);
 								}
 								break;
-							case FieldTypeEnum.DATE:
+							case FieldTypeEnum.DateGeneral:
 								if (String.Compare(currentTokenValue, TodayKeyword, StringComparison.OrdinalIgnoreCase) == 0)
 								{
 									searchValue = DateExpression(fieldInfo);
 								}
 						        break;
-							case FieldTypeEnum.ENUMERATION:
+							case FieldTypeEnum.Enumerate:
                                 searchValue = GetEnumValue(fieldInfo, currentTokenValue);
 								break;
 							default:
@@ -670,19 +670,19 @@ namespace Pelnemex.Query
             }
             if (!string.IsNullOrEmpty(token))
             {
-                foreach (EnumerationValueInfo? enumerationValueInfo in fieldInfo.EnumerationValueList)
+                foreach (EnumerationValueInfo enumerationValueInfo in fieldInfo.EnumerationValueList)
                 {
                     var languageType = languageNo >= 0 ? languageNo : (int)LanguageType.English;
-                    var languageValue = enumerationValueInfo.Value.GetLanguageValue((LanguageType)languageType);
+                    var languageValue = enumerationValueInfo.GetLanguageValue((LanguageType)languageType);
                     if (!string.IsNullOrEmpty(languageValue))
                     {
-                        if (CompareEnumToken(languageValue, token, truncated)) return enumerationValueInfo.Value.NeutralValue;
+                        if (CompareEnumToken(languageValue, token, truncated)) return enumerationValueInfo.NeutralValue;
                         if (languageType != (int)LanguageType.English)
                         {
-                            languageValue = enumerationValueInfo.Value.GetLanguageValue(LanguageType.English);
-                            if (!string.IsNullOrEmpty(languageValue) && CompareEnumToken(languageValue, token, truncated)) return enumerationValueInfo.Value.NeutralValue;
+                            languageValue = enumerationValueInfo.GetLanguageValue(LanguageType.English);
+                            if (!string.IsNullOrEmpty(languageValue) && CompareEnumToken(languageValue, token, truncated)) return enumerationValueInfo.NeutralValue;
                         }
-                        if (CompareEnumToken(enumerationValueInfo.Value.NeutralValue, token, truncated)) return enumerationValueInfo.Value.NeutralValue;
+                        if (CompareEnumToken(enumerationValueInfo.NeutralValue, token, truncated)) return enumerationValueInfo.NeutralValue;
                     }
                 }
             }
@@ -1040,7 +1040,7 @@ namespace Pelnemex.Query
 			IIndexInfo indexInfo = null;
 			foreach (var indexInfoItem in DatabaseInfo.IndexList)
 			{
-				if (indexInfoItem.LogicalKeyType != IndexType.STEMMEDSEARCH && indexInfoItem.MetaDataType == MetaDataType.None)
+				if (indexInfoItem.LogicalKeyType != IndexType.STEMMEDSEARCH && indexInfoItem.MetaDataType == MetaDataType.MetaDataNone)
 				{
 					if (indexInfoItem.IndexTags.Count() == 1 && indexInfoItem.FirstIndexTag.Equals(tag))
 					{
@@ -1048,7 +1048,7 @@ namespace Pelnemex.Query
 						break;
 					}
 
-					if (indexInfoItem.MetaDataType == MetaDataType.None)
+					if (indexInfoItem.MetaDataType == MetaDataType.MetaDataNone)
 					{
 						if (indexInfoItem.IndexTags.Any(indexTag => indexTag.Text.Equals(tag)))
 						{

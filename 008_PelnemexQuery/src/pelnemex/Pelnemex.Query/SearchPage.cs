@@ -52,7 +52,7 @@ namespace Pelnemex.Query {
             if (lhs != null && rhs == null) {
                 return lhs;
             }
-            return new SearchNode(lhs, BooleanOperator.AndNot, rhs);
+            return new SearchNode(lhs, BooleanOperator.Not, rhs);
         }
 
         public static SearchPage operator +(SearchPage lhs, SearchPage rhs) {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using Pelnemex.Addon;
 using Pelnemex.Constants;
 using Pelnemex.Exceptions;
 using Pelnemex.Interfaces;
@@ -575,11 +574,11 @@ namespace Pelnemex.Database
 				{
 					switch (indexInfo.LogicalKeyType)
 					{
-						case IndexType.integer:
+						case IndexType.Integer:
 							InsertIntegerKeyPost63(
 								indexInfo, keyInfo, command);
 							break;
-						case IndexType.isoDate:
+						case IndexType.IsoDate:
 							InsertIsoDateKeyPost63(
 								indexInfo, keyInfo, command);
 							break;

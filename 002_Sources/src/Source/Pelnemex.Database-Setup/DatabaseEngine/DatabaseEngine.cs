@@ -8,13 +8,11 @@ using Pelnemex.Interfaces;
 using Pelnemex.Constants;
 using Pelnemex.Exceptions;
 using Pelnemex.Record;
-using Pelnemex.Record.Delta.Handler;
 using Pelnemex.Setup;
 using Pelnemex.Setup.Exceptions;
 using Pelnemex.Xml;
 
 using Telrarex.Normalization;
-using Keys = Pelnemex.Interfaces.Keys;
 
 namespace Pelnemex.Database
 {
@@ -211,7 +209,7 @@ namespace Pelnemex.Database
                 }
             }
 
-            if (rights < AccessType.ReadWrite && rights != AccessType.ReadWriteDelete)
+            if (rights < AccessType.Write && rights != AccessType.Full)
             {
                 throw new PointerFileNoWriteAccessException(databaseName, pointerFile.Number);
             }

@@ -1,6 +1,5 @@
 using Pelnemex.Constants;
 using Pelnemex.Exceptions;
-using Pelnemex.Objects;
 
 namespace Pelnemex.Query
 {

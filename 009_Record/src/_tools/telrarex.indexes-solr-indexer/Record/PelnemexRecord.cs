@@ -7,8 +7,8 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using Pelnemex.AddOn;
-using Pelnemex.AddOn.FormatString;
 using Pelnemex.Constants;
+using Pelnemex.Dialog;
 using Pelnemex.Eval;
 using Pelnemex.Eval.Interfaces;
 using Pelnemex.Exceptions;
@@ -722,7 +722,7 @@ namespace Pelnemex.Record
       {
         switch (link.LinkType)
         {
-          case InternalLinkType.BroaderNarrower:
+          case InternalLinkType.HierarchicalLink:
             BreakInternalLink(link.NarrowerTermTag, link.TermTag, link.BroaderTermTag, oldRecord, executeAdapl);
             BreakInternalLink(link.BroaderTermTag, link.TermTag, link.NarrowerTermTag, oldRecord, executeAdapl);
             break;
@@ -732,11 +732,11 @@ namespace Pelnemex.Record
           case InternalLinkType.Equivalent:
             BreakInternalLink(link.EquivalentTermTag, link.TermTag, link.EquivalentTermTag, oldRecord, executeAdapl);
             break;
-          case InternalLinkType.UseUsedFor:
+          case InternalLinkType.EquivalenceActiveLink:
             BreakInternalLink(link.UsedForTag, link.TermTag, link.UseTermTag, oldRecord, executeAdapl);
             BreakInternalLink(link.UseTermTag, link.TermTag, link.UsedForTag, oldRecord, executeAdapl);
             break;
-          case InternalLinkType.SemanticFactors:
+          case InternalLinkType.SemanticLink:
             BreakInternalLink(link.SemanticFactorForTag, link.TermTag, link.SemanticFactorTag, oldRecord, executeAdapl);
             BreakInternalLink(link.SemanticFactorTag, link.TermTag, link.SemanticFactorForTag, oldRecord, executeAdapl);
             break;
@@ -1169,7 +1169,7 @@ namespace Pelnemex.Record
 
     private void MergeFields(IFieldInfo fieldInfo, int occ, IPelnemexRecord linkedRecord = null)
     {
-      if (!ProcessingOptions.HasFlag(RecordProcessingOptions.NoResolvingLinks))
+      if (!ProcessingOptions.HasFlag(RecordProcessingOptions.DoNotResolveLinks))
       {
         foreach (var mergeField in fieldInfo.MergeTagList)
         {
@@ -1247,7 +1247,7 @@ namespace Pelnemex.Record
 
     private void ResolveLink(IFieldInfo fieldInfo, int occ)
     {
-      if (ProcessingOptions.HasFlag(RecordProcessingOptions.NoResolvingLinks))
+      if (ProcessingOptions.HasFlag(RecordProcessingOptions.DoNotResolveLinks))
       {
         var pelnemexField = SetFieldInternal(fieldInfo.Tag, occ, string.Empty, true);
         pelnemexField.Resolved = true;
@@ -1647,7 +1647,7 @@ namespace Pelnemex.Record
                 break;
               case FieldTypeEnum.Time:
               case FieldTypeEnum.DateTime:
-              case FieldTypeEnum.IsoDate:
+              case FieldTypeEnum.DateIso:
                 sortType = 2;
                 break;
               default:
@@ -1709,7 +1709,7 @@ namespace Pelnemex.Record
     {
       if (oldRecord != null && DatabaseInfo.FeedBackLinkList.Count() > 0)
       {
-        var internalLinkInfo = DatabaseInfo.InternalLinkList.Where(i => i.LinkType == InternalLinkType.UseUsedFor);
+        var internalLinkInfo = DatabaseInfo.InternalLinkList.Where(i => i.LinkType == InternalLinkType.EquivalenceActiveLink);
         foreach (var link in internalLinkInfo)
         {
           var tag1 = link.UseTermTag;
@@ -1826,7 +1826,7 @@ namespace Pelnemex.Record
                 this[fieldInfo.Tag] = txt;
               }
               break;
-            case DefaultType.Time:
+            case DefaultType.CurrentTime:
               switch (fieldInfo.Type)
               {
                 case FieldTypeEnum.DateGeneral:
@@ -1839,7 +1839,7 @@ namespace Pelnemex.Record
             case DefaultType.Hour:
               this[fieldInfo.Tag] = DateTime.Now.ToString("HH:mm:ss");
               break;
-            case DefaultType.User:
+            case DefaultType.UserName:
               this[fieldInfo.Tag] = DatabaseEngine.User;
               break;
             default:
@@ -1857,8 +1857,8 @@ namespace Pelnemex.Record
       {
         foreach (var fieldInfo in DatabaseInfo.FieldsWithAutomaticNumbering)
         {
-          if (fieldInfo.AutoNumberCalculateMoment == AutomaticNumberAssignmentMomentType.NewRecord ||
-              fieldInfo.AutoNumberCalculateMoment == AutomaticNumberAssignmentMomentType.NewSaveRecord)
+          if (fieldInfo.AutoNumberCalculateMoment == AutomaticNumberAssignmentMomentType.DuringInputOrEdit ||
+              fieldInfo.AutoNumberCalculateMoment == AutomaticNumberAssignmentMomentType.BeforeStorage)
           {
             if (String.IsNullOrWhiteSpace(this[fieldInfo.Tag, 1]))
             {
@@ -1887,12 +1887,12 @@ namespace Pelnemex.Record
     /// <param name="executeAdapl">Run the storage adapl on changed records.</param>
     private void ProcessInternalLinks(IPelnemexRecord oldRecord, bool executeAdapl)
     {
-      var pseudonymLinkInfo = DatabaseInfo.InternalLinkList.FirstOrDefault(il => il.LinkType == InternalLinkType.PseudonymLink);
+      var pseudonymLinkInfo = DatabaseInfo.InternalLinkList.FirstOrDefault(il => il.LinkType == InternalLinkType.Pseudonym);
       foreach (var link in DatabaseInfo.InternalLinkList)
       {
         switch (link.LinkType)
         {
-          case InternalLinkType.BroaderNarrower:
+          case InternalLinkType.HierarchicalLink:
             IsPseudonym(pseudonymLinkInfo, link.NarrowerTermTag);
             IsPseudonym(pseudonymLinkInfo, link.BroaderTermTag);
             ProcessInternalLink(link.NarrowerTermTag, link.TermTag, link.BroaderTermTag, oldRecord, executeAdapl);
@@ -1907,21 +1907,21 @@ namespace Pelnemex.Record
             ProcessInternalLink(link.EquivalentTermTag, link.TermTag, link.EquivalentTermTag, oldRecord, executeAdapl,
               true);
             break;
-          case InternalLinkType.UseUsedFor:
+          case InternalLinkType.EquivalenceActiveLink:
             IsPseudonym(pseudonymLinkInfo, link.UsedForTag);
             IsPseudonym(pseudonymLinkInfo, link.UseTermTag);
             CheckInternalLink(this, link);
             ProcessInternalLink(link.UsedForTag, link.TermTag, link.UseTermTag, oldRecord, executeAdapl, true);
             ProcessInternalLink(link.UseTermTag, link.TermTag, link.UsedForTag, oldRecord, executeAdapl, true);
             break;
-          case InternalLinkType.SemanticFactors:
+          case InternalLinkType.SemanticLink:
             IsPseudonym(pseudonymLinkInfo, link.SemanticFactorForTag);
             IsPseudonym(pseudonymLinkInfo, link.SemanticFactorTag);
             ProcessInternalLink(link.SemanticFactorForTag, link.TermTag, link.SemanticFactorTag, oldRecord, executeAdapl,
               true);
             ProcessInternalLink(link.SemanticFactorTag, link.TermTag, link.SemanticFactorForTag, oldRecord, executeAdapl, true);
             break;
-          case InternalLinkType.PseudonymLink:
+          case InternalLinkType.Pseudonym:
             CheckHasPseudonyms(link);
             CheckInternalLink(this, link);
             ProcessInternalLink(link.UsedForTag, link.TermTag, link.UseTermTag, oldRecord, executeAdapl);
@@ -2019,7 +2019,7 @@ namespace Pelnemex.Record
 
       switch (internalLink.LinkType)
       {
-        case InternalLinkType.UseUsedFor:
+        case InternalLinkType.EquivalenceActiveLink:
           if (timesBTaghasData != 0)
           {
             aTagIsNullOrEmpty = true;
@@ -2029,7 +2029,7 @@ namespace Pelnemex.Record
             }
           }
           break;
-        case InternalLinkType.PseudonymLink:
+        case InternalLinkType.Pseudonym:
           if (timesATagHasData == 0)
           {
             return;
@@ -2056,7 +2056,7 @@ namespace Pelnemex.Record
       {
         switch (link.LinkType)
         {
-          case InternalLinkType.BroaderNarrower:
+          case InternalLinkType.HierarchicalLink:
             tagA = link.BroaderTermTag;
             tagB = link.NarrowerTermTag;
             IsInternalLinkRefLink(ref tagA, ref tagB);
@@ -2087,7 +2087,7 @@ namespace Pelnemex.Record
               throw new InternalLinkRelationNotAllowedException(tagReportedIfError, link.EquivalentTermTag, record.DatabaseInfo);
             }
             break;
-          case InternalLinkType.UseUsedFor:
+          case InternalLinkType.EquivalenceActiveLink:
             tagA = link.UseTermTag;
             tagB = link.UsedForTag;
             IsInternalLinkRefLink(ref tagA, ref tagB);
@@ -2101,7 +2101,7 @@ namespace Pelnemex.Record
               throw new InternalLinkRelationNotAllowedException(tagReportedIfError, link.UsedForTag, record.DatabaseInfo);
             }
             break;
-          case InternalLinkType.PseudonymLink:
+          case InternalLinkType.Pseudonym:
             tagA = link.UseTermTag;
             tagB = link.UsedForTag;
             IsInternalLinkRefLink(ref tagA, ref tagB);
@@ -2492,7 +2492,7 @@ namespace Pelnemex.Record
     {
       if (DatabaseEngine.WhoLockedRecord(DatabaseInfo.BaseName, e.FacsEntry.Record.Priref) != DatabaseEngine.User)
       {
-        e.ErrorCode = ErrorCode.DeleteRecordNotLockedByUser;
+        e.ErrorCode = ErrorCode.MustLockError;
       }
       else
       {
@@ -2502,7 +2502,7 @@ namespace Pelnemex.Record
         }
         catch (Exception)
         {
-          e.ErrorCode = ErrorCode.GeneralError;
+          e.ErrorCode = ErrorCode.InternalError;
         }
       }
     }
@@ -2531,11 +2531,11 @@ namespace Pelnemex.Record
           }
           catch (RecordAlreadyLockedException)
           {
-            e.ErrorCode = ErrorCode.RecordAlreadyLocked;
+            e.ErrorCode = ErrorCode.AlreadyLockedError;
           }
           catch (AdaplException ex)
           {
-            e.ErrorCode = ErrorCode.GeneralError;
+            e.ErrorCode = ErrorCode.InternalError;
             if (ex.InnerException != null && ex.InnerException is TagNotFoundException)
             {
               e.ErrorCode = ErrorCode.TagNotFound;
@@ -2543,7 +2543,7 @@ namespace Pelnemex.Record
           }
           catch (Exception)
           {
-            e.ErrorCode = ErrorCode.GeneralError;
+            e.ErrorCode = ErrorCode.InternalError;
           }
           break;
         default:
@@ -2568,7 +2568,7 @@ namespace Pelnemex.Record
       }
       catch (Exception)
       {
-        e.ErrorCode = ErrorCode.GeneralError;
+        e.ErrorCode = ErrorCode.InternalError;
       }
     }
 
@@ -2585,11 +2585,11 @@ namespace Pelnemex.Record
       }
       catch (RecordAlreadyLockedException)
       {
-        e.ErrorCode = ErrorCode.RecordAlreadyLocked;
+        e.ErrorCode = ErrorCode.AlreadyLockedError;
       }
       catch (Exception)
       {
-        e.ErrorCode = ErrorCode.NoLocksPossible;
+        e.ErrorCode = ErrorCode.LockWriteError;
       }
     }
 
@@ -2917,7 +2917,7 @@ namespace Pelnemex.Record
 
     private void ClearMergeFields(IFieldInfo linkrefFieldInfo, int occ)
     {
-      if (!ProcessingOptions.HasFlag(RecordProcessingOptions.NoResolvingLinks))
+      if (!ProcessingOptions.HasFlag(RecordProcessingOptions.DoNotResolveLinks))
       {
         foreach (var mergeField in DatabaseInfo.FieldInfoCollection.GetByLinkRef(linkrefFieldInfo.Tag).MergeTagList)
         {
@@ -3231,7 +3231,7 @@ namespace Pelnemex.Record
         if (contextFieldInfo != null && (fields == null || fields.Contains(contextFieldInfo.Name)))
         {
           var broaderLink = fieldInfo.LinkedDatabaseInfo.InternalLinkList.FirstOrDefault(intlink =>
-            (intlink.LinkType == InternalLinkType.BroaderNarrower && intlink.TermTag == fieldInfo.LinkIndexTag) || intlink.TermTag == "%0");
+            (intlink.LinkType == InternalLinkType.HierarchicalLink && intlink.TermTag == fieldInfo.LinkIndexTag) || intlink.TermTag == "%0");
           int linkRef;
           if (broaderLink != null && int.TryParse(this[fieldInfo.LinkRefTag, occ], out linkRef) && linkRef != 0)
           {
@@ -3416,9 +3416,9 @@ namespace Pelnemex.Record
           var data = GetField(targetFieldInfo.Tag, occ);
           switch (searchLeaf.Operator)
           {
-            case SearchOperator.Equal:
+            case SearchOperator.Equals:
               return data == searchLeaf.SearchValue;
-            case SearchOperator.NotEqual:
+            case SearchOperator.NotEquals:
               return data != searchLeaf.SearchValue;
             default:
               throw new NotImplementedException(string.Format("Operator '{0}' not implemented in conditional fields", searchLeaf.Operator));
@@ -3428,9 +3428,9 @@ namespace Pelnemex.Record
         var foundOcc = RepFind(targetFieldInfo.Tag, searchLeaf.SearchValue);
         switch (searchLeaf.Operator)
         {
-          case SearchOperator.Equal:
+          case SearchOperator.Equals:
             return foundOcc > 0;
-          case SearchOperator.NotEqual:
+          case SearchOperator.NotEquals:
             return foundOcc == 0;
           default:
             throw new NotImplementedException(string.Format("Operator '{0}' not implemented in conditional fields", searchLeaf.Operator));
@@ -3924,6 +3924,11 @@ namespace Pelnemex.Record
       tagIndex = -1;
     }
 
+    object IEnumerator.Current
+    {
+      get { return Current; }
+    }
+
     public IPelnemexFieldAttribute Current
     {
       get
@@ -4064,17 +4069,17 @@ namespace Pelnemex.Record
     {
       switch (searchLeaf.Operator)
       {
-        case SearchOperator.Equal:
+        case SearchOperator.Equals:
           return Compare.Equals(searchLeaf, data);
-        case SearchOperator.NotEqual:
+        case SearchOperator.NotEquals:
           return !Compare.Equals(searchLeaf, data);
         case SearchOperator.Greater:
           return Compare.Greater(searchLeaf, data);
-        case SearchOperator.GreaterEqual:
+        case SearchOperator.From:
           return Compare.GreaterEquals(searchLeaf, data);
-        case SearchOperator.Less:
+        case SearchOperator.Smaller:
           return Compare.Smaller(searchLeaf, data);
-        case SearchOperator.LessEqual:
+        case SearchOperator.To:
           return Compare.SmallerEquals(searchLeaf, data);
         default:
           throw new NotImplementedException();

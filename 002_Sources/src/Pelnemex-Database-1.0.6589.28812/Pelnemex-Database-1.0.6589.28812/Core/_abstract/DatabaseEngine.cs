@@ -11,13 +11,12 @@ using System.Text;
 using System.Xml;
 using Pelnemex.AddOn;
 using Pelnemex.Constants;
+using Pelnemex.Dialog;
 using Pelnemex.Exceptions;
 using Pelnemex.Interfaces;
-using Pelnemex.Objects;
 using Pelnemex.Query;
 using Pelnemex.Record;
 using Pelnemex.Setup.Database;
-using Pelnemex.System.v40;
 using Pelnemex.Xml;
 using Telrarex.Normalization;
 
@@ -120,7 +119,7 @@ namespace Pelnemex.Database
       }
     }
 
-    public void AddValueToRecord(IPelnemexDatabaseInfo databaseInfo, object priref, string tag, object value, bool executeAdapl, Dictionary<string, List<string>> metaData)
+    public void AddValueToRecord(IPelnemexDatabaseInfo databaseInfo, object priref, string tag, object value, bool executeAdapl, Dictionary<string, List<string>> metaData = null)
     {
       IPelnemexRecord oldRecord = ReadRecord(databaseInfo, priref, null, 0);
       IPelnemexRecord newRecord = oldRecord.Copy();
@@ -179,9 +178,9 @@ namespace Pelnemex.Database
           case FieldTypeEnum.BDate:
           case FieldTypeEnum.UsIsoDate:
             return "dd/MM/yyyy";
-          case FieldTypeEnum.AmericanDate:
+          case FieldTypeEnum.DateUsa:
             return "MM/dd/yyyy";
-          case FieldTypeEnum.IsoDate:
+          case FieldTypeEnum.DateIso:
             return "yyyy-MM-dd";
         }
       }
