@@ -1,6 +1,11 @@
+using System.Collections;
+
 namespace Pelnemex.Interfaces
 {
-	public interface IPelnemexRecordList
+	public interface IPelnemexRecordList : IEnumerable
 	{
+		IPelnemexRecord this[int i] { get; }
+		void AddRecord(IPelnemexRecord record);
+		int Hits { get; set; }
 	}
 }

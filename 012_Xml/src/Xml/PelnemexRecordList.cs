@@ -486,10 +486,10 @@ namespace Pelnemex.Xml
 				case PelnemexXmlType.Unstructured:
 				case PelnemexXmlType.Mixed:
 				case PelnemexXmlType.Inverted:
-					recordObject.Add(record.ToUnstructuredJSon(requestedFields, fields));
+					recordObject.Add(JObject.Parse(record.ToUnstructuredJSon(requestedFields, fields)).Properties());
 					break;
 				case PelnemexXmlType.Grouped:
-					recordObject.Add(record.ToGroupedJSon(requestedFields, fields));
+					recordObject.Add(JObject.Parse(record.ToGroupedJSon(requestedFields, fields)).Properties());
 					break;
 				default:
 					throw new NotImplementedException();
