@@ -38,7 +38,7 @@ namespace Pelnemex.Setup.Application
 			}
 
 			this.RequestedFields = new TagInfoList();
-			((RequestedFields as IPelnemexFileIO) as TagInfoList).CollectionChanged += (s, e) => this.OnObjectChanged(s);
+			(RequestedFields as TagInfoList).CollectionChanged += (s, e) => this.OnObjectChanged(s);
 		}
 
 		#endregion

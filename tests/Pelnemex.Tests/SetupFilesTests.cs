@@ -1,0 +1,41 @@
+using System.IO;
+using System.Linq;
+using Pelnemex.Constants;
+using Pelnemex.Database.IO;
+using Pelnemex.Setup;
+using Pelnemex.Setup.Application;
+using Xunit;
+
+namespace Pelnemex.Tests
+{
+    public class SetupFilesTests
+    {
+        [Fact]
+        public void ApplicationIsReadBackAsItWasWritten()
+        {
+            string path = Path.Combine(DatabaseInfoTests.NewFolder(), "app.pbk");
+            var written = new ApplicationInfo(new Storage()) { PhysicalPath = path };
+            var source = new DataSourceInfo { Directory = "data", DatabaseName = "books" };
+            source.TextList[0].Text = "Books";
+            var method = new MethodInfo { IndexTag = "ti" };
+            method.TextList[0].Text = "Title";
+            source.AppendMethod(method);
+            var output = new OutputInfo { Template = "list.xsl" };
+            source.AppendOutputJob(output);
+            source.AppendFriendlyDatabase(new FriendlyDatabaseInfo { DatabasePath = "data\\people", SearchScreen = "people.fmt" });
+            written.AppendDataSource(source);
+            written.AppendUser(new UserInfo("ann", "staff"));
+            written.Save();
+
+            var read = new ApplicationInfo(path, new Storage());
+
+            var books = read.DataSourceList.Single(d => d.DatabaseName == "books");
+            Assert.Equal("data", books.Directory);
+            Assert.Equal("Books", books.TextList[0].Text);
+            Assert.Equal("ti", books.MethodList.Single().IndexTag);
+            Assert.Equal("list.xsl", books.OutputJobList.Single().Template);
+            Assert.Equal("people.fmt", books.FriendlyDatabaseList.Single().SearchScreen);
+            Assert.Equal("staff", read.UserList.Single().Role);
+        }
+    }
+}
