@@ -4,6 +4,7 @@ using Pelnemex.Constants;
 using Pelnemex.Database.IO;
 using Pelnemex.Setup;
 using Pelnemex.Setup.Application;
+using Pelnemex.Setup.Screen;
 using Xunit;
 
 namespace Pelnemex.Tests
@@ -36,6 +37,31 @@ namespace Pelnemex.Tests
             Assert.Equal("list.xsl", books.OutputJobList.Single().Template);
             Assert.Equal("people.fmt", books.FriendlyDatabaseList.Single().SearchScreen);
             Assert.Equal("staff", read.UserList.Single().Role);
+        }
+
+        [Fact]
+        public void ScreenIsReadBackAsItWasWritten()
+        {
+            string path = Path.Combine(DatabaseInfoTests.NewFolder(), "books.fmt");
+            var written = new ScreenInfo(new Storage()) { PhysicalPath = path, HelpKey = "books" };
+            var field = written.CreateField();
+            field.Tag = "ti";
+            field.TextRow = 2;
+            field.DataColumn = 20;
+            field.TextList[0].Text = "Title";
+            field.TextList[1].Text = "Titel";
+            written.Save();
+
+            var read = new ScreenInfo(path, new Storage());
+
+            Assert.Equal("books", read.HelpKey);
+            Assert.Equal("New screen", read.TextList[0].Text);
+            Assert.Equal("Nieuw scherm", read.TextList[1].Text);
+            var title = read.FieldList.Cast<ScreenFieldInfo>().Single();
+            Assert.Equal("ti", title.Tag);
+            Assert.Equal(2, title.TextRow);
+            Assert.Equal(20, title.DataColumn);
+            Assert.Equal("Titel", title.TextList[1].Text);
         }
     }
 }

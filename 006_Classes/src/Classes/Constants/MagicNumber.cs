@@ -38,17 +38,17 @@ namespace Pelnemex.Setup.Constants
 		/// <summary>
 		/// Screen definition (.fmt) in Dos format.
 		/// </summary>
-		ScreenInfoDos = 0x7ffc,
+		ScreenInfoDos = 0x7ffe,
 
 		/// <summary>
 		/// Screen definition (.fmt) in ANSI format.
 		/// </summary>
-		ScreenInfoAnsi = 0x7ff2,
+		ScreenInfoAnsi = 0x7ff4,
 
 		/// <summary>
 		/// Screen definition (.fmt) in UTF-8 format.
 		/// </summary>
-		ScreenInfoUtf8 = 0x7fe8,
+		ScreenInfoUtf8 = 0x7fea,
 
 		/// <summary>
 		/// Pointer file in Dos format.
