@@ -3,6 +3,7 @@ using System.Linq;
 using Pelnemex.Constants;
 using Pelnemex.Database.IO;
 using Pelnemex.Setup;
+using Pelnemex.Setup.AdCirc;
 using Pelnemex.Setup.Application;
 using Pelnemex.Setup.Screen;
 using Xunit;
@@ -62,6 +63,36 @@ namespace Pelnemex.Tests
             Assert.Equal(2, title.TextRow);
             Assert.Equal(20, title.DataColumn);
             Assert.Equal("Titel", title.TextList[1].Text);
+        }
+
+        [Fact]
+        public void CirculationSetupIsReadBackAsItWasWritten()
+        {
+            string path = Path.Combine(DatabaseInfoTests.NewFolder(), "adcirc.pbk");
+            var written = new AdCircInfo(new Storage()) { PhysicalPath = path };
+            written.Statistics.TagList[0].Tag = "sl";
+            var library = new LibraryInfo("main", 1);
+            library.Add(new OpeningTimeInfo(Days.Sunday, 0, 0, 0));
+            library.Add(new OpeningTimeInfo(Days.Monday, 540, 1020, 1000));
+            library.Add(new ClosedPeriodInfo("20261224", "20261226"));
+            written.LibraryList.Add(library);
+            written.LoanCategories.Add(new LoanCategory("books"));
+            var fineTable = new FineTableInfo("standard", 1);
+            fineTable.Add(new FineInfo(7, 50));
+            written.AddFineTable(fineTable);
+            written.AddUser("desk");
+            written.Save();
+
+            var read = new AdCircInfo(path, new Storage());
+
+            Assert.Equal("sl", read.Statistics.TagList[0].Tag);
+            Assert.Equal("co", read.Statistics.TagList[6].Tag);
+            var main = read.LibraryList.Single();
+            Assert.Equal(1020, main.OpeningTimeList.Single(t => t.Day == Days.Monday).ClosingTime);
+            Assert.Equal("20261226", main.ClosedPeriodList.Single().EndDate);
+            Assert.Equal("books", read.LoanCategories.Single().Name);
+            Assert.Equal(50, read.DefaultFineTableList.Single(t => t.Name == "standard").FinesList.Single().Amount);
+            Assert.Equal("desk", read.UserList.Single().Name);
         }
     }
 }

@@ -56,14 +56,6 @@ namespace Pelnemex.Setup.AdCirc
         }
 
         /// <summary>
-        /// Days on which the library has other opening times than those of its week.
-        /// </summary>
-        public OpeningExceptionList OpeningExceptionList
-        {
-            get { return openingExceptionList; }
-        }
-
-        /// <summary>
         /// Periods in which the library is closed.
         /// </summary>
         public ClosedPeriodInfoList ClosedPeriodList

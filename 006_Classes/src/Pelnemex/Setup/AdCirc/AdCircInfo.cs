@@ -329,13 +329,13 @@ namespace Pelnemex.Setup.AdCirc
                     ReadMagic();
                     switch (magic)
                     {
-                        case MagicNumber.ScreenInfoAnsi:
+                        case (MagicNumber)AdloanMagicNumber.CirculationInfoAnsi:
                             pelnemexFileIoCharacterSet = CharacterSet.Ansi;
                             break;
-                        case MagicNumber.ScreenInfoDos:
+                        case (MagicNumber)AdloanMagicNumber.CirculationInfoDos:
                             pelnemexFileIoCharacterSet = CharacterSet.Oem;
                             break;
-                        case MagicNumber.ScreenInfoUtf8:
+                        case (MagicNumber)AdloanMagicNumber.CirculationInfoUtf8:
                             pelnemexFileIoCharacterSet = CharacterSet.Utf8;
                             break;
                         default:
@@ -752,6 +752,7 @@ namespace Pelnemex.Setup.AdCirc
                     TitleReservations.Adapl = PelnemexFileIO.StringReader(binaryReader, characterSet);
                     Fees.Adapl = PelnemexFileIO.StringReader(binaryReader, characterSet);
                     
+                    Statistics.TagList.Clear();
                     if (elementCount > 182)
                         Statistics.Path = PelnemexFileIO.StringReader(binaryReader, characterSet);
                     var value = elementCount > 183 ? PelnemexFileIO.StringReader(binaryReader, characterSet) : string.Empty;
@@ -1059,6 +1060,7 @@ namespace Pelnemex.Setup.AdCirc
         public AdCircUserInfo AddUser(string name)
         {
             var adCircUserInfo = new AdCircUserInfo(name) {ObjectChanged = AdCircInfo_ObjectChanged};
+            userInfoList.Add(adCircUserInfo);
             OnObjectChanged(this);
             return adCircUserInfo;
         }
