@@ -5,6 +5,8 @@ using Pelnemex.Database.IO;
 using Pelnemex.Setup;
 using Pelnemex.Setup.AdCirc;
 using Pelnemex.Setup.Application;
+using Pelnemex.Setup.ExportJob;
+using Pelnemex.Setup.ImportJob;
 using Pelnemex.Setup.Screen;
 using Xunit;
 
@@ -93,6 +95,26 @@ namespace Pelnemex.Tests
             Assert.Equal("books", read.LoanCategories.Single().Name);
             Assert.Equal(50, read.DefaultFineTableList.Single(t => t.Name == "standard").FinesList.Single().Amount);
             Assert.Equal("desk", read.UserList.Single().Name);
+        }
+
+        [Fact]
+        public void ExportAndImportJobsAreReadBackAsTheyWereWritten()
+        {
+            string folder = DatabaseInfoTests.NewFolder();
+            var export = new ExportJobInfo(new Storage()) { PhysicalPath = Path.Combine(folder, "out.exp"), SourceDirectory = "data", SourceDatabase = "books", SourceDataset = "novels", DestinationFile = "books.dat", Milestone = 50 };
+            export.Save();
+            var import = new ImportJobInfo(new Storage()) { PhysicalPath = Path.Combine(folder, "in.imp"), InputFile = "books.dat", DestinationDatabase = "books", UpdateTag = "%0", RecordOwner = "anné" };
+            import.MappingList.Add(new ImportPairInfo("ti", "tt"));
+            import.Save();
+
+            var readExport = new ExportJobInfo(export.PhysicalPath, new Storage());
+            var readImport = new ImportJobInfo(import.PhysicalPath, new Storage());
+
+            Assert.Equal(new[] { "data", "books", "novels", "books.dat" }, new[] { readExport.SourceDirectory, readExport.SourceDatabase, readExport.SourceDataset, readExport.DestinationFile });
+            Assert.Equal(50, readExport.Milestone);
+            Assert.Equal(new[] { "books.dat", "books", "%0", "anné" }, new[] { readImport.InputFile, readImport.DestinationDatabase, readImport.UpdateTag, readImport.RecordOwner });
+            Assert.True(readImport.ProcessInternalLinks);
+            Assert.Equal("tt", readImport.MappingList.Cast<ImportPairInfo>().Single(p => p.Source == "ti").Destination);
         }
     }
 }

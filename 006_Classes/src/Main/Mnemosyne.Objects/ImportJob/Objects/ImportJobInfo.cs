@@ -534,7 +534,7 @@ namespace Pelnemex.Setup.ImportJob
         {
             elementCount = 21 ;
 
-            pelnemexFileIoCharacterSet = CharacterSet.Utf8 ;
+            pelnemexFileIoCharacterSet = CharacterSet.Ansi ;
 			pelnemexObjectName = string.Empty;
 			jobDescription = string.Empty;
 			InputFile = string.Empty;
