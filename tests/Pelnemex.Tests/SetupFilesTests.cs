@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Pelnemex.Constants;
@@ -115,6 +116,29 @@ namespace Pelnemex.Tests
             Assert.Equal(new[] { "books.dat", "books", "%0", "anné" }, new[] { readImport.InputFile, readImport.DestinationDatabase, readImport.UpdateTag, readImport.RecordOwner });
             Assert.True(readImport.ProcessInternalLinks);
             Assert.Equal("tt", readImport.MappingList.Cast<ImportPairInfo>().Single(p => p.Source == "ti").Destination);
+        }
+
+        [Fact]
+        public void PointerFilesAreListedAndReadBackAsTheyWereWritten()
+        {
+            string folder = DatabaseInfoTests.NewFolder();
+            var database = DatabaseInfoTests.NewDatabase(folder, "library");
+            Directory.CreateDirectory(Path.Combine(folder, "library"));
+            var written = new PointerFile(database, "ann", new Storage()) { Title = "novels" };
+            written.LoadHits(new List<int> { 3, 7 });
+            written.AccessList.Add(new AccessInfo("staff", AccessType.Read));
+            written.EmailList.Add("ann@example.org");
+            written.Writer();
+            new PointerFile(database, "bob", new Storage()).Writer();
+
+            var files = PointerFile.PointerFileList(database, new Storage()).Select(f => f.Name).OrderBy(n => n);
+            var read = new PointerFile(database, PointerFile.PointerFileNumber(files.First()), "ann", new Storage());
+
+            Assert.Equal(new[] { "pf000001.ptr", "pf000002.ptr" }, files);
+            Assert.Equal("novels", read.Title);
+            Assert.Equal(new[] { 3, 7 }, read.HitList.Select(h => h.Priref));
+            Assert.Equal(AccessType.Read, read.AccessList.Single(a => a.Role == "staff").Rights);
+            Assert.Equal("ann@example.org", read.EmailList.Single());
         }
     }
 }

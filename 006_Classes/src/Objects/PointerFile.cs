@@ -747,7 +747,7 @@ namespace Pelnemex.Setup
 		private void WriteHeader()
 		{
 			binaryWriter.Write ((short)PointerFileObjectType.Header);
-			binaryWriter.Write ((short)elementCount);
+			binaryWriter.Write ((short)39); // all the header's elements, up to dateCreated, are written
 			StringWrite (Owner);
 			StringWrite (title);
 			StringWrite (selectionStatement);
@@ -793,7 +793,7 @@ namespace Pelnemex.Setup
 		/// </summary>
 		/// <value>The hit list.</value>
     [DataMember (Name = "hitlist")]
-		public IList <IPointerFileHit> HitList { get; set; }
+		public IList <IPointerFileHit> HitList { get; set; } = new List <IPointerFileHit>();
 
 		/// <summary>
 		/// Gets or sets the access list of users that are allowed to open this pointerfile.
