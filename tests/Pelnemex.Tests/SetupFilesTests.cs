@@ -140,5 +140,32 @@ namespace Pelnemex.Tests
             Assert.Equal(AccessType.Read, read.AccessList.Single(a => a.Role == "staff").Rights);
             Assert.Equal("ann@example.org", read.EmailList.Single());
         }
+
+        /// <summary>
+        /// No code of the project writes a lock file (the database engine does): the test writes its layout,
+        /// a lock count and 24-byte locks of record number, 16-byte process id and seconds since 1970.
+        /// </summary>
+        [Fact]
+        public void RecordLocksAreListedAndOneIsDeleted()
+        {
+            string folder = DatabaseInfoTests.NewFolder();
+            var database = DatabaseInfoTests.NewDatabase(folder, "library");
+            using (var writer = new BinaryWriter(File.Create(Path.Combine(folder, "library.lck"))))
+            {
+                writer.Write(2);
+                foreach (int priref in new[] { 5, 9 })
+                {
+                    writer.Write(priref);
+                    writer.Write(("p" + priref).PadRight(16, '\0').ToCharArray());
+                    writer.Write(1700000000);
+                }
+            }
+
+            var locks = RecordLock.ListLocks(database, new Storage()).Cast<RecordLock>().ToList();
+            locks[0].Delete(database, new Storage());
+
+            Assert.Equal(new[] { "p5", "p9" }, locks.Select(l => l.ProcessId));
+            Assert.Equal(9, ((RecordLock)RecordLock.ListLocks(database, new Storage()).Single()).Priref);
+        }
     }
 }
