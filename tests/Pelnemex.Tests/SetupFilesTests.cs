@@ -5,11 +5,16 @@ using Pelnemex.Constants;
 using Pelnemex.Database.IO;
 using Pelnemex.Setup;
 using Pelnemex.Setup.AdCirc;
+using Pelnemex.Setup.Cbf;
+using Pelnemex.Setup.Database;
 using Pelnemex.Setup.Application;
 using Pelnemex.Setup.ExportJob;
 using Pelnemex.Setup.ImportJob;
 using Pelnemex.Setup.Screen;
 using Xunit;
+
+// PelnemexFileIO reads strings through one static StringBuilder: the tests that read setup files run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Pelnemex.Tests
 {
@@ -166,6 +171,25 @@ namespace Pelnemex.Tests
 
             Assert.Equal(new[] { "p5", "p9" }, locks.Select(l => l.ProcessId));
             Assert.Equal(9, ((RecordLock)RecordLock.ListLocks(database, new Storage()).Single()).Priref);
+        }
+
+        [Fact]
+        public void KeysAddedToANewIndexAreFoundAgain()
+        {
+            string folder = DatabaseInfoTests.NewFolder();
+            var database = DatabaseInfoTests.NewDatabase(folder, "library");
+            var indexInfo = (IndexInfo)database.NewIndex(database, IndexType.Integer);
+            indexInfo.IndexTags[0].Text = "%0";
+            indexInfo.PhysicalKeyType = PhysicalIndexType.LongIntegerIndex;
+            indexInfo.PhysicalPath = Path.Combine(folder, "library.000");
+            Index.Create(indexInfo);
+
+            var tree = new Index(indexInfo).GetTree(0);
+            foreach (int priref in Enumerable.Range(1, 300))
+                tree.Insert(priref, priref * 10);
+            var reopened = new Index(indexInfo).GetTree(0);
+
+            Assert.Equal(Enumerable.Range(1, 300).Select(p => p * 10), Enumerable.Range(1, 300).Select(p => reopened.Find(p).Location));
         }
     }
 }

@@ -242,7 +242,7 @@ namespace Pelnemex.Setup.Cbf
         public void Read()
         {
             BinaryReader br = index.Reader;
-            if (br == null) return;
+            if (br == null || br.BaseStream.Length == 0) return;
 
             br.BaseStream.Seek(0, SeekOrigin.Begin);
             freeBlockList = br.ReadInt32();
