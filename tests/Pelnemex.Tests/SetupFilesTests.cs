@@ -11,6 +11,7 @@ using Pelnemex.Setup.Application;
 using Pelnemex.Setup.ExportJob;
 using Pelnemex.Setup.ImportJob;
 using Pelnemex.Setup.Screen;
+using Pelnemex.Setup.Serialization;
 using Xunit;
 
 // PelnemexFileIO reads strings through one static StringBuilder: the tests that read setup files run one at a time.
@@ -190,6 +191,25 @@ namespace Pelnemex.Tests
             var reopened = new Index(indexInfo).GetTree(0);
 
             Assert.Equal(Enumerable.Range(1, 300).Select(p => p * 10), Enumerable.Range(1, 300).Select(p => reopened.Find(p).Location));
+        }
+
+        [Fact]
+        public void DatabaseDefinitionIsReadBackFromJson()
+        {
+            var written = DatabaseInfoTests.NewDatabase(DatabaseInfoTests.NewFolder(), "library");
+            var stream = new MemoryStream();
+            PelnemexObjectSerializer.ToJson(stream, written);
+            stream.Position = 0;
+
+            var read = PelnemexObjectSerializer.FromJson<DatabaseInfo>(stream, new Storage());
+
+            Assert.Equal("library", read.BaseName);
+            Assert.Equal("Titel", read.FindFieldByTagOrName("title").GetDescription(LanguageType.Dutch));
+            var author = (FieldInfo)read.FindFieldByTagOrName("au");
+            Assert.True(author.Repeated);
+            Assert.Equal("people", author.LinkedDatabase);
+            Assert.Equal(IndexType.Integer, read.FindIndex("nu").LogicalKeyType);
+            Assert.Equal(100000, read.FindDataset("books").UpperLimit);
         }
     }
 }
