@@ -211,5 +211,20 @@ namespace Pelnemex.Tests
             Assert.Equal(IndexType.Integer, read.FindIndex("nu").LogicalKeyType);
             Assert.Equal(100000, read.FindDataset("books").UpperLimit);
         }
+
+        [Fact]
+        public void TextFileIsReadBackAsItWasWritten()
+        {
+            string path = Path.Combine(DatabaseInfoTests.NewFolder(), "texts.txt");
+            File.WriteAllText(path, "* greeting\r\n1Hello\r\n2World\r\n");
+            var written = new TextFile(path, new Storage());
+            written.Texts[0].Texts[0].Text = "Hi";
+            written.Save();
+
+            var read = new TextFile(path, new Storage());
+
+            Assert.Equal(new[] { "Hi", "World" }, read.Texts.Select(t => t.Texts[0].Text));
+            Assert.Equal("* greeting", read.Texts[0].Comments[0].Single());
+        }
     }
 }
