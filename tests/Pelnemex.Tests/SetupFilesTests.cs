@@ -34,6 +34,9 @@ namespace Pelnemex.Tests
             var output = new OutputInfo { Template = "list.xsl" };
             source.AppendOutputJob(output);
             source.AppendFriendlyDatabase(new FriendlyDatabaseInfo { DatabasePath = "data\\people", SearchScreen = "people.fmt" });
+            var task = new TaskInfo { ScreenName = "check.fmt" };
+            task.TextList[0].Text = "Check";
+            source.AppendTaskInfo(task);
             written.AppendDataSource(source);
             written.AppendUser(new UserInfo("ann", "staff"));
             written.Save();
@@ -47,6 +50,7 @@ namespace Pelnemex.Tests
             Assert.Equal("list.xsl", books.OutputJobList.Single().Template);
             Assert.Equal("people.fmt", books.FriendlyDatabaseList.Single().SearchScreen);
             Assert.Equal("staff", read.UserList.Single().Role);
+            Assert.Equal("Check", ((TaskInfo)books.TaskList.Single(t => ((TaskInfo)t).ScreenName == "check.fmt")).TextList[0].Text);
         }
 
         [Fact]
