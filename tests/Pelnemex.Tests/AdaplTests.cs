@@ -27,15 +27,16 @@ namespace Pelnemex.Tests
             public int Variable(string name, string initial = null, bool isDouble = false)
             {
                 int offset = (int)data.Position, size = isDouble ? 8 : 21, padded = (size + 20) / 4 * 4 + 4 - 20;
+                var dims = new[] { isDouble ? 0 : 1, isDouble ? 0 : 20, 0, 0, 0 }; // dimensions and dimension list
                 var writer = new BinaryWriter(data);
-                foreach (var n in new[] { isDouble ? 0 : 1, isDouble ? 0 : 20, 0, 0, 0 }) writer.Write(n);
+                foreach (var n in dims) writer.Write(n);
                 var value = new byte[padded];
                 Encoding.UTF8.GetBytes(initial ?? string.Empty).CopyTo(value, 0);
                 writer.Write(value);
                 writer = new BinaryWriter(symbols);
                 writer.Write(1); writer.Write(Fixed(name));
                 writer.Write((int)(isDouble ? AdaplSymbolType.Double : AdaplSymbolType.String)); writer.Write(offset);
-                foreach (var n in new[] { isDouble ? 0 : 1, isDouble ? 0 : 20, 0, 0, 0 }) writer.Write(n);
+                foreach (var n in dims) writer.Write(n);
                 writer.Write(Fixed("")); writer.Write(Fixed("")); writer.Write(1);
                 symbolCount++;
                 return offset;

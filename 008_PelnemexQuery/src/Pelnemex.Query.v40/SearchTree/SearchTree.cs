@@ -217,7 +217,7 @@ namespace Pelnemex.Query
 			}
 			if (SortFields.Count > 0)
 			{
-                sb.Append(SortFields);
+                sb.Append(' ').Append(SortKeyword).Append(' ').Append(SortFields);
 			}
 			if (RandomStatement != null)
 			{
@@ -1249,9 +1249,9 @@ namespace Pelnemex.Query
 			{
 				case "node":
 					return new SearchNode(
-						PageFromJSon(value["rhs"] as JObject),
+						PageFromJSon(value["lhs"] as JObject),
 						(BooleanOperator)Enum.Parse(typeof(BooleanOperator), (string)value["operator"]),
-						PageFromJSon(value["lhs"] as JObject));
+						PageFromJSon(value["rhs"] as JObject));
 				case "leaf":
 					var pointer = (string)value[Pointer];
 					if (pointer != null)
