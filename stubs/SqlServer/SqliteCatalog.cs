@@ -117,6 +117,10 @@ public sealed class SqliteCatalog : IDisposable
             return ExecuteIf(statement, body, parameters);
         }
         string sql = TSqlRewriter.Rewrite(statement);
+        if (Environment.GetEnvironmentVariable("SQLSERVER_STANDIN_LOG") != null)
+        {
+            Console.Error.WriteLine($"T-SQL: {statement}\nSQLite: {sql}");
+        }
         if (MetadataUse.IsMatch(sql))
         {
             RefreshMetadata();

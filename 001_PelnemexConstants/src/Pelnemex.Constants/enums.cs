@@ -360,16 +360,11 @@ namespace Pelnemex.Constants
         CalculatedKey,
         ComtradeKey,
         ApproximateIsoDate,
-        Boolean,
         Compound,
-        Dates,
         Decimal,
         Enum,
         Exact,
-        FREE_TEXT,
         File,
-        Free,
-        Iso,
         IsoUsDate,
         IsoYear,
         Link,
@@ -380,19 +375,13 @@ namespace Pelnemex.Constants
         LocateRight,
         LocateTop,
         Location,
-        NumLogic,
-        PaddedInteger,
         Pointersystem,
-        STARTANDENDDATE,
         STEMMEDSEARCH,
         Sequence,
-        Term,
         Time,
         Value,
         Word,
         WordGroup,
-        _Free_,
-        term,
         liaison,
         DateTime,
         WordList
@@ -811,7 +800,8 @@ namespace Pelnemex.Constants
         SortEq,
         Stemmed,
         Word,
-        UsedFor
+        UsedFor,
+        EqualWith
     }
 
     public enum SearchSetFunctions
@@ -853,14 +843,14 @@ namespace Pelnemex.Constants
         Version66,
         Version66M,
 
-        // members used by other generations of the callers
-        OriginalVersion,
-        SqlStructureVersion1,
-        WordListWithLanguage,
-        PointerHitListTableHasMetaData,
-        PointerTableHasCreationModificationDate,
-        V2,
-        V3
+        // members used by other generations of the callers, in the same order
+        OriginalVersion = Version63,
+        WordListWithLanguage = Version64,
+        PointerTableHasCreationModificationDate = Version66,
+        V2 = Version66,
+        PointerHitListTableHasMetaData = Version66M,
+        V3 = Version66M,
+        SqlStructureVersion1
     }
 
     public enum TermStatus

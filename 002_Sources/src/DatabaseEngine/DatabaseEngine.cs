@@ -629,7 +629,7 @@ namespace Pelnemex.Database
                 // The SQL indexes for the tables are recreated to reflect the current state of the database
                 switch (indexInfo.LogicalKeyType)
                 {
-                    case IndexType.Term:
+                    case IndexType.Text:
                     case IndexType.Word:
                     case IndexType.WordGroup:
                         Create64TermIndexTableIndexes(indexInfo);

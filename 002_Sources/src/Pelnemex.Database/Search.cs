@@ -163,7 +163,7 @@ namespace Pelnemex.Database
         {
             var result = new List<string>();
             foreach(var rf in searchFields)
-                if (GetIndexType(rf) == IndexType._Free_) 
+                if (GetIndexType(rf) == IndexType.FreeText) 
                     result.Add(rf.LinkedSearch);
             return result;
         }
@@ -186,7 +186,7 @@ namespace Pelnemex.Database
             {
                 switch (GetIndexType(field))
                 {
-                    case IndexType.Dates:
+                    case IndexType.Date:
                     case IndexType.Time:
                         {
                             int i;
@@ -205,7 +205,7 @@ namespace Pelnemex.Database
                             }
                             break;
                         }
-                    case IndexType._Free_:
+                    case IndexType.FreeText:
                         continue;
                 }
                 searchPage |= SearchLeaf.CreateSearchLeaf(databaseInfo, field.LinkedSearch, SearchOperator.Equals, termValue);

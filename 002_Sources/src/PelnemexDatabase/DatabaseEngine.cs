@@ -33,17 +33,17 @@ namespace Pelnemex.Database
 		{
 			switch (indexInfo.LogicalKeyType)
 			{
-				case IndexType.Free:
+				case IndexType.FreeText:
 					return GenerateFreeTextSearch(searchLeaf, indexInfo, pelnemexSqlStatement);
 				case IndexType.Text:
 					return GenerateTextSearch(searchLeaf, indexInfo, pelnemexSqlStatement, null);
-				case IndexType.STARTANDENDDATE:
+				case IndexType.DatePeriod:
 					return GenerateDateSearch(databaseInfo, searchLeaf, indexInfo, pelnemexSqlStatement);
 				case IndexType.Integer:
 					return GenerateIntegerSearch(searchLeaf, indexInfo, pelnemexSqlStatement);
 				case IndexType.IsoDate:
 					return GenerateIsoDateSearch(searchLeaf, indexInfo, pelnemexSqlStatement);
-				case IndexType.Boolean:
+				case IndexType.Logical:
 					return GenerateLogicalSearch(searchLeaf, indexInfo);
 				case IndexType.AlphaNumeric:
 					return GenerateAlphaNumericSearch(searchLeaf, indexInfo, pelnemexSqlStatement);
@@ -208,19 +208,19 @@ namespace Pelnemex.Database
 					switch (sortField.SortType)
 					{
 						case IndexType.Text:
-						case IndexType.Free:
+						case IndexType.FreeText:
 							sql.Append(string.Format("{0}.displayterm", sortField.SortTable));
 							break;
 
 						case IndexType.Integer:
 						case IndexType.IsoDate:
-						case IndexType.STARTANDENDDATE:
+						case IndexType.DatePeriod:
 						case IndexType.AlphaNumeric:
 							sql.Append(string.Format("{0}.term", sortField.SortTable));
 							break;
 
 						// Not implemented yet
-						case IndexType.Boolean:
+						case IndexType.Logical:
 						case IndexType.Location:
 						case IndexType.LocateTop:
 						case IndexType.LocateRight:
@@ -587,12 +587,12 @@ namespace Pelnemex.Database
 						ProccessTextKeys(record, keyList, indexInfo, tag, occurrence, data, language);
 						break;
 
-					case IndexType.Free:
+					case IndexType.FreeText:
 						ProcessFreeTextKeys(keyList, indexInfo, tag, occurrence, data, language, record.Priref);
 						break;
 
 					case IndexType.Integer:
-					case IndexType.Boolean:
+					case IndexType.Logical:
 						keyList.Add(new KeyInfo(databaseInfo, language)
 						{
 							IndexInfo = indexInfo,
@@ -614,7 +614,7 @@ namespace Pelnemex.Database
 						});
 						break;
 
-					case IndexType.STARTANDENDDATE:
+					case IndexType.DatePeriod:
 						keyList.Add(new KeyInfo(databaseInfo, language)
 						{
 							IndexInfo = indexInfo,

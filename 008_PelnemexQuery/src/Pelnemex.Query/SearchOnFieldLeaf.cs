@@ -15,7 +15,7 @@ namespace Pelnemex.Query {
 
         public bool IsThesaurusSearch {
             get {
-                return Operator == Constants.SearchOperator.Equals ||
+                return Operator == Constants.SearchOperator.EqualWith ||
                        Operator == Constants.SearchOperator.GreaterThanEqualWith ||
                        Operator == Constants.SearchOperator.GreaterThanWith ||
                        Operator == Constants.SearchOperator.NotEqualWith ||

@@ -346,7 +346,7 @@ namespace Pelnemex.Database
         public IScanResult ScanLocalIndex(IFieldInfo fieldInfo, IIndexInfo indexInfo, string searchValue, int startFrom, int limit, string language, string domainName)
         {
             IndexType indexType = indexInfo.LogicalKeyType;
-            if (indexType == IndexType.FREE_TEXT)
+            if (indexType == IndexType.FreeText)
             {
                 return FreeTextScan(fieldInfo, indexInfo, searchValue, startFrom, limit, language);
             }

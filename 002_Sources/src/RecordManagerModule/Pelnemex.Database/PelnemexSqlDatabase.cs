@@ -317,7 +317,7 @@ namespace Pelnemex.Database
                     searchValue = PelnemexDateKey(searchLeaf.Value, linkedDatabaseInfo.FindFieldFromDictionary(linkedIndexInfo.IndexTags.First().Text)).ToString();
                     break;
 
-                case IndexType.Iso:
+                case IndexType.IsoDate:
                     searchValue = IsoKey(linkedIndexInfo, searchLeaf.Value.ToString());
                     break;
             }

@@ -683,7 +683,7 @@ namespace Pelnemex.Database
         return;
       }
 
-      if (indexInfo.LogicalKeyType == IndexType.FreeText || indexInfo.LogicalKeyType == IndexType.Compound || indexInfo.LogicalKeyType == IndexType.Word || indexInfo.LogicalKeyType == IndexType.NumLogic)
+      if (indexInfo.LogicalKeyType == IndexType.FreeText || indexInfo.LogicalKeyType == IndexType.Compound || indexInfo.LogicalKeyType == IndexType.Word || indexInfo.LogicalKeyType == IndexType.Logical)
       {
         this.DeleteKeys(indexInfo, priref);
       }
@@ -728,7 +728,7 @@ namespace Pelnemex.Database
           continue;
         }
 
-        if (indexInfo.LogicalKeyType == IndexType.FreeText || indexInfo.LogicalKeyType == IndexType.Compound || indexInfo.LogicalKeyType == IndexType.Word || indexInfo.LogicalKeyType == IndexType.NumLogic || indexInfo.LogicalKeyType == IndexType.Date || indexInfo.LogicalKeyType == IndexType.LoanDates || indexInfo.LogicalKeyType == IndexType.Numeric || indexInfo.LogicalKeyType == IndexType.Sequence)
+        if (indexInfo.LogicalKeyType == IndexType.FreeText || indexInfo.LogicalKeyType == IndexType.Compound || indexInfo.LogicalKeyType == IndexType.Word || indexInfo.LogicalKeyType == IndexType.Logical || indexInfo.LogicalKeyType == IndexType.Date || indexInfo.LogicalKeyType == IndexType.LoanDates || indexInfo.LogicalKeyType == IndexType.Numeric || indexInfo.LogicalKeyType == IndexType.Sequence)
         {
           this.CheckIndex(record, oldRecord, indexInfo, fix, reIndex);
         }
@@ -761,7 +761,7 @@ namespace Pelnemex.Database
           continue;
         }
 
-        if (indexInfo.LogicalKeyType == IndexType.FreeText || indexInfo.LogicalKeyType == IndexType.Compound || indexInfo.LogicalKeyType == IndexType.Word || indexInfo.LogicalKeyType == IndexType.NumLogic || indexInfo.LogicalKeyType == IndexType.Date || indexInfo.LogicalKeyType == IndexType.LoanDates || indexInfo.LogicalKeyType == IndexType.Numeric || indexInfo.LogicalKeyType == IndexType.Sequence)
+        if (indexInfo.LogicalKeyType == IndexType.FreeText || indexInfo.LogicalKeyType == IndexType.Compound || indexInfo.LogicalKeyType == IndexType.Word || indexInfo.LogicalKeyType == IndexType.Logical || indexInfo.LogicalKeyType == IndexType.Date || indexInfo.LogicalKeyType == IndexType.LoanDates || indexInfo.LogicalKeyType == IndexType.Numeric || indexInfo.LogicalKeyType == IndexType.Sequence)
         {
           this.CheckIndex(record, oldRecord, indexInfo, fix, reIndex);
         }

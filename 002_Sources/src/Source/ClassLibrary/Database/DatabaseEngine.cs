@@ -582,7 +582,7 @@ namespace Pelnemex.Database
 							InsertIsoDateKeyPost63(
 								indexInfo, keyInfo, command);
 							break;
-						case IndexType.term:
+						case IndexType.Text:
 						case IndexType.liaison:
 							InsertTermKey(indexInfo, keyInfo, command);
 							break;

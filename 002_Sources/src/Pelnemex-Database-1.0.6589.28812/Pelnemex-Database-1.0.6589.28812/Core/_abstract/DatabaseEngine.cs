@@ -47,7 +47,7 @@ namespace Pelnemex.Database
 
     private void AddMissingWords(ListOfKeys listOfKeys, IIndexInfo indexInfo)
     {
-      if (indexInfo.LogicalKeyType == IndexType.Text)
+      if (indexInfo.LogicalKeyType == IndexType.FreeText)
       {
         foreach (KeyInfo key in listOfKeys)
         {
@@ -63,7 +63,7 @@ namespace Pelnemex.Database
     private void RemoveDuplicateRecordKeys(ListOfKeys keyList, IIndexInfo indexInfo)
     {
       //If this is a freetext index, use wordnumbers from keylist instead of term strings for duplicates
-      if (indexInfo.LogicalKeyType == IndexType.Text)
+      if (indexInfo.LogicalKeyType == IndexType.FreeText)
       {
         foreach (var duplicateWord in keyList.DuplicateWords())
         {
@@ -82,7 +82,7 @@ namespace Pelnemex.Database
     private void RemoveDuplicateIndexKeys(ListOfKeys keyList, IIndexInfo indexInfo, int priref)
     {
       //If this is a freetext index, use wordnumbers from keylist instead of term strings for duplicates
-      if (indexInfo.LogicalKeyType == IndexType.Text)
+      if (indexInfo.LogicalKeyType == IndexType.FreeText)
       {
         var duplicates = keyList.DuplicateWords();
         var removedWords = new List<int>();
@@ -208,7 +208,7 @@ namespace Pelnemex.Database
     {
       switch (indexInfo.LogicalKeyType)
       {
-        case IndexType.Term:
+        case IndexType.Text:
           if (data.Length > indexInfo.LogicalKeySize)
           {
             return data.Substring(0, indexInfo.LogicalKeySize).TrimEnd();
@@ -287,16 +287,16 @@ namespace Pelnemex.Database
         }
         switch (index.LogicalKeyType)
         {
-          case IndexType.Term:
-          case IndexType.PaddedInteger:
+          case IndexType.Text:
+          case IndexType.Integer:
           case IndexType.Exact:
-          case IndexType.Iso:
+          case IndexType.IsoDate:
           case IndexType.Decimal:
           case IndexType.IsoUsDate:
           case IndexType.IsoYear:
             AddTextKey(keyInfo);
             break;
-          case IndexType.Text:
+          case IndexType.FreeText:
             AddFreeTextKey(keyInfo);
             break;
           default:
@@ -327,14 +327,14 @@ namespace Pelnemex.Database
       }
       switch (index.LogicalKeyType)
       {
-        case IndexType.Term:
-        case IndexType.PaddedInteger:
+        case IndexType.Text:
+        case IndexType.Integer:
         case IndexType.Exact:
-        case IndexType.Iso:
+        case IndexType.IsoDate:
         case IndexType.Decimal:
         case IndexType.IsoUsDate:
           return DeleteTextKey(keyInfo);
-        case IndexType.Text:
+        case IndexType.FreeText:
           return DeleteFreeTextKey(keyInfo);
         default:
           throw new Exception("Illegal key type " + (index.LogicalKeyType) + " in deleteKey()");
@@ -446,7 +446,7 @@ namespace Pelnemex.Database
 
     protected ListOfKeys GetIndexKeys(int priref, IIndexInfo indexInfo)
     {
-      if (indexInfo.LogicalKeyType != IndexType.Text)
+      if (indexInfo.LogicalKeyType != IndexType.FreeText)
       {
         return GetTermIndexKeys(indexInfo, priref);
       }
@@ -484,22 +484,22 @@ namespace Pelnemex.Database
       }
       switch (indexInfo.LogicalKeyType)
       {
-        case IndexType.Term:
+        case IndexType.Text:
         case IndexType.Exact:
         case IndexType.Decimal:
         case IndexType.IsoYear:
           Create64TermIndexTable(indexInfo);
           break;
-        case IndexType.PaddedInteger:
+        case IndexType.Integer:
           Create64IntegerIndexTable(indexInfo);
           break;
-        case IndexType.Iso:
+        case IndexType.IsoDate:
           Create64DateIndexTable(indexInfo);
           break;
         case IndexType.IsoUsDate:
           Create64IsoDateIndexTable(indexInfo);
           break;
-        case IndexType.Text:
+        case IndexType.FreeText:
           Create64FreeTextIndexTable(indexInfo);
           break;
         default:
@@ -661,7 +661,7 @@ namespace Pelnemex.Database
           CopyEvent(SqlAction.Create, String.Format("Creating index table '{0}'...", indexInfo.IndexName), indexInfo.IndexName);
           CreateIndexTable(indexInfo);
           CopyEvent(SqlAction.Create, String.Format("Index table '{0}' created\n", indexInfo.IndexName), indexInfo.IndexName);
-          if (indexInfo.LogicalKeyType == IndexType.Text)
+          if (indexInfo.LogicalKeyType == IndexType.FreeText)
           {
             Create64WordList();
           }

@@ -1,0 +1,135 @@
+using System;
+using System.Data.SqlClient;
+using System.Linq;
+using Pelnemex.Constants;
+using Pelnemex.Database;
+using Pelnemex.Exceptions;
+using Pelnemex.Interfaces;
+using Pelnemex.Record;
+using Pelnemex.Setup.Database;
+using Xunit;
+
+namespace Pelnemex.Tests
+{
+    [Collection("SqlServer")]
+    public class DatabaseEngineTests
+    {
+        private readonly SqlServerFixture server;
+
+        public DatabaseEngineTests(SqlServerFixture server)
+        {
+            this.server = server;
+        }
+
+        /// <summary>
+        /// The test database definition stored in a fresh catalog of the SQL Server stand-in, with its tables made.
+        /// </summary>
+        internal static DatabaseEngine NewEngine(SqlServerFixture server, out DatabaseInfo databaseInfo)
+        {
+            databaseInfo = DatabaseInfoTests.NewDatabase(DatabaseInfoTests.NewFolder(), "books");
+            databaseInfo.DataSourceType = DataSourceType.SqlServerStorage;
+            databaseInfo.ServerName = server.ServerName;
+            databaseInfo.DsnName = "catalog" + Guid.NewGuid().ToString("N");
+            databaseInfo.UserId = "pelnemex";
+            databaseInfo.Password = "secret";
+            databaseInfo.Save();
+            var engine = (DatabaseEngine)DatabaseEngine.CreateDatabaseEngine(databaseInfo, "tester");
+            engine.CreateTables(databaseInfo, true);
+            return engine;
+        }
+
+        private static int Hits(DatabaseEngine engine, DatabaseInfo databaseInfo, string query)
+        {
+            return (int)new Search(engine, databaseInfo, query).Hits;
+        }
+
+        [Fact]
+        public void RecordsAreWrittenReadUpdatedAndDeletedWithTheirKeys()
+        {
+            DatabaseInfo databaseInfo;
+            var engine = NewEngine(server, out databaseInfo);
+            Assert.True(new[] { "books", "books_Index000", "books_Index001", "wordlist", "recordlocks", "auto_numbering" }.All(engine.TableExists));
+
+            var record = new PelnemexRecord(engine, databaseInfo);
+            record["ti", 1] = "War";
+            record["ti", 2] = "Peace";
+            record["nu", 1] = "7";
+            engine.WriteRecord(record, null);
+            Assert.Equal(1, record.Priref);
+
+            var read = engine.ReadRecord(databaseInfo, record.Priref);
+            Assert.Equal(new[] { "War", "Peace" }, read.Select("ti").Select(f => f.Data));
+            Assert.Equal(1, Hits(engine, databaseInfo, "title = peace"));
+            Assert.Equal(1, Hits(engine, databaseInfo, "number = 7"));
+
+            var changed = engine.ReadRecord(databaseInfo, record.Priref);
+            changed["ti", 2] = "Love";
+            engine.WriteRecord(changed, read);
+            Assert.Equal("Love", engine.ReadRecord(databaseInfo, record.Priref)["ti", 2]);
+            Assert.Equal(0, Hits(engine, databaseInfo, "title = peace"));
+            Assert.Equal(1, Hits(engine, databaseInfo, "title = love"));
+
+            engine.DeleteRecord(databaseInfo, record.Priref);
+            Assert.Throws<DatabaseRecordNotFoundException>(() => engine.ReadRecord(databaseInfo, record.Priref));
+            Assert.Equal(0, Hits(engine, databaseInfo, "title = love"));
+        }
+
+        [Fact]
+        public void LocksAndCountersAreKeptPerRecordAndTag()
+        {
+            DatabaseInfo databaseInfo;
+            var engine = NewEngine(server, out databaseInfo);
+
+            engine.LockRecord(databaseInfo, 12, "tester", true);
+            Assert.True(engine.IsRecordLocked("books", 12));
+            Assert.Equal("tester", engine.WhoLockedRecord("books", 12));
+            Assert.Single(engine.ListRecordLocks(databaseInfo));
+            engine.DeleteLock("books", 12);
+            Assert.False(engine.IsRecordLocked("books", 12));
+
+            long first = engine.ReadCounter("books", "nu");
+            Assert.Equal(first + 1, engine.IncreaseCounter("books", "nu"));
+            Assert.Equal(first + 1, engine.ReadCounter("books", "nu"));
+        }
+
+        [Fact]
+        public void ReadersStreamEveryRecord()
+        {
+            DatabaseInfo databaseInfo;
+            var engine = NewEngine(server, out databaseInfo);
+            foreach (var title in new[] { "War", "Peace" })
+            {
+                var record = new PelnemexRecord(engine, databaseInfo);
+                record["ti", 1] = title;
+                engine.WriteRecord(record, null);
+            }
+
+            var documents = PelnemexXDocumentReader.Create(databaseInfo);
+            documents.Open(databaseInfo.ServerName, databaseInfo.DsnName, databaseInfo.UserId, databaseInfo.Password);
+            documents.SelectAllRecords();
+            Assert.NotNull(documents.GetRecord());
+            Assert.NotNull(documents.GetRecord());
+            Assert.Null(documents.GetRecord());
+            documents.EndRead();
+            documents.Close();
+
+            var records = PelnemexRecordReader.Create(databaseInfo);
+            records.DatabaseEngine = engine;
+            records.Open(databaseInfo.ServerName, databaseInfo.DsnName, databaseInfo.UserId, databaseInfo.Password);
+            records.SelectAllRecords();
+            Assert.Equal("War", records.GetRecord()["ti", 1]);
+            Assert.Equal("Peace", records.GetRecord()["ti", 1]);
+            records.EndRead();
+            records.Close();
+        }
+
+        [Fact]
+        public void StatementTheServerCannotRunRaisesSqlException()
+        {
+            DatabaseInfo databaseInfo;
+            var engine = NewEngine(server, out databaseInfo);
+            var exception = Assert.Throws<SqlException>(() => engine.ExecuteNonQuery("select * from nosuchtable"));
+            Assert.Contains("no such table", exception.Message);
+        }
+    }
+}
