@@ -680,7 +680,7 @@ namespace Pelnemex.Constants
     }
 
     [Flags]
-    public enum RecordProcessingOptions
+    public enum RecordProcessingOptions : long
     {
         None = 0,
         IgnoreUnresolvedLinkExceptions = 1,
@@ -715,7 +715,10 @@ namespace Pelnemex.Constants
         UpdateFailWhenNoRecordIsFound = 134217728,
         UseFirstMatchingRecord = 268435456,
         Validated = 536870912,
-        WithLinkedData = 1073741824
+        WithLinkedData = 1073741824,
+        NoRegExForFld = 1L << 31,
+        DontReorder = 1L << 32,
+        NoRefCheck = 1L << 33
     }
 
     [Flags]

@@ -43,6 +43,7 @@ namespace Pelnemex.Interfaces
 		event EventHandler<IKeyInfoEventArgs> KeyDeleted;
 		event EventHandler<ILanguageRemovedEventArgs> LanguageRemoved;
 		event EventHandler<IGenericEventArgs<string>> MessageOccurred;
+		IList<IRecordLock> ListRecordLocks(string databaseName);
 		int MileStone { get; set; }
 		event EventHandler<IOrphansRemovedEventArgs> OrphansRemoved;
 		IList<IPelnemexRecord> PreferredRecords(IPelnemexDatabaseInfo databaseInfo, string tag, IList<IPelnemexRecord> records);

@@ -33,9 +33,11 @@ namespace Pelnemex.Interfaces
 		void Null(string tag, int occ);
 		int RepCount(string tag);
 		int RepCount(string tag, string language);
+		int RepCountEx(string tag);
 		int RepFind(string tag, object searchValue);
 		int RepFind(string tag, int startOcc, object searchValue, int options);
 		void RepIns(string tag, int occ, string data);
+		int RepInsGrouped(string tag, int occ, string data);
 		bool RunAdapl(string adaplName, ReasonCodes reasonCode);
 		bool Selected { get; set; }
 		void SetField(string tag, string data, bool isInherited = false);

@@ -18,7 +18,7 @@ using Pelnemex.Setup.Constants;
 using Pelnemex.Setup.Database;
 using Pelnemex.Setup.Exceptions;
 using Pelnemex.Setup.Screen;
-using Pelnemex.Setup.Web;
+using Pelnemex.AddOn;
 using Screen = Pelnemex.Setup.Screen.ScreenInfo;
 
 
@@ -364,7 +364,7 @@ namespace Pelnemex.Dialog.RecordEditor
 
         void ScreenAdapl_Errorf(object sender, FieldEventArgs e)
         {
-            screen.Focus(e.Tag, e.Occ);
+            screen.Focus(e.Tag, e.Occurrence);
         }
 
         void ScreenAdapl_Errorm(object sender, StringEventArgs e)
@@ -516,7 +516,7 @@ namespace Pelnemex.Dialog.RecordEditor
             if (this.screen.CurrentInput != null && this.screen.CurrentInput.ScreenFieldInfo.Validation == ScreenValidationType.Adapl && this.AfterScreenProcedure != null)
             {
                 AfterScreenProcedure.SetReservedTag("&0", (double)record.Priref);
-                AfterScreenProcedure.SetReservedTag("&1", ReasonCodes.FieldExit);
+                AfterScreenProcedure.SetReservedTag("&1", ReasonCodes.AfterFieldEdit);
                 AfterScreenProcedure.SetReservedTag("&4", 2, e.Tag);
                 AfterScreenProcedure.SetReservedTag("&4", 3, e.Occurrence);
                 AfterScreenProcedure.DatabaseInfo = this.databaseInfo;
@@ -633,7 +633,7 @@ namespace Pelnemex.Dialog.RecordEditor
                 this.BeforeScreenProcedure.FieldChanged += ScreenAdapl_FieldChanged;
                 Adapl.Language = PelnemexObject.LanguageNo(this.language);
                 BeforeScreenProcedure.SetReservedTag("&0", (double)record.Priref);
-                BeforeScreenProcedure.SetReservedTag("&1", ReasonCodes.DisplayRecord);
+                BeforeScreenProcedure.SetReservedTag("&1", ReasonCodes.BeforeDisplay);
                 BeforeScreenProcedure.DataLanguageId = this.DataLanguage;
                 BeforeScreenProcedure.Run(true);
             }
@@ -936,7 +936,7 @@ namespace Pelnemex.Dialog.RecordEditor
                 AfterScreenProcedure.DatabaseInfo = databaseInfo;
                 AfterScreenProcedure.FieldChanged += ScreenAdapl_FieldChanged;
                 Adapl.Language = PelnemexObject.LanguageNo(this.language);
-                AfterScreenProcedure.SetReservedTag("&1", ReasonCodes.Save);                
+                AfterScreenProcedure.SetReservedTag("&1", ReasonCodes.BeforeStorage);                
                 AfterScreenProcedure.DataLanguageId = this.DataLanguage;
                 AfterScreenProcedure.Run(true);
                 if (!AfterScreenProcedure.Selected)

@@ -1,9 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Xml.Linq;
 using Pelnemex.Dialog.Events;
 using Pelnemex.Interfaces;
 using Pelnemex.Setup.Constants;
+using Pelnemex.Setup.Screen;
 
 // Economical use of CSS: http://reference.sitepoint.com/css/shorthandproperties
 
@@ -431,5 +433,135 @@ namespace Pelnemex.Dialog.RecordEditor.Controls
         }
 
         #endregion
+    }
+
+    /// <summary>
+    /// A box drawn around the screen objects within it; it grows when they need more rows.
+    /// </summary>
+    internal class Box : EditorObject
+    {
+        #region Fields
+
+        private readonly EventHandler<RowEventArgs> expanding;
+        #endregion
+
+        internal Box(ScreenInfo screenInfo, ScreenFieldInfo screenFieldInfo, EventHandler<RowEventArgs> expanding)
+            : base(screenInfo, screenFieldInfo, screenFieldInfo.TextRow, screenFieldInfo.TextColumn)
+        {
+            Bottom = new EditorPoint(screenFieldInfo.DataRow, screenFieldInfo.DataColumn);
+            Bottom.PointChanged += Point_Changed;
+            this.expanding = expanding;
+        }
+
+        /// <summary>
+        /// The bottom right of the box.
+        /// </summary>
+        internal EditorPoint Bottom { get; private set; }
+
+        internal override int BottomRow
+        {
+            get { return Bottom.Row; }
+        }
+
+        /// <summary>
+        /// Moves the box with the objects within it.
+        /// </summary>
+        internal override void Move(int rows)
+        {
+            base.Move(rows);
+            Bottom.Row += rows;
+            foreach (EditorObject editorObject in ObjectList)
+            {
+                editorObject.MovingObject = true;
+                editorObject.Move(rows);
+                editorObject.MovingObject = false;
+            }
+        }
+
+        /// <summary>
+        /// Makes the box taller (or, negative, shorter) by a number of rows.
+        /// </summary>
+        internal void Expand(int rows)
+        {
+            if (rows != 0)
+            {
+                Bottom.Row += rows;
+                if (expanding != null)
+                {
+                    expanding(this, new RowEventArgs(rows));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Moves the objects in the box below a moving one along with it and grows the box by as many rows.
+        /// </summary>
+        internal void InputObject_Moving(object sender, RowEventArgs e)
+        {
+            EditorObject moving = sender as EditorObject;
+            if (moving == null || moving.MovingObject)
+            {
+                return;
+            }
+            foreach (EditorObject other in ObjectList)
+            {
+                if (other != moving && other.Top >= moving.Top)
+                {
+                    other.MovingObject = true;
+                    other.Move(e.Rows);
+                    other.MovingObject = false;
+                }
+            }
+            Expand(e.Rows);
+        }
+
+        internal EditorObject FindFirstEditorObject(int row)
+        {
+            foreach (EditorObject editorObject in ObjectList)
+            {
+                if (editorObject.OnSameRow(row))
+                {
+                    return editorObject;
+                }
+                Box box = editorObject as Box;
+                if (box != null)
+                {
+                    EditorObject found = box.FindFirstEditorObject(row);
+                    if (found != null)
+                    {
+                        return found;
+                    }
+                }
+            }
+            return null;
+        }
+
+        internal EditorObject FindFirstEditableObject()
+        {
+            return ObjectList.FindFirstEditableObject();
+        }
+
+        internal EditorObject FindEditableObject(string tag, int occ)
+        {
+            return ObjectList.FindEditableObject(tag, occ);
+        }
+
+        internal override void RenderHtml(System.Windows.Forms.HtmlDocument document, int language, string role, EditorMode mode)
+        {
+            if (document == null)
+            {
+                return;
+            }
+            CreateElement(document, "div");
+            foreach (EditorObject editorObject in ObjectList)
+            {
+                editorObject.RenderHtml(document, language, role, mode);
+            }
+        }
+
+        protected override string Style()
+        {
+            return new BoxStyle(Top, Bottom).ToString();
+        }
     }
 }
