@@ -6,9 +6,14 @@ namespace Pelnemex.Setup.Constants
 	public enum ScreenValidationType
 	{
 		/// <summary>
+		/// No validation.
+		/// </summary>
+		None = 0,
+
+		/// <summary>
 		/// The field may not be empty.
 		/// </summary>
-		NotEmpty = 0,
+		NotEmpty = 4,
 
 		/// <summary>
 		/// An ADAPL procedure validates the field.
