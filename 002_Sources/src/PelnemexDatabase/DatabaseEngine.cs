@@ -801,8 +801,6 @@ namespace Pelnemex.Database
 			}
 		}
 
-		public IIOAdapter Storage { get; set; }
-
 		public void Close()
 		{
 			if (DbConnection != null)

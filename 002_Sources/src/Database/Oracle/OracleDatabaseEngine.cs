@@ -233,15 +233,6 @@ namespace Pelnemex.Database.Oracle
         }
         #endregion
 
-        #region Public properties
-        /// <summary>
-        /// Gets or sets the storage.
-        /// </summary>
-        /// <value>
-        /// The storage.
-        /// </value>
-        public IIOAdapter Storage { get; set; }
-        #endregion
 
         #region DatabaseEngine implementation
 

@@ -51,11 +51,11 @@ namespace Pelnemex.Setup
         public string PhysicalPath { get; set; }
 
         /// <summary>
-        /// Gets the file name of the object's file, without its folder.
+        /// Gets the full path of the object's file as this system writes it.
         /// </summary>
         public string FileName
         {
-            get { return Path.GetFileName(PhysicalPath ?? string.Empty); }
+            get { return Pelnemex.Database.IO.Storage.SystemPath(PhysicalPath); }
         }
 
         /// <summary>
