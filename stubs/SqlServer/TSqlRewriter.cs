@@ -42,6 +42,8 @@ public static class TSqlRewriter
 
     private static readonly (Regex Pattern, MatchEvaluator Replace)[] Rules =
     {
+        // A column named like a SQLite keyword that T-SQL doesn't have ("limit") is quoted.
+        (new Regex(@"(?<![\[@.])\blimit\b(?!\])", Options), _ => "[limit]"),
         (new Regex(@"\bwith\s*\(\s*nolock\s*\)", Options), _ => " "),
         (new Regex(@"\b(non)?clustered\b", Options), _ => " "),
         (new Regex(@"\bcollate\s+(\w+)", Options), m => " collate " + CollationFor(m.Groups[1].Value)),

@@ -89,7 +89,7 @@ namespace ValidateDatabase
 
             if (databaseEngine == null)
             {
-                databaseEngine = DatabaseEngine.CreateDatabaseEngine(databaseInfo, Environment.UserName, true, null);
+                databaseEngine = (DatabaseEngine)DatabaseEngine.CreateDatabaseEngine(databaseInfo, Environment.UserName, null);
             }
 
             // Table must exist
