@@ -52,11 +52,6 @@ namespace Pelnemex.Tests
             }
             people.AddField(FieldTypeEnum.Text, "bd", "birth", 10);
             people.Save();
-            // Only the data table is read; index tables of the other key types are the engine's issue (#6).
-            foreach (var index in books.IndexList.Where(i => !i.SystemIndex).ToList())
-            {
-                books.IndexList.Remove(index);
-            }
             var author = (FieldInfo)books.FindFieldInfo("au");
             author.LinkedDirectory = folder;
             author.MergeTagList.Add(new MergeInfo { Source = "ti", Destination = "xx" });
