@@ -3,6 +3,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using Pelnemex.Constants;
 using Pelnemex.Database;
+using Pelnemex.Database.IO;
 using Pelnemex.Exceptions;
 using Pelnemex.Interfaces;
 using Pelnemex.Record;
@@ -22,9 +23,10 @@ namespace Pelnemex.Tests
         }
 
         /// <summary>
-        /// The test database definition stored in a fresh catalog of the SQL Server stand-in, with its tables made.
+        /// The test database definition stored in a fresh catalog of the SQL Server stand-in, with its tables made;
+        /// define adds to the definition before it is saved.
         /// </summary>
-        internal static DatabaseEngine NewEngine(SqlServerFixture server, out DatabaseInfo databaseInfo)
+        internal static DatabaseEngine NewEngine(SqlServerFixture server, out DatabaseInfo databaseInfo, Action<DatabaseInfo> define = null)
         {
             databaseInfo = DatabaseInfoTests.NewDatabase(DatabaseInfoTests.NewFolder(), "books");
             databaseInfo.DataSourceType = DataSourceType.SqlServerStorage;
@@ -32,7 +34,10 @@ namespace Pelnemex.Tests
             databaseInfo.DsnName = "catalog" + Guid.NewGuid().ToString("N");
             databaseInfo.UserId = "pelnemex";
             databaseInfo.Password = "secret";
+            define?.Invoke(databaseInfo);
             databaseInfo.Save();
+            // Read back, as the product does: reading links each field to its indexes.
+            databaseInfo = (DatabaseInfo)DatabaseInfo.CreateDatabaseInfoUncached(databaseInfo.PhysicalPath, new Storage());
             var engine = (DatabaseEngine)DatabaseEngine.CreateDatabaseEngine(databaseInfo, "tester");
             engine.CreateTables(databaseInfo, true);
             return engine;

@@ -1883,13 +1883,12 @@ namespace Pelnemex.Setup.Database
                 }
             }
 
+            PrirefFieldInfo(PrirefTagName);
             FindIndexes(FieldInfoCollection);
             foreach (IDatasetInfo dataset in datasetList)
             {
                 FindIndexes(dataset.FieldInfoCollection);
             }
-
-            PrirefFieldInfo(PrirefTagName);
 
             ObjectChanged = DatabaseInfo_ObjectChanged;
         }

@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using System.Linq;
+using Pelnemex.Constants;
+using Pelnemex.Database;
+using Pelnemex.Interfaces;
+using Pelnemex.Record;
+using Pelnemex.Setup.Database;
+using Xunit;
+
+namespace Pelnemex.Tests
+{
+    [Collection("SqlServer")]
+    public class SearchTests
+    {
+        private readonly SqlServerFixture server;
+
+        public SearchTests(SqlServerFixture server)
+        {
+            this.server = server;
+        }
+
+        /// <summary>
+        /// Books War (7, by Tolstoy), Peace (12) and Anna (20, by Tolstoy) written through the engine;
+        /// people (name na, indexed; birth date bd) beside books in the same catalog, prirefs (the primary index) and links indexed.
+        /// </summary>
+        private DatabaseEngine Library(out DatabaseInfo books)
+        {
+            DatabaseInfo people = null;
+            var engine = DatabaseEngineTests.NewEngine(server, out books, b =>
+            {
+                b.NewIndex(b, IndexType.Integer).IndexTags[0].Text = "%0";
+                b.NewIndex(b, IndexType.Integer).IndexTags[0].Text = "lr";
+                string folder = Path.GetDirectoryName(b.PhysicalPath);
+                ((FieldInfo)b.FindFieldInfo("au")).LinkedDirectory = folder;
+                people = DatabaseInfoTests.NewDatabase(folder, "people");
+                people.AddField(FieldTypeEnum.Text, "na", "name", 50);
+                people.AddField(FieldTypeEnum.DateIso, "bd", "birth", 10);
+                people.NewIndex(people, IndexType.Text).IndexTags[0].Text = "na";
+                people.DataSourceType = b.DataSourceType;
+                people.ServerName = b.ServerName;
+                people.DsnName = b.DsnName;
+                people.UserId = b.UserId;
+                people.Password = b.Password;
+                people.Save();
+            });
+            engine.CreateTables(people, false);
+            var tolstoy = new PelnemexRecord(engine, people);
+            tolstoy["na", 1] = "Tolstoy";
+            engine.WriteRecord(tolstoy, null);
+            foreach (var book in new[] { "War/7/1", "Peace/12/", "Anna/20/1" })
+            {
+                string[] values = book.Split('/');
+                var record = new PelnemexRecord(engine, books);
+                record["ti", 1] = values[0];
+                record["nu", 1] = values[1];
+                record["lr", 1] = values[2];
+                engine.WriteRecord(record, null);
+            }
+            return engine;
+        }
+
+        private static int[] Prirefs(DatabaseEngine engine, DatabaseInfo databaseInfo, string query)
+        {
+            return new Search(engine, databaseInfo, query).PrirefList.Cast<int>().ToArray();
+        }
+
+        [Fact]
+        public void SearchFindsThePrirefsOfFieldsCombinationsRangesPrirefsAndLinks()
+        {
+            DatabaseInfo books;
+            var engine = Library(out books);
+
+            Assert.Equal(new[] { 2 }, Prirefs(engine, books, "title = peace"));
+            Assert.Equal(new[] { 1, 2 }, Prirefs(engine, books, "title = war or number = 12"));
+            Assert.Equal(new[] { 3 }, Prirefs(engine, books, "number > 10 and not title = peace"));
+            Assert.Equal(new[] { 1, 2 }, Prirefs(engine, books, "number >= 7 and number <= 15"));
+            Assert.Equal(new[] { 3 }, Prirefs(engine, books, "priref = 3"));
+            Assert.Equal(new[] { 1, 3 }, Prirefs(engine, books, "author = tolstoy"));
+
+            var search = new Search(engine, books, "title = war or title = anna");
+            var records = search.GetResultRecordList(PelnemexXmlType.Grouped);
+            Assert.Equal(new[] { "War", "Anna" }, records.Cast<IPelnemexRecord>().Select(r => r["ti", 1]));
+            Assert.Equal(3, engine.CountRecords(books));
+        }
+    }
+}
