@@ -233,6 +233,12 @@ public sealed class SqliteCatalog : IDisposable
         connection.Open();
         connection.CreateFunction("object_id", (string name) => ObjectName(name), isDeterministic: true);
         connection.CreateFunction("object_id", (string name, string type) => ObjectName(name), isDeterministic: true);
+        // SQL Server's case-sensitive collations order by letter first and by case only between equal letters.
+        connection.CreateCollation("cs_as", (a, b) =>
+        {
+            int letters = string.Compare(a, b, StringComparison.OrdinalIgnoreCase);
+            return letters != 0 ? letters : string.CompareOrdinal(a, b);
+        });
         Run("pragma journal_mode = wal");
         Run("pragma busy_timeout = 30000");
         Run("create temp table information_schema_tables (table_catalog nvarchar(128), table_schema nvarchar(128), " +

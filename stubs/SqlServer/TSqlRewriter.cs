@@ -17,7 +17,7 @@ namespace Pelnemex.Stubs.SqlServer;
 /// <item><term><c>N'text'</c></term><description><c>'text'</c></description></item>
 /// <item><term><c>with (nolock)</c></term><description>removed</description></item>
 /// <item><term><c>clustered</c> / <c>nonclustered</c></term><description>removed</description></item>
-/// <item><term><c>collate X_CS_AS</c> / <c>X_BIN</c> / other</term><description><c>collate binary</c> / <c>binary</c> / <c>nocase</c></description></item>
+/// <item><term><c>collate X_CS_AS</c> / <c>X_BIN</c> / other</term><description><c>collate cs_as</c> (letters first, then case; registered by <see cref="SqliteCatalog"/>) / <c>binary</c> / <c>nocase</c></description></item>
 /// <item><term><c>nvarchar(max)</c>, <c>varchar(max)</c>, <c>varbinary(max)</c></term><description><c>nvarchar_max</c> …, a declared type SQLite keeps (TEXT / blob affinity)</description></item>
 /// <item><term><c>decimal(p, s)</c> / <c>numeric(p, s)</c></term><description><c>decimal_p_s</c>, so the scale survives as declared type</description></item>
 /// <item><term>text columns in <c>create table</c> / <c>alter table</c> without a collation</term><description><c>collate nocase</c> (SQL Server's default collation is case-insensitive)</description></item>
@@ -159,15 +159,15 @@ public static class TSqlRewriter
 
     /// <summary>Maps a SQL Server collation name onto a SQLite collation.</summary>
     /// <param name="name">The collation name.</param>
-    /// <returns><c>binary</c> for case-sensitive or binary collations, else <c>nocase</c>.</returns>
+    /// <returns><c>binary</c> for binary collations, <c>cs_as</c> for case-sensitive ones, else <c>nocase</c>.</returns>
     public static string CollationFor(string name)
     {
         string upper = name.ToUpperInvariant();
-        if (upper is "BINARY" or "NOCASE" or "RTRIM")
+        if (upper is "BINARY" or "NOCASE" or "RTRIM" or "CS_AS")
         {
             return upper.ToLowerInvariant();
         }
-        return upper.Contains("_CS") || upper.Contains("_BIN") ? "binary" : "nocase";
+        return upper.Contains("_BIN") ? "binary" : upper.Contains("_CS") ? "cs_as" : "nocase";
     }
 
     private static bool StartsNewStatement(string current, string following)
