@@ -62,7 +62,11 @@ namespace Pelnemex.Translations
         /// <param name="control">The control, usually a form.</param>
         public void Translate(Control control)
         {
-            control.Text = TranslateText(control.Name, control.Text);
+            string text = TranslateText(control.Name, control.Text);
+            if (text != control.Text)
+            {
+                control.Text = text; // a WebBrowser's Text may not be set
+            }
 
             ToolStrip toolStrip = control as ToolStrip;
             if (toolStrip != null)
