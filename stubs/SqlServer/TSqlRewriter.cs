@@ -21,6 +21,7 @@ namespace Pelnemex.Stubs.SqlServer;
 /// <item><term><c>nvarchar(max)</c>, <c>varchar(max)</c>, <c>varbinary(max)</c></term><description><c>nvarchar_max</c> …, a declared type SQLite keeps (TEXT / blob affinity)</description></item>
 /// <item><term><c>decimal(p, s)</c> / <c>numeric(p, s)</c></term><description><c>decimal_p_s</c>, so the scale survives as declared type</description></item>
 /// <item><term>text columns in <c>create table</c> / <c>alter table</c> without a collation</term><description><c>collate nocase</c> (SQL Server's default collation is case-insensitive)</description></item>
+/// <item><term><c>… not null primary key (a, b)</c> (a table key without its comma)</term><description><c>… not null, primary key (a, b)</c></description></item>
 /// <item><term><c>int identity(1,1) [primary key]</c></term><description><c>integer primary key autoincrement</c></description></item>
 /// <item><term><c>isnull(</c>, <c>len(</c></term><description><c>ifnull(</c>, <c>length(</c></description></item>
 /// <item><term><c>scope_identity()</c>, <c>@@identity</c></term><description><c>last_insert_rowid()</c></description></item>
@@ -50,6 +51,7 @@ public static class TSqlRewriter
         (new Regex(@"\b(n?varchar|varbinary)\s*\(\s*max\s*\)", Options), m => m.Groups[1].Value + "_max"),
         (new Regex(@"\b(decimal|numeric)\s*\(\s*(\d+)\s*(?:,\s*(\d+)\s*)?\)", Options),
             m => $"{m.Groups[1].Value}_{m.Groups[2].Value}_{(m.Groups[3].Success ? m.Groups[3].Value : "0")}"),
+        (new Regex(@"(?<![,\s])\s+primary\s+key\s*\(", Options), _ => ", primary key ("),
         (new Regex(@"\b(?:big)?int(?:eger)?\s+identity\s*(?:\(\s*\d+\s*,\s*\d+\s*\))?(\s+not\s+null)?(\s+primary\s+key)?", Options),
             _ => "integer primary key autoincrement"),
         (new Regex(@"\bisnull\s*\(", Options), _ => "ifnull("),
