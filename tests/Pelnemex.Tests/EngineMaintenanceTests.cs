@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Pelnemex.AddOn;
+using Pelnemex.Constants;
 using Pelnemex.Database;
+using Pelnemex.Database.IO;
 using Pelnemex.Interfaces;
 using Pelnemex.Record;
 using Pelnemex.Setup;
@@ -66,6 +70,38 @@ namespace Pelnemex.Tests
             Assert.Equal(new byte[] { 3 }, ((MemoryStream)engine.ReadSettings("app", "books", "tester", "grid")).ToArray());
             engine.DeleteSettings("app", "books", "tester", "grid");
             Assert.Null(engine.ReadSettings("app", "books", "tester", "grid"));
+        }
+
+        [Fact]
+        public void IndexCheckReportsAndRestoresAMissingKeyAndOrphanKeysAreRemoved()
+        {
+            DatabaseInfo databaseInfo;
+            var engine = DatabaseEngineTests.NewEngine(server, out databaseInfo);
+            string folder = Path.GetDirectoryName(databaseInfo.PhysicalPath);
+            Write(engine, databaseInfo, "War");
+            engine.ExecuteNonQuery("delete from books_Index000");
+            Assert.Null(engine.FindRecord(databaseInfo, "ti", "war"));
+
+            var errors = new List<Pelnemex.Constants.IndexErrorType>();
+            var check = new IndexCheck(folder, new List<string> { "books" }, new List<string> { "ti" }, 0, false, false);
+            check.IndexError += (sender, e) => errors.Add(((IndexErrorEventArgs)e).IndexErrorType);
+            check.Run("tester", new Storage());
+            Assert.Equal(Pelnemex.Constants.IndexErrorType.MissingIndexValue, Assert.Single(errors));
+            Assert.Null(engine.FindRecord(databaseInfo, "ti", "war"));
+
+            new IndexCheck(folder, "books", "ti").Run("tester", new Storage());
+            Assert.NotNull(engine.FindRecord(databaseInfo, "ti", "war"));
+
+            var messages = new List<string>();
+            var rebuild = new RebuildIndexes(folder);
+            rebuild.MessageOccurred += (sender, e) => messages.Add(e.Value);
+            rebuild.Run(new Storage(), "tester");
+            Assert.DoesNotContain(messages, m => m.StartsWith("Exception"));
+            Assert.NotNull(engine.FindRecord(databaseInfo, "ti", "war"));
+
+            engine.ExecuteNonQuery("delete from books");
+            engine.RemoveOrphanKeys(databaseInfo);
+            Assert.Equal(0, Convert.ToInt32(engine.ExecuteScalar("select count(*) from books_Index000")));
         }
     }
 }

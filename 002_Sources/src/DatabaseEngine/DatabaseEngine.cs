@@ -149,6 +149,7 @@ namespace Pelnemex.Database
             {
                 command.CommandText = string.Format("select {0}, {1} from {2} where object_id = OBJECT_ID({3})", "name", "is_primary_key", IndexesMetaDataTable, Param("p"));
                 command.Parameters.Add(Parameter("p", Name(tableName)));
+                var names = new List<string>();
                 using (var reader = command.ExecuteReader())
                 {
                     while (reader.Read())
@@ -159,11 +160,12 @@ namespace Pelnemex.Database
                             var nameObject = reader.GetValue(reader.GetOrdinal("name"));
                             if (nameObject is string)
                             {
-                                DropIndex((string)nameObject, tableName);
+                                names.Add((string)nameObject);
                             }
                         }
                     }
                 }
+                names.ForEach(name => DropIndex(name, tableName));
             }
         }
 

@@ -158,7 +158,7 @@ namespace Pelnemex.Database
 
       switch (indexInfo.LogicalKeyType)
       {
-        case IndexType.FreeText:
+        case IndexType.Text:
           string normalizedValue = value.ToString();
           if (!indexInfo.HasDomainColumn)
           {
@@ -683,7 +683,7 @@ namespace Pelnemex.Database
         return;
       }
 
-      if (indexInfo.LogicalKeyType == IndexType.FreeText || indexInfo.LogicalKeyType == IndexType.Compound || indexInfo.LogicalKeyType == IndexType.Word || indexInfo.LogicalKeyType == IndexType.Logical)
+      if (indexInfo.LogicalKeyType == IndexType.Text || indexInfo.LogicalKeyType == IndexType.Compound || indexInfo.LogicalKeyType == IndexType.FreeText || indexInfo.LogicalKeyType == IndexType.Logical)
       {
         this.DeleteKeys(indexInfo, priref);
       }
@@ -728,7 +728,7 @@ namespace Pelnemex.Database
           continue;
         }
 
-        if (indexInfo.LogicalKeyType == IndexType.FreeText || indexInfo.LogicalKeyType == IndexType.Compound || indexInfo.LogicalKeyType == IndexType.Word || indexInfo.LogicalKeyType == IndexType.Logical || indexInfo.LogicalKeyType == IndexType.Date || indexInfo.LogicalKeyType == IndexType.LoanDates || indexInfo.LogicalKeyType == IndexType.Numeric || indexInfo.LogicalKeyType == IndexType.Sequence)
+        if (indexInfo.LogicalKeyType == IndexType.Text || indexInfo.LogicalKeyType == IndexType.Compound || indexInfo.LogicalKeyType == IndexType.FreeText || indexInfo.LogicalKeyType == IndexType.Logical || indexInfo.LogicalKeyType == IndexType.Date || indexInfo.LogicalKeyType == IndexType.LoanDates || indexInfo.LogicalKeyType == IndexType.Integer || indexInfo.LogicalKeyType == IndexType.Sequence)
         {
           this.CheckIndex(record, oldRecord, indexInfo, fix, reIndex);
         }
@@ -761,7 +761,7 @@ namespace Pelnemex.Database
           continue;
         }
 
-        if (indexInfo.LogicalKeyType == IndexType.FreeText || indexInfo.LogicalKeyType == IndexType.Compound || indexInfo.LogicalKeyType == IndexType.Word || indexInfo.LogicalKeyType == IndexType.Logical || indexInfo.LogicalKeyType == IndexType.Date || indexInfo.LogicalKeyType == IndexType.LoanDates || indexInfo.LogicalKeyType == IndexType.Numeric || indexInfo.LogicalKeyType == IndexType.Sequence)
+        if (indexInfo.LogicalKeyType == IndexType.Text || indexInfo.LogicalKeyType == IndexType.Compound || indexInfo.LogicalKeyType == IndexType.FreeText || indexInfo.LogicalKeyType == IndexType.Logical || indexInfo.LogicalKeyType == IndexType.Date || indexInfo.LogicalKeyType == IndexType.LoanDates || indexInfo.LogicalKeyType == IndexType.Integer || indexInfo.LogicalKeyType == IndexType.Sequence)
         {
           this.CheckIndex(record, oldRecord, indexInfo, fix, reIndex);
         }
@@ -941,7 +941,7 @@ namespace Pelnemex.Database
       {
         if (IndexError != null)
         {
-          if (indexInfo.LogicalKeyType == IndexType.Word)
+          if (indexInfo.LogicalKeyType == IndexType.FreeText)
           {
             key.Data = string.Concat(key.WordNumber >= 0 ? (object)this.FindWordListTerm(key.WordNumber) : key.Term, ", wordNumber = ", key.WordNumber);
           }
