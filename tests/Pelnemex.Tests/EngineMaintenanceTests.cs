@@ -6,6 +6,7 @@ using Pelnemex.AddOn;
 using Pelnemex.Constants;
 using Pelnemex.Database;
 using Pelnemex.Database.IO;
+using Pelnemex.Exceptions;
 using Pelnemex.Interfaces;
 using Pelnemex.Record;
 using Pelnemex.Setup;
@@ -102,6 +103,31 @@ namespace Pelnemex.Tests
             engine.ExecuteNonQuery("delete from books");
             engine.RemoveOrphanKeys(databaseInfo);
             Assert.Equal(0, Convert.ToInt32(engine.ExecuteScalar("select count(*) from books_Index000")));
+        }
+
+        [Fact]
+        public void AccessIsAnsweredByRoleFromTheRecordAccessTable()
+        {
+            DatabaseInfo databaseInfo;
+            var engine = DatabaseEngineTests.NewEngine(server, out databaseInfo);
+            databaseInfo.AddField(FieldTypeEnum.Text, "us", "role", 20);
+            databaseInfo.AddField(FieldTypeEnum.Integer, "ri", "rights", 2);
+            databaseInfo.AuthorizationType = AuthorizationType.SeparateTables;
+            databaseInfo.AuthorizationUserTag = "us";
+            databaseInfo.AuthorizationRightsTag = "ri";
+            var record = new PelnemexRecord(engine, databaseInfo);
+            record["ti", 1] = "War";
+            record["us", 1] = "editors";
+            record["ri", 1] = "3";
+            record["us", 2] = "guests";
+            record["ri", 2] = "0";
+            engine.WriteRecord(record, null);
+
+            databaseInfo.AuthorizationDefaultAccess = AccessType.Full;
+            Assert.Equal(new[] { true, false, false }, new[] { "editors", "guests", "others" }.Select(role => engine.HasAccess(databaseInfo, record.Priref, role)));
+            Assert.Throws<NoRecordReadAccessException>(() => engine.ReadRecord(databaseInfo, record.Priref));
+            databaseInfo.AuthorizationDefaultAccess = AccessType.Read;
+            Assert.Equal(new[] { true, false, true }, new[] { "editors", "guests", "others" }.Select(role => engine.HasAccess(databaseInfo, record.Priref, role)));
         }
     }
 }

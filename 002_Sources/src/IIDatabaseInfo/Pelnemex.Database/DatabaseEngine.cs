@@ -108,7 +108,7 @@ namespace Pelnemex.Database
 
         private string AccessStatement(PelnemexSqlStatement pelnemexSqlStatement, IPelnemexDatabaseInfo databaseInfo, int priref, string user)
         {
-            if (databaseInfo.AuthorizationType == AuthorizationType.VISIBLE)
+            if (databaseInfo.AuthorizationType == AuthorizationType.SeparateTables)
             {
                 List<string> roles = Groups != null ? Groups.ToList<string>() : new List<string>();
                 if (!string.IsNullOrWhiteSpace(user))
@@ -125,7 +125,7 @@ namespace Pelnemex.Database
 
         public bool HasAccess(IPelnemexDatabaseInfo databaseInfo, int priref, string user)
         {
-            if (databaseInfo.AuthorizationType == AuthorizationType.VISIBLE)
+            if (databaseInfo.AuthorizationType == AuthorizationType.SeparateTables)
             {
                 PelnemexSqlStatement pelnemexSqlStatement = new PelnemexSqlStatement();
                 List<string> roles = Groups != null ? Groups.ToList<string>() : new List<string>();
