@@ -129,5 +129,40 @@ namespace Pelnemex.Tests
             databaseInfo.AuthorizationDefaultAccess = AccessType.Read;
             Assert.Equal(new[] { true, false, true }, new[] { "editors", "guests", "others" }.Select(role => engine.HasAccess(databaseInfo, record.Priref, role)));
         }
+
+        [Fact]
+        public void LinksAreResolvedAndAMissingTargetIsReported()
+        {
+            DatabaseInfo databaseInfo;
+            var engine = DatabaseEngineTests.NewEngine(server, out databaseInfo);
+            var people = new DatabaseInfo(new Storage()) { PhysicalPath = Path.Combine(Path.GetDirectoryName(databaseInfo.PhysicalPath), "people.inf"), BaseName = "people" };
+            people.AddField(FieldTypeEnum.Text, "na", "name", 50);
+            people.AddField(FieldTypeEnum.DateIso, "bd", "birth.date", 10);
+            people.NewIndex(people, IndexType.Text).IndexTags[0].Text = "na";
+            people.DataSourceType = databaseInfo.DataSourceType;
+            people.ServerName = databaseInfo.ServerName;
+            people.DsnName = databaseInfo.DsnName;
+            people.Save();
+            engine.CreateTables(people, false);
+            var person = new PelnemexRecord(engine, people);
+            person["na", 1] = "Tolstoy";
+            engine.WriteRecord(person, null);
+
+            var author = (FieldInfo)databaseInfo.FindFieldInfo("au");
+            author.LinkedDatabase = Path.ChangeExtension(people.PhysicalPath, null);
+            var record = new PelnemexRecord(engine, databaseInfo);
+            record["ti", 1] = "War";
+            record["au", 1] = "Tolstoy";
+            Assert.Equal(1, engine.ResolveUnresolvedData(record, author, false));
+            Assert.Equal(person.Priref.ToString(), record["lr", 1]);
+
+            record["lr", 2] = "99";
+            engine.WriteRecord(record, null);
+            var unresolved = new List<int>();
+            engine.UnresolvedLink += (sender, e) => unresolved.Add(e.Priref);
+            engine.CheckLinkRefs(databaseInfo, record, new List<FieldInfo> { author }, true, "tester");
+            Assert.Equal(new[] { 99 }, unresolved);
+            Assert.Equal(new[] { person.Priref.ToString() }, engine.ReadRecord(databaseInfo, record.Priref).Select("lr").Select(f => f.Data).Where(d => d.Length > 0));
+        }
     }
 }
