@@ -25,14 +25,10 @@ namespace Pelnemex.Tests
             this.server = server;
         }
 
-        private static int Write(DatabaseEngine engine, DatabaseInfo databaseInfo, string title, string number = null)
+        private static int Write(DatabaseEngine engine, DatabaseInfo databaseInfo, string title)
         {
             var record = new PelnemexRecord(engine, databaseInfo);
             record["ti", 1] = title;
-            if (number != null)
-            {
-                record["nu", 1] = number;
-            }
             engine.WriteRecord(record, null);
             return record.Priref;
         }
@@ -163,6 +159,22 @@ namespace Pelnemex.Tests
             engine.CheckLinkRefs(databaseInfo, record, new List<FieldInfo> { author }, true, "tester");
             Assert.Equal(new[] { 99 }, unresolved);
             Assert.Equal(new[] { person.Priref.ToString() }, engine.ReadRecord(databaseInfo, record.Priref).Select("lr").Select(f => f.Data).Where(d => d.Length > 0));
+        }
+
+        [Fact]
+        public void StructureVersionFollowsTheColumnsAddedThroughTheEngine()
+        {
+            DatabaseInfo databaseInfo;
+            var engine = DatabaseEngineTests.NewEngine(server, out databaseInfo);
+            string hitList = engine.PointerFileHitListTableName("books");
+            engine.ExecuteNonQuery("alter table " + hitList + " drop column metadata");
+            // The version is read once a process (a static of the engine); read it anew for this older structure.
+            typeof(DatabaseEngineBase).GetField("SqlStructureVersionChecked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            var older = (DatabaseEngine)DatabaseEngine.CreateDatabaseEngine(databaseInfo, "tester");
+            Assert.Equal(SqlStructureVersionEnum.PointerTableHasCreationModificationDate, older.GetSqlStructureVersion("books"));
+            Assert.False(older.ColumnExists(hitList, "metadata"));
+            older.AddMetaDataColumn("books");
+            Assert.True(older.ColumnExists(hitList, "metadata"));
         }
     }
 }
