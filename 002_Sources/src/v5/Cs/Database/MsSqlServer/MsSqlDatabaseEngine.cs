@@ -501,49 +501,6 @@ namespace Pelnemex.Database.MsSqlServer
 		{
 		}
 
-		/// <summary>
-		/// Checks that no other record holds the key in the key's unique index
-		/// (within the key's domain when the index has domains).
-		/// </summary>
-		/// <param name="keyInfo">The key to check.</param>
-		/// <exception cref="DuplicateKeyException">Another record holds the key.</exception>
-		protected override void UniqueCheck(IKeyInfo keyInfo)
-		{
-			var indexInfo = keyInfo.IndexInfo;
-			using (var command = CreateTransactionalCommand())
-			{
-				command.CommandText = "select count(*) from " + Name(indexInfo.TableName)
-									  + " where " + Name(TermParameter) + " = " + Param(TermParameter)
-									  + (indexInfo.HasDomain ? " and " + Name(DomainParameter) + " = " + Param(DomainParameter) : string.Empty)
-									  + " and " + Name("priref") + " <> " + Param(PrirefParameter);
-				command.Parameters.Add(Parameter(TermParameter, indexInfo.TruncateKey(keyInfo.Term)));
-				if (indexInfo.HasDomain)
-				{
-					command.Parameters.Add(Parameter(DomainParameter, keyInfo.Domain ?? string.Empty));
-				}
-				command.Parameters.Add(Parameter(PrirefParameter, keyInfo.Priref));
-				if (Convert.ToInt32(command.ExecuteScalar()) > 0)
-				{
-					throw new DuplicateKeyException(keyInfo.Term, keyInfo.Priref, indexInfo.IndexName, keyInfo.Tag);
-				}
-			}
-		}
-
-		/// <summary>
-		/// Returns the records of the linked database whose link key (the field's link index) is the given value.
-		/// </summary>
-		/// <param name="fieldInfo">The linked field.</param>
-		/// <param name="value">The value of the field.</param>
-		protected override IEnumerable<IPelnemexRecord> ValidateLinkedField(IFieldInfo fieldInfo, string value)
-		{
-			var linkedDatabaseInfo = fieldInfo.LinkedDatabaseInfo;
-			if (linkedDatabaseInfo == null)
-			{
-				throw new DatabaseInfoIsNullException();
-			}
-			return FindRecords(linkedDatabaseInfo, fieldInfo.LinkIndexTag, null, value);
-		}
-
 		#region Index keys
 
 		/// <summary>
