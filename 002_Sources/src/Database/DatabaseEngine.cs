@@ -48,7 +48,6 @@ namespace Pelnemex.Database
         #region internal methods
 
         public abstract void SetCollation(IPelnemexDatabaseInfo databaseInfo, string collation);
-        protected abstract ListOfKeys GetTermIndexKeys(IIndexInfo indexInfo, int priref);
 
         protected abstract IEnumerable<AutoCompleteObject> AutoCompleteLocalIndex(IPelnemexDatabaseInfo databaseInfo,
                                                                                   IFieldInfo fieldInfo,
@@ -77,15 +76,6 @@ namespace Pelnemex.Database
             }
             return FindRecords(linkedDatabaseInfo, fieldInfo.LinkIndexTag, null, value);
         }
-
-        protected abstract bool CheckLref(int priref, IPelnemexDatabaseInfo linkedDatabaseInfo);
-
-        protected abstract IEnumerable<int> SearchLinkRef(IPelnemexDatabaseInfo databaseInfo,
-                                                          IPelnemexDatabaseInfo linkedDatabaseInfo,
-                                                          IIndexInfo indexInfo,
-                                                          string domain,
-                                                          string value,
-                                                          bool fix);
 
         protected abstract void InitializeConnection(IDbConnection connection);
 
@@ -826,6 +816,382 @@ namespace Pelnemex.Database
 
 
         #endregion
+        #endregion
+
+        /// <summary>
+        /// Returns the index keys used by the specified index for the record given
+        /// as parameter
+        /// </summary>
+        /// <param name="indexInfo">The index info for the index</param>
+        /// <param name="priref">The priref of the record to get the index keys for</param>
+        protected virtual ListOfKeys GetTermIndexKeys(IIndexInfo indexInfo, int priref)
+        {
+            if ((int)SqlStructureVersion < 1)
+            {
+                return Get63TermIndexKeys(indexInfo, priref);
+            }
+
+            return Get64TermIndexKeys(indexInfo, priref);
+        }
+
+        private ListOfKeys Get64TermIndexKeys(IIndexInfo indexInfo, int priref)
+        {
+            switch (indexInfo.LogicalKeyType)
+            {
+                case IndexType.Date:
+                case IndexType.DateTime:
+                    return Get64DateIndexKeys(indexInfo, priref);
+                case IndexType.Integer:
+                    return GetIntegerIndexKeys(indexInfo, priref);
+                default:
+                    return Get64TextIndexKeys(indexInfo, priref);
+            }
+        }
+
+        private ListOfKeys Get63TermIndexKeys(IIndexInfo indexInfo, int priref)
+        {
+            switch (indexInfo.LogicalKeyType)
+            {
+                case IndexType.Date:
+                case IndexType.DateTime:
+                    return Get63DateIndexKeys(indexInfo, priref);
+                case IndexType.Integer:
+                    return GetIntegerIndexKeys(indexInfo, priref);
+                default:
+                    return Get63TextIndexKeys(indexInfo, priref);
+            }
+        }
+
+        private ListOfKeys Get64DateIndexKeys(IIndexInfo indexInfo, int priref)
+        {
+            var keys = new ListOfKeys();
+            using (var command = CreateTransactionalCommand())
+            {
+                command.CommandText = "select "
+                    + Name(TermParameter) + ", " 
+                    + Name(DisplayTermParameter) 
+                    + " from " 
+                    + Name(indexInfo.TableName) 
+                    + " where " 
+                    + Name("priref")
+                    + " = " 
+                    + Param(PrirefParameter);
+                command.Parameters.Add(Parameter(PrirefParameter, priref));
+                using (IDataReader reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        keys.Add(new KeyInfo(indexInfo.DatabaseInfo) 
+                        	{ 
+                        		IndexInfo = indexInfo, 
+                        		Tag = indexInfo.IndexTags.First().Text, 
+                        		Term = Convert.ToDecimal(reader.GetValue(0)).ToString(UsCultureInfo), 
+                                DisplayTerm = reader.GetString(1), 
+                        		Priref = priref 
+                        	}
+                        );
+                    }
+                }
+            }
+            return keys;
+        }
+
+        private ListOfKeys Get63DateIndexKeys(IIndexInfo indexInfo, int priref)
+        {
+            var keys = new ListOfKeys();
+            using (var command = CreateTransactionalCommand())
+            {
+                command.CommandText = "select "
+                    + Name(TermParameter) 
+                    + " from " 
+                    + Name(indexInfo.TableName) 
+                    + " where " 
+                    + Name("priref")
+                    + " = " 
+                    + Param(PrirefParameter);
+                command.Parameters.Add(Parameter(PrirefParameter, priref));                
+                using (IDataReader reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        keys.Add(new KeyInfo(indexInfo.DatabaseInfo) 
+                        	{ 
+                        		IndexInfo = indexInfo, 
+                        		Tag = indexInfo.IndexTags.First().Text, 
+                        		Term = reader.GetValue(0).ToString(), 
+                        		DisplayTerm = string.Empty, 
+                        		Priref = priref 
+                        	}
+                        );
+                    }
+                }
+            }
+            return keys;
+        }
+
+        private ListOfKeys GetIntegerIndexKeys(IIndexInfo indexInfo, int priref)
+        {
+            var keys = new ListOfKeys();
+            using (var command = CreateTransactionalCommand())
+            {
+                command.CommandText = "select "
+                    + Name(TermParameter) 
+                    + " from " 
+                    + Name(indexInfo.TableName) 
+                    + " where " 
+                    + Name("priref")
+                    + " = " 
+                    + Param(PrirefParameter);
+                command.Parameters.Add(Parameter(PrirefParameter, priref));
+                
+                using (IDataReader reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        keys.Add(new KeyInfo(indexInfo.DatabaseInfo) 
+                        	{ 
+                        		IndexInfo = indexInfo, 
+                        		Tag = indexInfo.IndexTags.First().Text, 
+                        		Term = reader.GetValue(0).ToString(), 
+                        		Priref = priref 
+                        	}
+                        );
+                    }
+                }
+            }
+            return keys;
+        }
+
+        private ListOfKeys Get64TextIndexKeys(IIndexInfo indexInfo, int priref)
+        {
+            var keys = new ListOfKeys();
+            using (var command = CreateTransactionalCommand())
+            {
+                command.CommandText = "select "
+                    + Name(TermParameter) + ", " 
+                    + Name(DisplayTermParameter) + ", "
+                    + (indexInfo.HasDomain ? Name(DomainParameter) + ", ": string.Empty)
+                    + Name("dmp_primary") + ", "
+                    + Name("dmp_secondary") + ", "
+                    + Name(LanguageParameter) 
+                    + " from " 
+                    + Name(indexInfo.TableName)                     
+                    + " where " 
+                    + Name("priref")
+                    + " = " 
+                    + Param(PrirefParameter);
+                command.Parameters.Add(Parameter(PrirefParameter, priref));
+                
+                using (IDataReader reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        var term = reader.GetValue(0) is DBNull ? null : reader.GetValue(0).ToString();
+                        var displayTerm = reader.GetValue(1) is DBNull ? null : reader.GetValue(1).ToString();
+                        string domain = null;
+                        if (indexInfo.HasDomain)
+                        {
+                            domain = reader.GetValue(2) is DBNull ? null : reader.GetValue(2).ToString();
+                        }
+                        var language = reader[LanguageParameter] is DBNull ? string.Empty : reader[LanguageParameter].ToString();
+                        keys.Add(new KeyInfo(indexInfo.DatabaseInfo, language)
+                        	{
+                        	    IndexInfo = indexInfo,
+                        	    Tag = indexInfo.IndexTags.First().Text,
+                        	    Data = term,
+                                DisplayTerm = displayTerm,
+                                Domain = domain,
+                                Priref = priref
+                            }
+                        );
+                    }
+                }
+            }
+            return keys;
+        }
+
+        private ListOfKeys Get63TextIndexKeys(IIndexInfo indexInfo, int priref)
+        {
+            var keys = new ListOfKeys();
+            using (var command = CreateTransactionalCommand())
+            {
+                command.CommandText = "select "
+                    + Name(TermParameter) + ", "
+                    + Name(DisplayTermParameter)
+                    + (indexInfo.HasDomain ? ", " + Name(DomainParameter) : string.Empty) 
+                    + " from " 
+                    + Name(indexInfo.TableName)           
+                    + " where " 
+                    + Name("priref")
+                    + " = " 
+                    + Param(PrirefParameter);
+                command.Parameters.Add(Parameter(PrirefParameter, priref));
+                using (IDataReader reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        var term = reader.GetValue(0).ToString();
+                        var displayTerm = reader.GetValue(1).ToString();
+                        var domain = indexInfo.HasDomain ? reader.GetValue(2).ToString() : null;
+                        KeyInfo key = null;
+                        switch (indexInfo.LogicalKeyType)
+                        {
+                            case IndexType.Text:
+                                key = new KeyInfo(indexInfo.DatabaseInfo) 
+                                	{ 
+                                		IndexInfo = indexInfo, 
+                                		Tag = indexInfo.IndexTags.First().Text, 
+                                		Data = displayTerm, 
+                                		Domain = domain, 
+                                		Priref = priref 
+                                	};
+                                break;
+                            default:
+                                key = new KeyInfo(indexInfo.DatabaseInfo) 
+                                	{ 
+                                		IndexInfo = indexInfo, 
+                                		Tag = indexInfo.IndexTags.First().Text, 
+                                		Data = term, 
+                                		Domain = domain, 
+                                		Priref = priref 
+                                	};
+                                break;
+                        }
+                        keys.Add(key);
+                    }
+                }
+            }
+            return keys;
+        }
+
+        #region Utility methods
+
+        /// <summary>
+        /// Gets the priref of the record (if any) in the linked database
+        /// that has the same id as the value parameter. The index used to
+        /// perform the search is the logical remote key defined by the index parameter.
+        /// </summary>
+        /// <param name="databaseInfo">The database info.</param>
+        /// <param name="linkedDatabaseInfo">The remote key's linked database info.</param>
+        /// <param name="indexInfo">The index info.</param>
+        /// <param name="domain">The domain of the id value.</param>
+        /// <param name="value">The id value</param>
+        /// <param name="fix">If <c>false</c> blocking records will not be fixed.</param>
+        protected virtual IEnumerable<int> SearchLinkRef(
+            IPelnemexDatabaseInfo databaseInfo,
+            IPelnemexDatabaseInfo linkedDatabaseInfo,
+            IIndexInfo indexInfo, 
+            string domain,
+            string value,
+            bool fix)
+        {
+            var hits = new List<int>();
+            using (var command = CreateTransactionalCommand())
+            {
+                var shouldInspectDomains = false;
+                object priref = null;
+                if (!string.IsNullOrEmpty(indexInfo.DomainNameTag))
+                {
+                    command.CommandText = "select "
+                        + Name("priref") + " from " + Name(linkedDatabaseInfo.BaseName + "_" + indexInfo.IndexName) 
+                        + " where "
+                        + Name(TermParameter) + " = " + Param(TermParameter)
+                        + " and "
+                        + Name(DomainParameter) + " = " + Param(DomainParameter);
+                    command.Parameters.Add(Parameter(TermParameter, value));
+                    command.Parameters.Add(Parameter(DomainParameter, domain));
+                }
+                else
+                {
+                    command.CommandText = "select "
+                        + Name("priref") + " from " + Name(linkedDatabaseInfo.BaseName + "_" + indexInfo.IndexName) 
+                        + " where "
+                        + Name(TermParameter) + " = " + Param(TermParameter);
+                    command.Parameters.Add(Parameter(TermParameter, value));
+                }
+
+                using(IDataReader reader = command.ExecuteReader())
+                {
+                    while(reader.Read())
+                    {
+                        priref = reader.GetValue(reader.GetOrdinal("priref"));
+                        if (priref != null)
+                        {
+                            var result = Convert.ToInt32(priref);
+                            if (!hits.Contains(result))
+                                hits.Add(result);
+                        }
+                    }
+                }
+                if (priref == null && !string.IsNullOrEmpty(indexInfo.DomainNameTag))
+                {
+                    command.Parameters.Clear();
+                    command.CommandText = "select priref from " + Name(linkedDatabaseInfo.BaseName + "_" + indexInfo.IndexName) 
+                        + " where "
+                        + Name(TermParameter) + " = " + Param(TermParameter)
+                        + " and "
+                        + Name(DomainParameter) + " = " + Param(DomainParameter);
+                    command.Parameters.Add(Parameter(TermParameter, value));
+                    command.Parameters.Add(Parameter(DomainParameter, string.Empty));
+                    using (IDataReader reader = command.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            priref = reader.GetValue(reader.GetOrdinal("priref"));
+                            if (priref != null)
+                            {
+                                var result = Convert.ToInt32(priref);
+                                if (!hits.Contains(result))
+                                    hits.Add(result);
+                            }
+                        }
+                    }
+                    if (hits.Count == 0)
+                    {
+                        priref = ForceLinkedRecord(databaseInfo, linkedDatabaseInfo, indexInfo, value, domain, fix);
+                        if (priref != null)
+                        {
+                            var result = Convert.ToInt32(priref);
+                            if (!hits.Contains(result))
+                                hits.Add(result);
+                        }
+                    }
+                    shouldInspectDomains = true;
+                }
+
+                if (priref != null && shouldInspectDomains)
+                {
+                    CheckDomain(linkedDatabaseInfo, indexInfo, Convert.ToInt32(priref), domain , fix);                     
+                }
+            }
+            return hits;
+        }
+
+
+        /// <summary>
+        /// Check if a specific record in a linked database (priref) exists. This method is used to find out whether we can create a link to that record without
+        /// making the link unusable because the priref parameter is set to a record that does not exists. 
+        /// </summary>
+        /// <param name="priref">The priref to check.</param>
+        /// <param name="linkedDatabaseInfo">The linked database info.</param>
+        protected virtual bool CheckLref(int priref, IPelnemexDatabaseInfo linkedDatabaseInfo)
+        {
+            using (var command = CreateTransactionalCommand())
+            {
+                command.CommandText = "select "
+                                      + Sql.Count("*")
+                                      + " from "
+                                      + Name(linkedDatabaseInfo.BaseName)
+                                      + " where "
+                                      + Name("priref")
+                                      + " = "
+                                      + Param(PrirefParameter);
+                command.Parameters.Add(Parameter(PrirefParameter, priref));
+
+                var result = Convert.ToInt32(command.ExecuteScalar());
+                return result == 1;
+            }
+        }
         #endregion
     }
 }
