@@ -119,46 +119,6 @@ namespace Pelnemex.Database.Oracle
                 return (int)command.ExecuteScalar();
             }
         }
-
-        /// <summary>
-        /// Executes the SQL.
-        /// </summary>
-        /// <param name="fieldInfo">The field info.</param>
-        /// <param name="sqlCommand">The SQL command.</param>
-        /// <param name="searchValue">The search value.</param>
-        /// <param name="limit">Optional limit to hits. If &lt; 0, all hits are returned else only first limit hits are returned.</param>
-        /// <param name="language">Optional language to limit autocomplete</param>
-        IEnumerable<AutoCompleteObject> AutoCompleteSql(IFieldInfo fieldInfo, string sqlCommand, string searchValue, int limit, string language)
-        {
-            using (IDbCommand command = CreateTransactionalCommand())
-            {
-                var hits = new List<AutoCompleteObject>(limit > 0 ? limit : 0);
-                command.CommandText = sqlCommand;                
-                command.Parameters.Add(new OracleParameter(TermParameter, searchValue + "%"));
-                if (!string.IsNullOrEmpty(language))
-                {
-                    command.Parameters.Add(new OracleParameter(LanguageParameter, language));
-                }
-                using (IDataReader reader = command.ExecuteReader())
-                {
-                    var langNo = Setup.PelnemexObject.LanguageNo(language);
-                    while (reader.Read())
-                    {
-                        var term = reader.GetString(0);
-                        if (fieldInfo != null && fieldInfo.IsEnumeration)
-                        {
-                            var enumValueInfo = fieldInfo.FindEnumerationValue(term);
-                            if (enumValueInfo != null)
-                            {
-                                term = enumValueInfo.GetLanguageValue(langNo);
-                            }
-                        }
-                        hits.Add(new AutoCompleteObject { Term = term });
-                    }
-                }
-                return hits;
-            }
-        }
         #endregion
 
         #region Oracle specific methods

@@ -188,8 +188,8 @@ namespace Pelnemex.Database
 			return AutoCompleteSql(null, query, searchValue, limit, String.Empty);
 		}
 
-		private List<AutoCompleteObject> AutoCompleteSql(
-			FieldInfo fieldInfo,
+		protected List<AutoCompleteObject> AutoCompleteSql(
+			IFieldInfo fieldInfo,
 			string sqlCommand,
 			string searchValue,
 			int limit,
@@ -197,7 +197,7 @@ namespace Pelnemex.Database
 		{
 			using (var command = CreateTransactionalCommand())
 			{
-				var list = new List<AutoCompleteObject>(limit);
+				var list = new List<AutoCompleteObject>(limit > 0 ? limit : 0);
 
 				command.CommandText = sqlCommand;
 				command.Parameters.Add(Parameter(TermParameter, searchValue + "%"));

@@ -142,46 +142,6 @@ namespace Pelnemex.Database.MsSqlServer
 			return AutoCompleteSql(fieldInfo, sqlCommand + " order by displayterm", searchValue, limit, language);
 		}
 
-		/// <summary>
-		/// Executes the SQL.
-		/// </summary>
-		/// <param name="fieldInfo">The field info.</param>
-		/// <param name="sqlCommand">The SQL command.</param>
-		/// <param name="searchValue">The search value.</param>
-		/// <param name="limit">Optional limit to hits. If &lt; 0, all hits are returned else only first limit hits are returned.</param>
-		/// <param name="language">Optional language to limit autocomplete</param>
-		IEnumerable<AutoCompleteObject> AutoCompleteSql(IFieldInfo fieldInfo, string sqlCommand, string searchValue, int limit, string language)
-		{
-			using (IDbCommand command = CreateTransactionalCommand())
-			{
-				var hits = new List<AutoCompleteObject>(limit > 0 ? limit : 0);
-				command.CommandText = sqlCommand;
-				command.Parameters.Add(new SqlParameter(TermParameter, searchValue + "%"));
-				if (!string.IsNullOrEmpty(language))
-				{
-					command.Parameters.Add(new SqlParameter(LanguageParameter, language));
-				}
-				using (IDataReader reader = command.ExecuteReader())
-				{
-					var langNo = Setup.PelnemexObject.LanguageNo(language);
-					while (reader.Read())
-					{
-						var term = reader.GetString(0);
-						if (fieldInfo != null && fieldInfo.IsEnumeration)
-						{
-							var enumValueInfo = fieldInfo.FindEnumerationValue(term);
-							if (enumValueInfo != null)
-							{
-								term = enumValueInfo.GetLanguageValue(langNo);
-							}
-						}
-						hits.Add(new AutoCompleteObject { Term = term });
-					}
-				}
-				return hits;
-			}
-		}
-
 		#endregion
 
 		#region SQL Server specific methods
