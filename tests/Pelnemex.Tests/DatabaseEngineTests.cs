@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlClient;
+using System.IO;
 using System.Linq;
 using Pelnemex.Constants;
 using Pelnemex.Database;
@@ -41,6 +42,24 @@ namespace Pelnemex.Tests
             var engine = (DatabaseEngine)DatabaseEngine.CreateDatabaseEngine(databaseInfo, "tester");
             engine.CreateTables(databaseInfo, true);
             return engine;
+        }
+
+        /// <summary>
+        /// People (name na, indexed; birth date bd) beside the given database, in its catalog, saved; its tables are not made.
+        /// </summary>
+        internal static DatabaseInfo NewPeople(DatabaseInfo beside)
+        {
+            var people = new DatabaseInfo(new Storage()) { PhysicalPath = Path.Combine(Path.GetDirectoryName(beside.PhysicalPath), "people.inf"), BaseName = "people" };
+            people.AddField(FieldTypeEnum.Text, "na", "name", 50);
+            people.AddField(FieldTypeEnum.DateIso, "bd", "birth", 10);
+            people.NewIndex(people, IndexType.Text).IndexTags[0].Text = "na";
+            people.DataSourceType = beside.DataSourceType;
+            people.ServerName = beside.ServerName;
+            people.DsnName = beside.DsnName;
+            people.UserId = beside.UserId;
+            people.Password = beside.Password;
+            people.Save();
+            return people;
         }
 
         private static int Hits(DatabaseEngine engine, DatabaseInfo databaseInfo, string query)

@@ -131,14 +131,7 @@ namespace Pelnemex.Tests
         {
             DatabaseInfo databaseInfo;
             var engine = DatabaseEngineTests.NewEngine(server, out databaseInfo);
-            var people = new DatabaseInfo(new Storage()) { PhysicalPath = Path.Combine(Path.GetDirectoryName(databaseInfo.FileName), "people.inf"), BaseName = "people" };
-            people.AddField(FieldTypeEnum.Text, "na", "name", 50);
-            people.AddField(FieldTypeEnum.DateIso, "bd", "birth.date", 10);
-            people.NewIndex(people, IndexType.Text).IndexTags[0].Text = "na";
-            people.DataSourceType = databaseInfo.DataSourceType;
-            people.ServerName = databaseInfo.ServerName;
-            people.DsnName = databaseInfo.DsnName;
-            people.Save();
+            var people = DatabaseEngineTests.NewPeople(databaseInfo);
             engine.CreateTables(people, false);
             var person = new PelnemexRecord(engine, people);
             person["na", 1] = "Tolstoy";

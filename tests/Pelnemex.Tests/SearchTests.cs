@@ -33,16 +33,7 @@ namespace Pelnemex.Tests
                 b.NewIndex(b, IndexType.Integer).IndexTags[0].Text = "lr";
                 string folder = Path.GetDirectoryName(b.PhysicalPath);
                 ((FieldInfo)b.FindFieldInfo("au")).LinkedDirectory = folder;
-                people = DatabaseInfoTests.NewDatabase(folder, "people");
-                people.AddField(FieldTypeEnum.Text, "na", "name", 50);
-                people.AddField(FieldTypeEnum.DateIso, "bd", "birth", 10);
-                people.NewIndex(people, IndexType.Text).IndexTags[0].Text = "na";
-                people.DataSourceType = b.DataSourceType;
-                people.ServerName = b.ServerName;
-                people.DsnName = b.DsnName;
-                people.UserId = b.UserId;
-                people.Password = b.Password;
-                people.Save();
+                people = DatabaseEngineTests.NewPeople(b);
             });
             engine.CreateTables(people, false);
             var tolstoy = new PelnemexRecord(engine, people);
