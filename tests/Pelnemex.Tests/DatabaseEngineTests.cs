@@ -92,6 +92,7 @@ namespace Pelnemex.Tests
             Assert.Equal("Love", engine.ReadRecord(databaseInfo, record.Priref)["ti", 2]);
             Assert.Equal(0, Hits(engine, databaseInfo, "title = peace"));
             Assert.Equal(1, Hits(engine, databaseInfo, "title = love"));
+            Assert.Equal(1, Hits(engine, databaseInfo, "title = war"));
 
             engine.DeleteRecord(databaseInfo, record.Priref);
             Assert.Throws<DatabaseRecordNotFoundException>(() => engine.ReadRecord(databaseInfo, record.Priref));

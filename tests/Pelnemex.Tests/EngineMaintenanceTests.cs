@@ -75,8 +75,12 @@ namespace Pelnemex.Tests
             DatabaseInfo databaseInfo;
             var engine = DatabaseEngineTests.NewEngine(server, out databaseInfo);
             string folder = Path.GetDirectoryName(databaseInfo.FileName);
-            Write(engine, databaseInfo, "War");
-            engine.ExecuteNonQuery("delete from books_Index000");
+            var record = new PelnemexRecord(engine, databaseInfo);
+            record["ti", 1] = "War";
+            record["ti", 2] = "Peace";
+            engine.WriteRecord(record, null);
+            Write(engine, databaseInfo, "Anna");
+            engine.ExecuteNonQuery("delete from books_Index000 where displayterm = 'War'");
             Assert.Null(engine.FindRecord(databaseInfo, "ti", "war"));
 
             var errors = new List<Pelnemex.Constants.IndexErrorType>();
@@ -87,7 +91,10 @@ namespace Pelnemex.Tests
             Assert.Null(engine.FindRecord(databaseInfo, "ti", "war"));
 
             new IndexCheck(folder, "books", "ti").Run("tester", new Storage());
-            Assert.NotNull(engine.FindRecord(databaseInfo, "ti", "war"));
+            Assert.Equal(new[] { 1, 1, 1 }, new[] { "war", "peace", "anna" }.Select(title => Hits(engine, databaseInfo, "title = " + title)));
+            errors.Clear();
+            check.Run("tester", new Storage());
+            Assert.Empty(errors);
 
             var messages = new List<string>();
             var rebuild = new RebuildIndexes(folder);

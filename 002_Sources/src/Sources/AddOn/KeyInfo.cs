@@ -133,5 +133,30 @@ namespace Pelnemex.Database
     {
       return string.Format( "{0}[{1}] {2} ({3})", Tag, Occ, Term, Priref );
     }
+
+    /// <summary>
+    /// Two keys are equal when the index stores them as one key: the same index, term, priref, domain and word number.
+    /// </summary>
+    public override bool Equals( object obj )
+    {
+      var other = obj as KeyInfo;
+      return !ReferenceEquals( other, null ) && IndexInfo == other.IndexInfo && Term == other.Term && Priref == other.Priref
+        && ( Domain ?? string.Empty ) == ( other.Domain ?? string.Empty ) && WordNumber == other.WordNumber;
+    }
+
+    public override int GetHashCode()
+    {
+      return ( Term ?? string.Empty ).GetHashCode() ^ Priref;
+    }
+
+    public static bool operator ==( KeyInfo a, KeyInfo b )
+    {
+      return Equals( a, b );
+    }
+
+    public static bool operator !=( KeyInfo a, KeyInfo b )
+    {
+      return !Equals( a, b );
+    }
   }
 }
