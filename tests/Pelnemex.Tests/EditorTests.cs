@@ -1,37 +1,52 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Windows.Forms;
+using Pelnemex.Constants;
 using Pelnemex.Database.IO;
 using Pelnemex.Dialog.RecordEditor;
 using Pelnemex.Dialog.RecordEditor.Controls;
-using Pelnemex.Dialog.RecordEditor.Exceptions;
+using Pelnemex.Record;
 using Pelnemex.Setup.Constants;
+using Pelnemex.Setup.Database;
 using Pelnemex.Setup.Screen;
 using Xunit;
 
 namespace Pelnemex.Tests
 {
     /// <summary>
-    /// The record editor's screen layout without an HTML engine (Mono's WebBrowser has none, and
-    /// WinForms controls need an X display): occurrences and the field checks behind Editor.Leave.
+    /// The record editor without an HTML engine (Mono's WebBrowser has none): the screen's layout of
+    /// occurrences, and the field checks and date transform of Editor.Leave.
     /// </summary>
     public class EditorTests
     {
-        static EditorScreen NewScreen()
+        /// <summary>
+        /// A screen of data fields (au, a label, ti, and the general date dg), written and read back as the product does.
+        /// </summary>
+        static EditorScreen NewScreen(out DatabaseInfo databaseInfo, out ScreenInfo screenInfo)
         {
-            var screenInfo = new ScreenInfo(new Storage());
-            AddField(screenInfo, ScreenObjectType.Input, "au", 2, ScreenValidationType.Adapl);
-            AddField(screenInfo, ScreenObjectType.Label, null, 3, ScreenValidationType.Adapl);
-            AddField(screenInfo, ScreenObjectType.Input, "ti", 4, ScreenValidationType.NotEmpty);
-            return new EditorScreen(screenInfo, DatabaseInfoTests.NewDatabase(DatabaseInfoTests.NewFolder(), "books"), null);
+            string folder = DatabaseInfoTests.NewFolder();
+            databaseInfo = DatabaseInfoTests.NewDatabase(folder, "books");
+            databaseInfo.AddField(FieldTypeEnum.DateGeneral, "dg", "acquired", 10);
+            var written = new ScreenInfo(new Storage()) { PhysicalPath = Path.Combine(folder, "books.fmt") };
+            AddField(written, "au", 2, ScreenValidationType.Adapl);
+            AddField(written, null, 3, ScreenValidationType.Adapl).Type = ScreenObjectType.Label;
+            AddField(written, "ti", 4, ScreenValidationType.NotEmpty);
+            AddField(written, "dg", 5, ScreenValidationType.Adapl);
+            written.Save();
+            screenInfo = new ScreenInfo(written.PhysicalPath, new Storage());
+            return new EditorScreen(screenInfo, databaseInfo, null);
         }
 
-        static void AddField(ScreenInfo screenInfo, ScreenObjectType type, string tag, int row, ScreenValidationType validation)
+        static ScreenFieldInfo AddField(ScreenInfo screenInfo, string tag, int row, ScreenValidationType validation)
         {
             var field = screenInfo.CreateField();
-            field.Type = type;
             field.Tag = tag;
             field.TextRow = field.DataRow = row;
             field.TextColumn = field.DataColumn = 10;
             field.Columns = 20;
             field.Validation = validation;
+            return field;
         }
 
         static int Row(EditorScreen screen, string tag, int occ)
@@ -42,7 +57,9 @@ namespace Pelnemex.Tests
         [Fact]
         public void OccurrencesOfARepeatedFieldMoveTheObjectsBelowAndAreRenumberedWhenOneIsDeleted()
         {
-            var screen = NewScreen();
+            DatabaseInfo databaseInfo;
+            ScreenInfo screenInfo;
+            var screen = NewScreen(out databaseInfo, out screenInfo);
             screen.RenderData("au", 1, "Smith", null);
             screen.RenderData("au", 2, "Jones", null);
             Assert.Equal(3, Row(screen, "au", 2));
@@ -57,15 +74,30 @@ namespace Pelnemex.Tests
         }
 
         [Fact]
-        public void AFieldTheScreenWantsFilledStopsLeavingWhileEmpty()
+        public void LeavingTheEditorChecksTheScreensFieldsAndTakesAGeneralDate()
         {
-            var screen = NewScreen();
-            var ex = Assert.Throws<ValidationException>(() => screen.ValidateFields());
-            Assert.Equal(ScreenValidationType.NotEmpty, ex.ErrorType);
-            Assert.Equal("ti", ex.Field);
+            DatabaseInfo databaseInfo;
+            ScreenInfo screenInfo;
+            NewScreen(out databaseInfo, out screenInfo);
+            var record = new PelnemexRecord(databaseInfo) { Priref = 1 };
+            record["dg", 1] = "1965-08-01";
+            var errors = new List<string>();
+            var editor = new Editor(new WebBrowser());
+            editor.ValidationError += (sender, e) => errors.Add(e.Field + " " + e.ErrorType);
+            editor.LoadScreen(screenInfo, databaseInfo, "books", record);
+            editor.EditMode = EditorMode.Edit;
+            editor.DisplayRecord();
+            var leave = new CancelEventArgs();
+            editor.Leave(leave);
+            Assert.True(leave.Cancel);
+            Assert.Equal("ti NotEmpty", Assert.Single(errors));
 
-            screen.RenderData("ti", 1, "Dune", null);
-            screen.ValidateFields();
+            record["ti", 1] = "Dune";
+            editor.DisplayRecord();
+            leave = new CancelEventArgs();
+            editor.Leave(leave);
+            Assert.False(leave.Cancel);
+            Assert.Equal("1965-08-01", record["dg", 1]);
         }
     }
 }

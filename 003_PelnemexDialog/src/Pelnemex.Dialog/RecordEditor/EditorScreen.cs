@@ -88,7 +88,7 @@ namespace Pelnemex.Dialog.RecordEditor
                         var fieldInfo = databaseInfo.FindFieldInfo(screenField.Tag) as FieldInfo;
                         newObject = new ImageControl(screenInfo, screenField, fieldInfo, 1) { ImageFolder = ImageFolder };
                         break;
-                    case ScreenObjectType.Input:
+                    case ScreenObjectType.Data:
                         fieldInfo = databaseInfo.FindFieldInfo(screenField.Tag) as FieldInfo;
                         newObject = new Input(screenInfo, screenField, fieldInfo, 1);
                         (newObject as Input).TextChanged += Text_Changed;

@@ -23,7 +23,7 @@ namespace Pelnemex.Dialog
             this.isoDate = date.TrimStart(minus);
             this.components = this.isoDate.Split(minus);
 
-            this.cultureInfo = CultureInfo.CreateSpecificCulture(string.Empty);
+            this.cultureInfo = (CultureInfo)CultureInfo.CreateSpecificCulture(string.Empty).Clone();
             this.cultureInfo.DateTimeFormat.ShortDatePattern = "yyyy-MM:2-dd:2";
         }
 

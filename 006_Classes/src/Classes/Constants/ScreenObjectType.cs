@@ -71,11 +71,6 @@ namespace Pelnemex.Setup.Constants
 		InlineSvg = 12,
 
 		/// <summary>
-		/// Input object.
-		/// </summary>
-		Input = 13,
-
-		/// <summary>
 		/// MultiSelect object.
 		/// </summary>
 		MultiSelect = 14,
