@@ -69,6 +69,7 @@ namespace Pelnemex.Tests
             Assert.Equal(new[] { 2 }, Prirefs(engine, books, "title = peace"));
             Assert.Equal(new[] { 1, 2 }, Prirefs(engine, books, "title = peace or number = 7"));
             Assert.Equal(new[] { 3 }, Prirefs(engine, books, "number > 10 and not title = peace"));
+            Assert.Equal(new[] { 1 }, Prirefs(engine, books, "title = war-anna"));
             Assert.Equal(new[] { 1, 2 }, Prirefs(engine, books, "number >= 7 and number <= 15"));
             Assert.Equal(new[] { 3 }, Prirefs(engine, books, "priref = 3"));
             Assert.Equal(new[] { 1, 3 }, Prirefs(engine, books, "author = tolstoy"));

@@ -14,7 +14,8 @@ namespace Pelnemex.Tests
         [InlineData("number > 1 and number <= 10", "(number To '10') and (number Greater '1')")]
         [InlineData("title contains war", "title Equals '*war*'")]
         [InlineData("(title = war or title = 'war and peace') and not number = 3", "((title Equals 'war') or (title Equals 'war and peace')) and not (number Equals '3')")]
-        [InlineData("title = war,peace", "(title Equals 'peace') or (title Equals 'war')")]
+        [InlineData("title = war,peace", "(title Equals 'war') or (title Equals 'peace')")]
+        [InlineData("title = war-peace", "(title Equals 'war') and not (title Equals 'peace')")]
         [InlineData("priref = 12", "priref Equals '12'")]
         [InlineData("title = war sort number descending random 3", "title Equals 'war' sort number Descending random 3")]
         public void ExpressionIsParsedAndGivenBack(string expression, string expected)

@@ -118,7 +118,6 @@ namespace Pelnemex.Constants
 
         // members used by other generations of the callers
         Except,
-        Nand,
         NonBoolean,
         None,
         WhenAnd,

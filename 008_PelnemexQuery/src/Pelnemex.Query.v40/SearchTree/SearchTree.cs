@@ -757,11 +757,11 @@ namespace Pelnemex.Query
 							op = BooleanOperator.And;
 							break;
 						case Minus:
-							op = BooleanOperator.Nand;
+							op = BooleanOperator.Not;
 							break;
 					}
 					GetToken();
-					stack.Push(new SearchNode(NewSearchLeaf(), op, stack.Pop()));
+					stack.Push(new SearchNode(stack.Pop(), op, NewSearchLeaf()));
 				}
 			}
 		}
