@@ -81,7 +81,7 @@ namespace Pelnemex.Tests
             string folder = DatabaseInfoTests.NewFolder();
             var bin = new AdaplBin();
             int greeting = bin.Variable("greeting", "hello"), copy = bin.Variable("copy"), field = bin.Variable("field", "rec ti"),
-                never = bin.Variable("never", "never"), number = bin.Variable("number", isDouble: true);
+                never = bin.Variable("never", "never"), number = bin.Variable("number", isDouble: true), jug = bin.Variable("jug", "delft JUG");
             bin.Op(OpCodes.GetString, greeting).Op(OpCodes.StoreString, copy)
                .Op(OpCodes.PushDouble, 7.5).Op(OpCodes.StoreDouble, number)
                .Op(OpCodes.GetDouble, number).Op(OpCodes.PushDouble, 5.0).Op(OpCodes.GtD);
@@ -93,7 +93,8 @@ namespace Pelnemex.Tests
             bin.Op(OpCodes.GetString, never).Op(OpCodes.Display);
             int end = (int)bin.Code.Length;
             bin.Op(OpCodes.GetString, copy).Op(OpCodes.StoreStrTag, field)
-               .Op(OpCodes.GetStrTag, field).Op(OpCodes.Errorm).Op(OpCodes.Halt);
+               .Op(OpCodes.GetStrTag, field).Op(OpCodes.Errorm)
+               .Op(OpCodes.GetString, jug).Op(OpCodes.PushDouble, 10.0).Op(OpCodes.CvtSS).Op(OpCodes.Display).Op(OpCodes.Halt); // cvt$(jug, lower + first letter upper)
             bin.Code.Position = jz; new BinaryWriter(bin.Code).Write(elseBranch);
             bin.Code.Position = jmp; new BinaryWriter(bin.Code).Write(end);
 
@@ -105,7 +106,7 @@ namespace Pelnemex.Tests
             adapl.Errorm += (s, e) => shown.Add("errorm " + e.Text);
             adapl.Run();
 
-            Assert.Equal(new[] { "display hello", "errorm hello" }, shown);
+            Assert.Equal(new[] { "display hello", "errorm hello", "display Delft jug" }, shown);
             Assert.Equal("hello", record.GetField("ti", 1));
             foreach (var code in new[] { new byte[] { 0 }, new byte[] { (byte)OpCodes.DoubleByte, 0 } })
             {

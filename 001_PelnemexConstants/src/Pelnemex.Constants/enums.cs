@@ -131,9 +131,6 @@ namespace Pelnemex.Constants
         Lower = 2,
         Accent = 4,
         True = 8,
-
-        // members used by other generations of the callers
-        ToUpperFirstOnly
     }
 
     public enum CharacterSet

@@ -1734,7 +1734,7 @@ namespace Pelnemex.Eval
             {
                 updatedString = updatedString.StripAccents();
             }
-            if ((option & Case.ToUpperFirstOnly) == Case.ToUpperFirstOnly && updatedString.Length > 0) // Force upper case on first character only.
+            if ((option & Case.True) == Case.True && updatedString.Length > 0) // Force upper case on first character only.
             {
                 updatedString = updatedString.Substring(0, 1).ToUpperInvariant() + updatedString.Remove(0, 1);
             }
