@@ -198,7 +198,7 @@ namespace Pelnemex.Tests
         }
 
         [Fact]
-        public void DatabaseDefinitionIsReadBackFromJson()
+        public void DatabaseDefinitionAndScreenAreReadBackFromJson()
         {
             var written = DatabaseInfoTests.NewDatabase(DatabaseInfoTests.NewFolder(), "library");
             var stream = new MemoryStream();
@@ -214,6 +214,14 @@ namespace Pelnemex.Tests
             Assert.Equal("people", author.LinkedDatabase);
             Assert.Equal(IndexType.Integer, read.FindIndex("nu").LogicalKeyType);
             Assert.Equal(100000, read.FindDataset("books").UpperLimit);
+
+            var screen = new ScreenInfo(new Storage());
+            screen.CreateField().Font = new PelnemexFont("Arial", 10f, FontStyle.Bold);
+            stream = new MemoryStream();
+            PelnemexObjectSerializer.ToJson(stream, screen);
+            stream.Position = 0;
+            var font = ((ScreenFieldInfo)PelnemexObjectSerializer.FromJson<ScreenInfo>(stream, new Storage()).FieldList[0]).Font;
+            Assert.Equal(new object[] { "Arial", 10f, FontStyle.Bold }, new object[] { font.Name, font.Size, font.Style });
         }
 
         [Fact]

@@ -19,6 +19,7 @@ namespace Pelnemex.Setup
         /// <summary>
         /// Initializes a new instance of the <see cref="PelnemexFont"/> class.
         /// </summary>
+        [Newtonsoft.Json.JsonConstructor]
         public PelnemexFont(string name, float size, FontStyle style)
         {
             Name = name;
