@@ -59,6 +59,7 @@ namespace Pelnemex.Tests
         {
             string folder = NewFolder();
             var written = NewDatabase(folder, "library");
+            written.AuthorizationDefaultAccess = AccessType.Read;
             written.Save();
 
             var read = (DatabaseInfo)DatabaseInfo.CreateDatabaseInfoUncached(written.PhysicalPath, new Storage());
@@ -81,6 +82,7 @@ namespace Pelnemex.Tests
             Assert.Equal(new[] { "ti", "nu" }, read.IndexList.Select(i => i.IndexTags[0].Text).Where(t => t == "ti" || t == "nu"));
             Assert.Equal(IndexType.Integer, read.FindIndex("nu").LogicalKeyType);
             Assert.Equal(100000, read.FindDataset("books").UpperLimit);
+            Assert.Equal(AccessType.Read, read.AuthorizationDefaultAccess);
         }
 
         [Fact]

@@ -1449,7 +1449,7 @@ namespace Pelnemex.Setup.Database
                                                 if (authorizationRightsTag.Length == 0)
                                                 {
                                                     elementCount = Math.Min(elementCount, 33);
-                                                    if (authorizationDefaultAccess != AccessType.Full)
+                                                    if (authorizationDefaultAccess == AccessType.Full)
                                                     {
                                                         elementCount = Math.Min(elementCount, 32);
                                                         if (sortId == 0)
