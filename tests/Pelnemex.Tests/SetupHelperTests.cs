@@ -14,7 +14,7 @@ namespace Pelnemex.Tests
     public class SetupHelperTests
     {
         [Fact]
-        public void DocumentationXmlOfADatabaseDefinitionListsItsFieldsAndIndexes()
+        public void DocumentationXmlListsADatabasesFieldsAndIndexesAndAnExportJobsDescription()
         {
             var xml = DatabaseInfoTests.NewDatabase(DatabaseInfoTests.NewFolder(), "library").ToXml();
 
@@ -29,6 +29,10 @@ namespace Pelnemex.Tests
             Assert.Equal(new[] { "nu", "ti" }, indexes.Keys.OrderBy(t => t));
             Assert.Equal("Integer", (string)indexes["nu"].Element("type").Attribute("name"));
             Assert.Equal("books", (string)xml.Element("dataset-list").Element("dataset").Element("name"));
+
+            string path = Path.Combine(DatabaseInfoTests.NewFolder(), "books.exp");
+            new ExportJobInfo(new Storage()) { PhysicalPath = path, Description = "Yearly export" }.Save();
+            Assert.Equal("Yearly export", (string)new ExportJobInfo(path, new Storage()).ToXml().Element("description"));
         }
 
         /// <summary>

@@ -320,7 +320,7 @@ namespace Pelnemex.Setup.ExportJob
 
                         if (elementCount > 1)
                         {
-                            this.pelnemexObjectTextList[0].Text = PelnemexFileIO.StringReader(binaryReader, characterSet);
+                            this.jobDescription = PelnemexFileIO.StringReader(binaryReader, characterSet);
                         }
 
                         if (elementCount > 2)
@@ -396,7 +396,7 @@ namespace Pelnemex.Setup.ExportJob
                 PelnemexFileIO.StringWriter(
                     binaryWriter,
                     characterSet,
-                    this.pelnemexObjectTextList.Count > 0 ? this.pelnemexObjectTextList[0].Text : string.Empty);
+                    this.jobDescription ?? string.Empty);
             }
 
             if (this.elementCount > 2)
