@@ -57,6 +57,10 @@ namespace Pelnemex.Tests
                 Assert.Single(engine.ListRecordLocks("books"));
                 Assert.Empty(RecordLock.ListLocks(people, new Storage()));
                 Assert.Equal(new[] { "3" }, manager.LocksDocument().Descendants("recordLock").Select(l => (string)l.Attribute("priref")));
+
+                // The list dialog (TelleBex) takes its layout from its resources: the browser fills the space below its menu and tool bar.
+                var resources = new System.ComponentModel.ComponentResourceManager(typeof(TelleBex.DocumentationDialog));
+                Assert.Equal(DockStyle.Fill, resources.GetObject("documentView.Dock"));
             }
         }
     }
