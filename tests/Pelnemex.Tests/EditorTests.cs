@@ -23,7 +23,7 @@ namespace Pelnemex.Tests
         /// <summary>
         /// A screen of data fields (au, a label, ti, and the general date dg), written and read back as the product does.
         /// </summary>
-        static EditorScreen NewScreen(out DatabaseInfo databaseInfo, out ScreenInfo screenInfo)
+        static ScreenInfo NewScreen(out DatabaseInfo databaseInfo)
         {
             string folder = DatabaseInfoTests.NewFolder();
             databaseInfo = DatabaseInfoTests.NewDatabase(folder, "books");
@@ -34,8 +34,7 @@ namespace Pelnemex.Tests
             AddField(written, "ti", 4, ScreenValidationType.NotEmpty);
             AddField(written, "dg", 5, ScreenValidationType.Adapl);
             written.Save();
-            screenInfo = new ScreenInfo(written.PhysicalPath, new Storage());
-            return new EditorScreen(screenInfo, databaseInfo, null);
+            return new ScreenInfo(written.PhysicalPath, new Storage());
         }
 
         static ScreenFieldInfo AddField(ScreenInfo screenInfo, string tag, int row, ScreenValidationType validation)
@@ -58,8 +57,7 @@ namespace Pelnemex.Tests
         public void OccurrencesOfARepeatedFieldMoveTheObjectsBelowAndAreRenumberedWhenOneIsDeleted()
         {
             DatabaseInfo databaseInfo;
-            ScreenInfo screenInfo;
-            var screen = NewScreen(out databaseInfo, out screenInfo);
+            var screen = new EditorScreen(NewScreen(out databaseInfo), databaseInfo, null);
             screen.RenderData("au", 1, "Smith", null);
             screen.RenderData("au", 2, "Jones", null);
             Assert.Equal(3, Row(screen, "au", 2));
@@ -77,8 +75,7 @@ namespace Pelnemex.Tests
         public void LeavingTheEditorChecksTheScreensFieldsAndTakesAGeneralDate()
         {
             DatabaseInfo databaseInfo;
-            ScreenInfo screenInfo;
-            NewScreen(out databaseInfo, out screenInfo);
+            var screenInfo = NewScreen(out databaseInfo);
             var record = new PelnemexRecord(databaseInfo) { Priref = 1 };
             record["dg", 1] = "1965-08-01";
             var errors = new List<string>();
