@@ -62,6 +62,15 @@ namespace Pelnemex.Tests
             return people;
         }
 
+        /// <summary>
+        /// A stored date field di (iso_date) with a date index, added to the definition.
+        /// </summary>
+        internal static void DateIndex(DatabaseInfo databaseInfo)
+        {
+            databaseInfo.AddField(FieldTypeEnum.DateIso, "di", "iso_date", 10);
+            databaseInfo.NewIndex(databaseInfo, IndexType.IsoDate).IndexTags[0].Text = "di";
+        }
+
         private static int Hits(DatabaseEngine engine, DatabaseInfo databaseInfo, string query)
         {
             return (int)new Search(engine, databaseInfo, query).Hits;
@@ -71,13 +80,14 @@ namespace Pelnemex.Tests
         public void RecordsAreWrittenReadUpdatedAndDeletedWithTheirKeys()
         {
             DatabaseInfo databaseInfo;
-            var engine = NewEngine(server, out databaseInfo);
-            Assert.True(new[] { "books", "books_Index000", "books_Index001", "wordlist", "recordlocks", "auto_numbering" }.All(engine.TableExists));
+            var engine = NewEngine(server, out databaseInfo, DateIndex);
+            Assert.True(new[] { "books", "books_Index000", "books_Index001", "books_Index002", "wordlist", "recordlocks", "auto_numbering" }.All(engine.TableExists));
 
             var record = new PelnemexRecord(engine, databaseInfo);
             record["ti", 1] = "War";
             record["ti", 2] = "Peace";
             record["nu", 1] = "7";
+            record["di", 1] = "1999-12-31";
             engine.WriteRecord(record, null);
             Assert.Equal(1, record.Priref);
 
@@ -85,14 +95,17 @@ namespace Pelnemex.Tests
             Assert.Equal(new[] { "War", "Peace" }, read.Select("ti").Select(f => f.Data));
             Assert.Equal(1, Hits(engine, databaseInfo, "title = peace"));
             Assert.Equal(1, Hits(engine, databaseInfo, "number = 7"));
+            Assert.Equal(1, Hits(engine, databaseInfo, "iso_date = '1999-12-31'"));
 
             var changed = engine.ReadRecord(databaseInfo, record.Priref);
             changed["ti", 2] = "Love";
+            changed["di", 1] = "2010-10-10";
             engine.WriteRecord(changed, read);
             Assert.Equal("Love", engine.ReadRecord(databaseInfo, record.Priref)["ti", 2]);
             Assert.Equal(0, Hits(engine, databaseInfo, "title = peace"));
             Assert.Equal(1, Hits(engine, databaseInfo, "title = love"));
             Assert.Equal(1, Hits(engine, databaseInfo, "title = war"));
+            Assert.Equal(new[] { 0, 1 }, new[] { "1999-12-31", "2010-10-10" }.Select(date => Hits(engine, databaseInfo, "iso_date = '" + date + "'")));
 
             engine.DeleteRecord(databaseInfo, record.Priref);
             Assert.Throws<DatabaseRecordNotFoundException>(() => engine.ReadRecord(databaseInfo, record.Priref));

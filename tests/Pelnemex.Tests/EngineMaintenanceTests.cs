@@ -73,18 +73,19 @@ namespace Pelnemex.Tests
         public void IndexCheckReportsAndRestoresAMissingKeyAndOrphanKeysAreRemoved()
         {
             DatabaseInfo databaseInfo;
-            var engine = DatabaseEngineTests.NewEngine(server, out databaseInfo);
+            var engine = DatabaseEngineTests.NewEngine(server, out databaseInfo, DatabaseEngineTests.DateIndex);
             string folder = Path.GetDirectoryName(databaseInfo.FileName);
             var record = new PelnemexRecord(engine, databaseInfo);
             record["ti", 1] = "War";
             record["ti", 2] = "Peace";
+            record["di", 1] = "2010-10-10";
             engine.WriteRecord(record, null);
             Write(engine, databaseInfo, "Anna");
             engine.ExecuteNonQuery("delete from books_Index000 where displayterm = 'War'");
             Assert.Null(engine.FindRecord(databaseInfo, "ti", "war"));
 
             var errors = new List<Pelnemex.Constants.IndexErrorType>();
-            var check = new IndexCheck(folder, new List<string> { "books" }, new List<string> { "ti" }, 0, false, false);
+            var check = new IndexCheck(folder, new List<string> { "books" }, new List<string> { "ti", "di" }, 0, false, false);
             check.IndexError += (sender, e) => errors.Add(((IndexErrorEventArgs)e).IndexErrorType);
             check.Run("tester", new Storage());
             Assert.Equal(Pelnemex.Constants.IndexErrorType.MissingIndexValue, Assert.Single(errors));

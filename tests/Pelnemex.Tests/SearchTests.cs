@@ -21,7 +21,8 @@ namespace Pelnemex.Tests
         }
 
         /// <summary>
-        /// Books War (7, by Tolstoy), Peace (12) and Anna, also titled War (20, by Tolstoy) written through the engine;
+        /// Books War (7, by Tolstoy, 1999-12-31), Peace (12, 1969-07-20) and Anna, also titled War (20, by Tolstoy, 2000-01-10)
+        /// written through the engine;
         /// people (name na, indexed; birth date bd) beside books in the same catalog, prirefs (the primary index) and links indexed.
         /// </summary>
         private DatabaseEngine Library(out DatabaseInfo books)
@@ -31,6 +32,7 @@ namespace Pelnemex.Tests
             {
                 b.NewIndex(b, IndexType.Integer).IndexTags[0].Text = "%0";
                 b.NewIndex(b, IndexType.Integer).IndexTags[0].Text = "lr";
+                DatabaseEngineTests.DateIndex(b);
                 string folder = Path.GetDirectoryName(b.PhysicalPath);
                 ((FieldInfo)b.FindFieldInfo("au")).LinkedDirectory = folder;
                 people = DatabaseEngineTests.NewPeople(b);
@@ -39,7 +41,7 @@ namespace Pelnemex.Tests
             var tolstoy = new PelnemexRecord(engine, people);
             tolstoy["na", 1] = "Tolstoy";
             engine.WriteRecord(tolstoy, null);
-            foreach (var book in new[] { "War/7/1", "Peace/12/", "Anna+War/20/1" })
+            foreach (var book in new[] { "War/7/1/1999-12-31", "Peace/12//1969-07-20", "Anna+War/20/1/2000-01-10" })
             {
                 string[] values = book.Split('/');
                 var record = new PelnemexRecord(engine, books);
@@ -50,6 +52,7 @@ namespace Pelnemex.Tests
                 }
                 record["nu", 1] = values[1];
                 record["lr", 1] = values[2];
+                record["di", 1] = values[3];
                 engine.WriteRecord(record, null);
             }
             return engine;
@@ -73,6 +76,8 @@ namespace Pelnemex.Tests
             Assert.Equal(new[] { 1, 2 }, Prirefs(engine, books, "number >= 7 and number <= 15"));
             Assert.Equal(new[] { 3 }, Prirefs(engine, books, "priref = 3"));
             Assert.Equal(new[] { 1, 3 }, Prirefs(engine, books, "author = tolstoy"));
+            Assert.Equal(new[] { 1 }, Prirefs(engine, books, "iso_date = '1999-12-31'"));
+            Assert.Equal(new[] { 3 }, Prirefs(engine, books, "iso_date > '1999-12-31'"));
 
             var search = new Search(engine, books, "title = war or title = anna");
             var records = search.GetResultRecordList(PelnemexXmlType.Grouped);
@@ -88,6 +93,7 @@ namespace Pelnemex.Tests
 
             Assert.Equal(new[] { 2, 1 }, Prirefs(engine, books, "number < 15 sort title"));
             Assert.Equal(new[] { 3, 2, 1 }, Prirefs(engine, books, "number > 0 sort number descending"));
+            Assert.Equal(new[] { 3, 1, 2 }, Prirefs(engine, books, "iso_date > '1900-01-01' sort iso_date descending"));
         }
 
         [Fact]

@@ -838,7 +838,7 @@ namespace Pelnemex.Database
         {
             switch (indexInfo.LogicalKeyType)
             {
-                case IndexType.Date:
+                case IndexType.IsoDate:
                 case IndexType.DateTime:
                     return Get64DateIndexKeys(indexInfo, priref);
                 case IndexType.Integer:
@@ -852,7 +852,7 @@ namespace Pelnemex.Database
         {
             switch (indexInfo.LogicalKeyType)
             {
-                case IndexType.Date:
+                case IndexType.IsoDate:
                 case IndexType.DateTime:
                     return Get63DateIndexKeys(indexInfo, priref);
                 case IndexType.Integer:
@@ -885,7 +885,7 @@ namespace Pelnemex.Database
                         	{ 
                         		IndexInfo = indexInfo, 
                         		Tag = indexInfo.IndexTags.First().Text, 
-                        		Term = Convert.ToDecimal(reader.GetValue(0)).ToString(UsCultureInfo), 
+                        		Term = Convert.ToDecimal(reader.GetValue(0)).ToString("0000.0000", UsCultureInfo), 
                                 DisplayTerm = reader.GetString(1), 
                         		Priref = priref 
                         	}

@@ -728,7 +728,7 @@ namespace Pelnemex.Database
           continue;
         }
 
-        if (indexInfo.LogicalKeyType == IndexType.Text || indexInfo.LogicalKeyType == IndexType.Compound || indexInfo.LogicalKeyType == IndexType.FreeText || indexInfo.LogicalKeyType == IndexType.Logical || indexInfo.LogicalKeyType == IndexType.Date || indexInfo.LogicalKeyType == IndexType.LoanDates || indexInfo.LogicalKeyType == IndexType.Integer || indexInfo.LogicalKeyType == IndexType.Sequence)
+        if (indexInfo.LogicalKeyType == IndexType.Text || indexInfo.LogicalKeyType == IndexType.Compound || indexInfo.LogicalKeyType == IndexType.FreeText || indexInfo.LogicalKeyType == IndexType.Logical || indexInfo.LogicalKeyType == IndexType.IsoDate || indexInfo.LogicalKeyType == IndexType.LoanDates || indexInfo.LogicalKeyType == IndexType.Integer || indexInfo.LogicalKeyType == IndexType.Sequence)
         {
           this.CheckIndex(record, oldRecord, indexInfo, fix, reIndex);
         }
@@ -761,7 +761,7 @@ namespace Pelnemex.Database
           continue;
         }
 
-        if (indexInfo.LogicalKeyType == IndexType.Text || indexInfo.LogicalKeyType == IndexType.Compound || indexInfo.LogicalKeyType == IndexType.FreeText || indexInfo.LogicalKeyType == IndexType.Logical || indexInfo.LogicalKeyType == IndexType.Date || indexInfo.LogicalKeyType == IndexType.LoanDates || indexInfo.LogicalKeyType == IndexType.Integer || indexInfo.LogicalKeyType == IndexType.Sequence)
+        if (indexInfo.LogicalKeyType == IndexType.Text || indexInfo.LogicalKeyType == IndexType.Compound || indexInfo.LogicalKeyType == IndexType.FreeText || indexInfo.LogicalKeyType == IndexType.Logical || indexInfo.LogicalKeyType == IndexType.IsoDate || indexInfo.LogicalKeyType == IndexType.LoanDates || indexInfo.LogicalKeyType == IndexType.Integer || indexInfo.LogicalKeyType == IndexType.Sequence)
         {
           this.CheckIndex(record, oldRecord, indexInfo, fix, reIndex);
         }
