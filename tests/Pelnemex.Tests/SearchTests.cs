@@ -91,7 +91,7 @@ namespace Pelnemex.Tests
             DatabaseInfo books;
             var engine = Library(out books);
 
-            Assert.Equal(new[] { 2, 1 }, Prirefs(engine, books, "number < 15 sort title"));
+            Assert.Equal(new[] { 3, 2, 1 }, Prirefs(engine, books, "number > 0 sort title"));
             Assert.Equal(new[] { 3, 2, 1 }, Prirefs(engine, books, "number > 0 sort number descending"));
             Assert.Equal(new[] { 3, 1, 2 }, Prirefs(engine, books, "iso_date > '1900-01-01' sort iso_date descending"));
         }

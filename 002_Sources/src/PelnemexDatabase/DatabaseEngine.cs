@@ -128,7 +128,10 @@ namespace Pelnemex.Database
 			PrirefList priRefs = new PrirefList();
 			ExecuteSearchStatement(databaseInfo, pelnemexSqlStatement, priRefs);
 
-			return priRefs;
+			// A record with more keys in a sort index has a row for each: it keeps its first place
+			PrirefList sorted = new PrirefList();
+			sorted.AddRange(priRefs.Distinct());
+			return sorted;
 		}
 
 		private string GenerateSortStatement(IPelnemexDatabaseInfo databaseInfo, ISortFieldList sortFields, IHitList hitlist)
