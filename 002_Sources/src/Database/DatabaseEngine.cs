@@ -479,7 +479,7 @@ namespace Pelnemex.Database
             var cte = pelnemexSqlStatement.CommonTableExpressions.Add(search);
             if (pelnemexSqlStatement.CommonTableExpressions.Count > 0)
             {
-                pelnemexSqlStatement.Statement = string.Format("{0}\nselect * from {1} where rn between {2} and {3}", pelnemexSqlStatement.CommonTableExpressions, cte, startFrom, startFrom + limit);
+                pelnemexSqlStatement.Statement = string.Format("{0}\nselect * from {1} where rn between {2} and {3}", pelnemexSqlStatement.CommonTableExpressions, cte, startFrom, startFrom + limit - 1);
             }
 
             try
@@ -491,7 +491,7 @@ namespace Pelnemex.Database
                 throw new PelnemexSqlException(pelnemexSqlStatement.Statement, exception);
             }
 
-            result.Forward = result.Hits > (startFrom + limit) ? 1 : 0;
+            result.Forward = result.Hits > (startFrom + limit - 1) ? 1 : 0;
             result.Backward = result.Hits > 0 && (startFrom - limit) > 0 ? 1 : 0;
             return GetFacets(result, startFrom, limit);
         }
