@@ -107,7 +107,7 @@ namespace Pelnemex.Database.Oracle
         /// <param name="language">The optional language.</param>
         int AutoCompleteHits(string query, string searchValue, string language)
         {
-            var sqlCommand = "select " + Sql.Count("*") + " from " + " (" + query + ") as resultTtable";
+            var sqlCommand = "select " + Sql.Count("*") + " from " + " (" + query + ") resultTtable";
             using (IDbCommand command = CreateCommand())
             {
                 command.CommandText = sqlCommand;
@@ -116,7 +116,7 @@ namespace Pelnemex.Database.Oracle
                 {
                     command.Parameters.Add(new OracleParameter(LanguageParameter, language));
                 }
-                return (int)command.ExecuteScalar();
+                return Convert.ToInt32(command.ExecuteScalar());
             }
         }
         #endregion
