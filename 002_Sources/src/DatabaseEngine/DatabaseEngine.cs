@@ -583,8 +583,7 @@ namespace Pelnemex.Database
             }
             using (var command = CreateTransactionalCommand())
             {
-                command.CommandText = "create " + " view " + Name(databaseInfo.BaseName + "_fulltext") + " as select distinct " + Name(TermParameter) + ", " + Name("priref") + " from " + Name("full_text_index") + " where baseName = " + Param(BaseNameParameter);
-                command.Parameters.Add(Parameter(BaseNameParameter, databaseInfo.BaseName));
+                command.CommandText = "create " + " view " + Name(databaseInfo.BaseName + "_fulltext") + " as select distinct " + Name(TermParameter) + ", " + Name("priref") + " from " + Name("full_text_index") + " where baseName = N'" + databaseInfo.BaseName.Replace("'", "''") + "'";
                 command.ExecuteNonQuery();
             }
         }
