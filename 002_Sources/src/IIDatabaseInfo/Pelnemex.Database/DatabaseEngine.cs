@@ -482,6 +482,7 @@ namespace Pelnemex.Database
                 AddLanguage(queryString, "wordlist", language);
                 string accessStatement = GenerateAccessStatement(fieldInfo.DatabaseInfo, User, pelnemexSqlStatement);
                 AddDatasetLimits(fieldInfo.DatabaseInfo, queryString, indexInfo, "priref", accessStatement);
+                queryString.Append(" order by displayterm");
                 using (IDbCommand command = CreateTransactionalCommand())
                 {
                     string startKey = GetStartKey(command, queryString, searchValue, language, null, startFrom, pelnemexSqlStatement.ParameterList);
