@@ -333,6 +333,7 @@ namespace Pelnemex.Database
         case IndexType.IsoDate:
         case IndexType.Decimal:
         case IndexType.IsoUsDate:
+        case IndexType.IsoYear:
           return DeleteTextKey(keyInfo);
         case IndexType.FreeText:
           return DeleteFreeTextKey(keyInfo);
