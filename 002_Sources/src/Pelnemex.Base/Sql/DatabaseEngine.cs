@@ -188,7 +188,7 @@ namespace Pelnemex.Database {
         private string GenerateDatasetSearch(IPelnemexDatabaseInfo databaseInfo,DatasetSearchLeaf searchLeaf, IPelnemexSqlStatement pelnemexSqlStatement) {
             string baseName = databaseInfo.BaseName;
             var sb = new StringBuilder();
-            sb.Append(string.Format("select priref from {0} where ", baseName));
+            sb.Append(string.Format("select priref from {0} where ", Name(baseName)));
             bool first = true;
             foreach (IDatasetInfo datasetInfo in searchLeaf.DatasetList)
             {
@@ -293,7 +293,7 @@ namespace Pelnemex.Database {
                     stringBuilder.Append(string.Format(" or {0} = {1}",searchField, NextParameter(terms[i], pelnemexSqlStatement)));
                 }
                 if (searchLeaf.Operator == SearchOperator.NotEquals) {
-                    return string.Format("select priref from {0} {1} ({2})", databaseInfo.BaseName, " except ", stringBuilder);
+                    return string.Format("select priref from {0} {1} ({2})", Name(databaseInfo.BaseName), Except, stringBuilder);
                 }
                 return stringBuilder.ToString();
             }
