@@ -165,7 +165,7 @@ namespace Pelnemex.Database
                 {
                     while (reader.Read())
                     {
-                        KeyInfo keyInfo = new KeyInfo(indexInfo.DatabaseInfo, reader.GetString(1)) { IndexInfo = indexInfo, Tag = tagText, Occ = 1, Data = reader.GetString(0), WordNumber = reader.GetInt32(2), Priref = priref };
+                        KeyInfo keyInfo = new KeyInfo(indexInfo.DatabaseInfo, reader.IsDBNull(1) ? null : reader.GetString(1)) { IndexInfo = indexInfo, Tag = tagText, Occ = 1, Data = reader.GetString(0), WordNumber = reader.GetInt32(2), Priref = priref };
                         keyList.Add(keyInfo);
                     }
                 }
@@ -701,7 +701,7 @@ namespace Pelnemex.Database
         /// <param name="pointerFile">Pointer file object.</param>
         private void WritePointerFileHitList(IDbCommand command, string databaseName, IPointerFile pointerFile)
         {
-            bool hasMetaData = SqlStructureVersion > SqlStructureVersionEnum.V3;
+            bool hasMetaData = SqlStructureVersion >= SqlStructureVersionEnum.V3;
             string extraColumns = hasMetaData ? ", metadata" : string.Empty;
             List<string> values = new List<string>();
 
