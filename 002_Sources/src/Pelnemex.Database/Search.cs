@@ -341,7 +341,7 @@ namespace Pelnemex.Database
             StartFrom = Math.Max(StartFrom, 1);
 
             
-            for (int i = StartFrom - 1; ((limit == 0) || (i < StartFrom + limit - 1)) && (i < Hits); i++)
+            for (int i = StartFrom - 1; ((limit == 0) || (i < StartFrom + limit - 1)) && (i < Hits) && (i < recordSet.Count); i++)
             {
                 try
                 {
