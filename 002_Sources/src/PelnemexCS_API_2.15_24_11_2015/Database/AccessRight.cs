@@ -26,12 +26,16 @@ namespace Pelnemex.Database
 
         public static bool operator ==(AccessRight x, AccessRight y)
         {
-            return x.Equals(y);
+            return object.Equals(x, y);
         }
 
         public override bool Equals(object obj)
         {
             AccessRight right = obj as AccessRight;
+            if (object.ReferenceEquals(right, null))
+            {
+                return false;
+            }
             return string.CompareOrdinal(Role, right.Role) == 0 && Rights == right.Rights;
         }
 
@@ -42,7 +46,7 @@ namespace Pelnemex.Database
 
         public static bool operator !=(AccessRight x, AccessRight y)
         {
-            return string.CompareOrdinal(x.Role, y.Role) != 0 || x.Rights != y.Rights;
+            return !object.Equals(x, y);
         }
     }
 
