@@ -403,7 +403,7 @@ namespace Pelnemex.Database
 								sql.Append("\n and");
 							}
 
-							sql.Append(string.Format(" {0}.language = '{1}' or {2}.language = '' or {3}.language is null", sortField.SortTable, sortField.Language.Replace("'", "''"), sortField.SortTable, sortField.SortTable));
+							sql.Append(string.Format(" ({0}.language = '{1}' or {2}.language = '' or {3}.language is null)", sortField.SortTable, sortField.Language.Replace("'", "''"), sortField.SortTable, sortField.SortTable));
 						}
 					}
 				}
@@ -865,7 +865,7 @@ namespace Pelnemex.Database
 			using (IDbCommand command = CreateTransactionalCommand())
 			{
 				command.CommandText = string.Format("select count(*) from {0}", Name(databaseInfo.BaseName));
-				return (int)command.ExecuteScalar();
+				return Convert.ToInt32(command.ExecuteScalar());
 			}
 		}
 
