@@ -351,7 +351,7 @@ namespace Pelnemex.Database {
             if (!databaseInfo.InternalLinksOnLinkref) {
                 throw new InternalLinkNeedsLinkRefException(databaseInfo.BaseName, indexInfo.TableName);
             }
-            string searchTermParameter = NextParameter(TruncateValue(searchLeaf.Value), pelnemexSqlStatement);
+            string searchTermParameter = TruncateValue(searchLeaf.Value);
 
             switch (searchLeaf.Operator) {
                 case SearchOperator.Generic:
@@ -414,7 +414,7 @@ namespace Pelnemex.Database {
                 if (!allLevels) {
                     searchStatement = GenerateTextSearch(searchLeaf, indexInfo, pelnemexSqlStatement);
                 } else {
-                    string searchTerm = NextParameter(TruncateValue(followingTerms[0]), pelnemexSqlStatement);
+                    string searchTerm = TruncateValue(followingTerms[0]);
                     searchStatement = GenerateInternalLinkGenericStatement(databaseInfo, searchLeaf, fieldInfo, indexInfo, searchTerm, pelnemexSqlStatement);
                 }
                 return searchStatement;

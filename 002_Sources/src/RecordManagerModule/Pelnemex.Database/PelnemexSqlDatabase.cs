@@ -334,7 +334,7 @@ namespace Pelnemex.Database
             IPelnemexDatabaseInfo linkedDatabaseInfo,
             IIndexInfo linkedIndexInfo, IPelnemexSqlStatement pelnemexSqlStatement)
         {
-            var searchValue = NextParameter(TruncateValue(searchLeaf.Value), pelnemexSqlStatement, 0);
+            var searchValue = TruncateValue(searchLeaf.Value);
             var set = LinkedSearchBaseSet(searchLeaf, linkedIndexInfo, searchValue, pelnemexSqlStatement);
             var relatedTable = RelationTable(linkedDatabaseInfo, relationTag);
             var ce2 = pelnemexSqlStatement.CommonTableExpressions.Add();
@@ -369,7 +369,7 @@ namespace Pelnemex.Database
             IPelnemexDatabaseInfo linkedDatabaseInfo,
             IIndexInfo linkedIndexInfo, IPelnemexSqlStatement pelnemexSqlStatement)
         {
-            var searchValue = NextParameter(TruncateValue(searchLeaf.Value), pelnemexSqlStatement, 0);
+            var searchValue = TruncateValue(searchLeaf.Value);
             var set = LinkedSearchBaseSet(searchLeaf, linkedIndexInfo, searchValue, pelnemexSqlStatement);
             var relationTag = linkedDatabaseInfo.PseudonymForTag(fieldInfo.LinkIndexTag);
             var relatedTable = RelationTable(linkedDatabaseInfo, relationTag);
@@ -473,7 +473,7 @@ namespace Pelnemex.Database
             IIndexInfo linkedIndexInfo,
             string relationTag, IPelnemexSqlStatement pelnemexSqlStatement)
         {
-            var searchValue = NextParameter(TruncateValue(searchLeaf.Value), pelnemexSqlStatement, 0);
+            var searchValue = TruncateValue(searchLeaf.Value);
             var set = LinkedSearchBaseSet(searchLeaf, linkedIndexInfo, searchValue, pelnemexSqlStatement);
 
             var ce2 = HierarchySet(set, linkedDatabaseInfo, relationTag, pelnemexSqlStatement.CommonTableExpressions);
@@ -509,7 +509,7 @@ namespace Pelnemex.Database
             IPelnemexDatabaseInfo linkedDatabaseInfo,
             IIndexInfo linkedIndexInfo, IPelnemexSqlStatement pelnemexSqlStatement)
         {
-            var searchValue = NextParameter(TruncateValue(searchLeaf.Value), pelnemexSqlStatement, 0);
+            var searchValue = TruncateValue(searchLeaf.Value);
             var set = LinkedSearchBaseSet(searchLeaf, linkedIndexInfo, searchValue, pelnemexSqlStatement);
             var relationTag = linkedDatabaseInfo.BroaderTag(fieldInfo.LinkIndexTag);
 
