@@ -429,7 +429,7 @@ namespace Pelnemex.Database
 					"update " + Name(databaseInfo.BaseName) + " set data = " + Param(DataParameter) +
 					", creation = " + Param(CreationParameter) + ", modification = " + Param(ModificationParameter) +
 					" where priref = " + Param(PrirefParameter);
-				command.Parameters.Add(Parameter(DataParameter, record));
+				command.Parameters.Add(Parameter(DataParameter, record.Xml));
 				command.Parameters.Add(Parameter(PrirefParameter, record.Priref));
 				command.Parameters.Add(Parameter(ModificationParameter, record.Modification));
 				command.Parameters.Add(Parameter(CreationParameter, record.Creation));
