@@ -315,7 +315,9 @@ namespace Pelnemex.Database
         {
             PointerFile pointerFile = new PointerFile(databaseInfo, userName);
 
-            pointerFile.Number = int.Parse(pelnemexRecord["number"]);
+            string number = pelnemexRecord["number"];
+            pointerFile.Number = string.IsNullOrWhiteSpace(number) ? 0 : int.Parse(number);
+            bool isNewPointerFile = pointerFile.Number == 0;
             if (pointerFile.Number >= 0)
             {
                 IPointerFile existingPointerFile = null;
@@ -343,7 +345,7 @@ namespace Pelnemex.Database
 
             WritePointerFile1(databaseInfo.BaseName, pointerFile);
 
-            if (string.IsNullOrWhiteSpace(pelnemexRecord["number"]))
+            if (isNewPointerFile)
             {
                 pelnemexRecord["number"] = pointerFile.Number.ToString();
             }
