@@ -683,7 +683,7 @@ namespace Pelnemex.Database
         return;
       }
 
-      if (indexInfo.LogicalKeyType == IndexType.Text || indexInfo.LogicalKeyType == IndexType.Compound || indexInfo.LogicalKeyType == IndexType.FreeText || indexInfo.LogicalKeyType == IndexType.Logical)
+      if (indexInfo.LogicalKeyType == IndexType.Text || indexInfo.LogicalKeyType == IndexType.Compound || indexInfo.LogicalKeyType == IndexType.FreeText || indexInfo.LogicalKeyType == IndexType.Logical || indexInfo.LogicalKeyType == IndexType.IsoDate || indexInfo.LogicalKeyType == IndexType.LoanDates || indexInfo.LogicalKeyType == IndexType.Integer || indexInfo.LogicalKeyType == IndexType.Sequence)
       {
         this.DeleteKeys(indexInfo, priref);
       }
