@@ -197,6 +197,10 @@ namespace Pelnemex.Dialog.RecordEditor
             {
                 editorObject.Move(yOffset);
             }
+            else if (input.Parent != null)
+            {
+                input.Parent.Expand(yOffset);
+            }
             Input repeatedInput = RepeatedInput(input, yOffset);
             AddToList(repeatedInput);
             repeatedInput.RenderHtml(document, languageNo, role, editMode);
