@@ -23,6 +23,17 @@ namespace Pelnemex.Dialog.RecordEditor.Exceptions
         }
 
         /// <summary>
+        /// Serialization constructor of class DuplicateValueException
+        /// </summary>
+        protected DuplicateValueException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+            Data = info.GetString("FieldData");
+            Field = info.GetString("Field");
+            Occurrence = info.GetInt32("Occurrence");
+        }
+
+        /// <summary>
         /// Field Data
         /// </summary>
         public new string Data { get; private set; }
@@ -43,7 +54,7 @@ namespace Pelnemex.Dialog.RecordEditor.Exceptions
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
-            info.AddValue("Data", Data);
+            info.AddValue("FieldData", Data);
             info.AddValue("Field", Field);
             info.AddValue("Occurrence", Occurrence);
         }
