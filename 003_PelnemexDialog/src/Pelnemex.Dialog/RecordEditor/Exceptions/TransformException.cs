@@ -56,7 +56,7 @@ namespace Pelnemex.Dialog.RecordEditor.Exceptions
         {
             base.GetObjectData(info, context);
             info.AddValue("FieldType", FieldType.ToString());
-            info.AddValue("Data", Data);
+            info.AddValue("FieldData", Data);
             info.AddValue("Field", Field);
             info.AddValue("Occurrence", Occurrence);
         }
