@@ -55,7 +55,7 @@ namespace Pelnemex.Dialog.RecordEditor.Exceptions
         {
             base.GetObjectData(info, context);
             info.AddValue("ErrorType", ErrorType.ToString());
-            info.AddValue("Data", Data);
+            info.AddValue("FieldData", Data);
             info.AddValue("Field", Field);
             info.AddValue("Occurrence", Occurrence);
         }
