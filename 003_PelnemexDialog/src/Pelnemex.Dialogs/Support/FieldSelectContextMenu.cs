@@ -4,6 +4,7 @@ namespace Pelnemex.Dialog
     using Pelnemex.Setup;
     using Pelnemex.Setup.Database;
     using System;
+    using System.Collections.Generic;
     using System.ComponentModel;
     using System.Globalization;
     using System.Windows.Forms;
@@ -55,6 +56,15 @@ namespace Pelnemex.Dialog
 
         private void Fields_ItemAdded(object sender, ItemEventArgs<FieldInfo> e)
         {
+            List<FieldInfo> uncheckedFields = new List<FieldInfo>();
+            for (int i = 2; i < this.Items.Count; i++)
+            {
+                if (this.Items[i].ImageKey == Properties.Resources.UncheckedItem)
+                {
+                    uncheckedFields.Add(this.Items[i].Tag as FieldInfo);
+                }
+            }
+
             for (int ndx = 0; ndx < fields.Count; ndx++)
             {
                 FieldInfo fi = this.fields[ndx];
@@ -74,6 +84,7 @@ namespace Pelnemex.Dialog
 
                 item.Text = string.Format(CultureInfo.CurrentCulture, Properties.Resources.FieldListFormatString, ndx + 1, fi.TextList[languageNo].Text);
                 item.Tag = fi;
+                item.ImageKey = (ndx > 0 && uncheckedFields.Contains(fi)) ? Properties.Resources.UncheckedItem : Properties.Resources.CheckItem;
             }
         }
 
