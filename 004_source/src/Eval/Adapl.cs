@@ -726,7 +726,7 @@ namespace Pelnemex.Eval
                         {
                             var tos = this.stack.PopDouble();
                             var tos1 = this.stack.PopDouble();
-                            this.stack.Push((int)Math.IEEERemainder(tos1, tos));
+                            this.stack.Push((int)(tos1 % tos));
                             break;
                         }
                     case OpCodes.Null:
@@ -1529,7 +1529,7 @@ namespace Pelnemex.Eval
                         modifiedString.Append(replaceWith);
                         startIndex = position + stringToSearch.Length;
                     }
-                } while ((position >= 0) && ((searchOptions & 0x1) == 1)); // Keep going as long as a match is found and all occurrences should be replaced
+                } while ((position >= 0) && ((searchOptions & 0x1) == 1) && (stringToSearch.Length > 0)); // Keep going as long as a match is found and all occurrences should be replaced
                 if ((startIndex >= 0) && (startIndex < originalString.Length)) // Add remainder of string if more to add?
                 {
                     modifiedString.Append(originalString.Substring(startIndex));
@@ -1548,10 +1548,14 @@ namespace Pelnemex.Eval
                 // Handle options
                 if ((((options & 0x8) == 0x8) || ((options & 0x4) == 0x4)))
                 {
-                    if (((position != startPos) || ((startPos + stringToBeMatched.Length) != input.Length)) && ((options & 0x4) == 0x4))
+                    if (((position != startPos) || ((startPos + stringToBeMatched.Length) != input.Length)))
                     {
+                        if ((options & 0x8) == 0x8)
+                        {
+                            return -1;
+                        }
                         // Whole word only => Check if at start of string or following a whitespace character, and at end of string or followed by whitespace. Else return -1
-                        return (position == startPos || char.IsWhiteSpace(input[position - 1]) && ((position + stringToBeMatched.Length) == input.Length || char.IsWhiteSpace(input[position + stringToBeMatched.Length]))) ? position : -1;
+                        return ((position == startPos || char.IsWhiteSpace(input[position - 1])) && ((position + stringToBeMatched.Length) == input.Length || char.IsWhiteSpace(input[position + stringToBeMatched.Length]))) ? position : -1;
                     }
                     
                 }
@@ -1910,7 +1914,7 @@ namespace Pelnemex.Eval
                 DecodeFdNameAndTag(fdname, out fdname, out name);
                 var args = new FacsGetCounterEventArgs
                 {
-                    FdName = name,
+                    FdName = fdname,
                     Identifier = identifier,
                     Tag = tag,
                     Count = count
@@ -2247,7 +2251,7 @@ namespace Pelnemex.Eval
                         process.StartInfo.FileName = url;
                         process.Start();
                         process.WaitForExit();
-                        return (process.ExitCode == 1) ? 200 : 404;
+                        return (process.ExitCode == 0) ? 200 : 404;
 
                     }
                 }
