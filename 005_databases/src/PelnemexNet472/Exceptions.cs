@@ -178,6 +178,7 @@ namespace Pelnemex.Exceptions {
         public TripleIfInformationException(HttpStatusCode statusCode, string url) :
             base($"Error receiving iiif information httpcode:'{statusCode}' url: '{url}'") {
             this.StatusCode = statusCode;
+            this.Message = base.Message;
             Url = url;
         }
 
