@@ -22,7 +22,7 @@ namespace Pelnemex.Exceptions
 
         public override string ToString()
         {
-            return (Record != null) ? Record.ToString() : string.Empty;
+            return (Record != null) ? Record.ToString() : base.ToString();
         }
     }
 }
