@@ -86,6 +86,7 @@ namespace Pelnemex.Setup.AdCirc
             if (binaryReader == null)
                 throw new NullReferenceException();
 
+            Clear();
             foreach (var screenType in screenTypeList)
                 Add(new AdCircScreen(screenType, PelnemexFileIO.StringReader(binaryReader, characterSet), ScreenHasChanged));
         }
