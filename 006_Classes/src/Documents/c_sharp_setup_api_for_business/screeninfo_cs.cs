@@ -972,8 +972,8 @@ namespace Pelnemex.Setup.Screen
                 Tag = "**",
                 TextRow = this.clearTopRow,
                 TextColumn = this.clearTopColumn,
-                DataRow = (this.clearBottomRow > 0) ? 0 : (this.height / 25),
-                DataColumn = (this.clearBottomColumn > 0) ? 0 : (this.width / 10)
+                DataRow = (this.clearBottomRow > 0) ? this.clearBottomRow : (this.height / 25),
+                DataColumn = (this.clearBottomColumn > 0) ? this.clearBottomColumn : (this.width / 10)
             };
             clearField.Writer(binaryWriter, characterSet);
 
