@@ -1145,6 +1145,37 @@ namespace Pelnemex.Setup.Application
         public Object Clone()
         {
             DataSourceInfo dataSourceInfo = (DataSourceInfo)this.MemberwiseClone();
+            dataSourceInfo.DatabaseTypeChanged = null;
+            dataSourceInfo.SearchScreenList = new ScreenList();
+            foreach (string screen in searchScreenList)
+            {
+                dataSourceInfo.SearchScreenList.Add(screen);
+            }
+            dataSourceInfo.ListScreenList = new ScreenList();
+            foreach (string screen in listScreenList)
+            {
+                dataSourceInfo.ListScreenList.Add(screen);
+            }
+            dataSourceInfo.DetailScreenList = new ScreenList();
+            foreach (string screen in detailScreenList)
+            {
+                dataSourceInfo.DetailScreenList.Add(screen);
+            }
+            dataSourceInfo.PrivateCloudInfoList = new PrivateCloudInfoList();
+            foreach (PrivateCloudInfo privateCloudInfo in privateCloudInfoList)
+            {
+                dataSourceInfo.PrivateCloudInfoList.Add(privateCloudInfo);
+            }
+            dataSourceInfo.TaskList = new TaskInfoCollection();
+            foreach (TaskInfo task in taskList)
+            {
+                dataSourceInfo.TaskList.Add(task);
+            }
+            dataSourceInfo.ConnectEntitiesList = new ConnectEntitiesCollection();
+            foreach (ConnectEntities connectEntities in connectEntitiesList)
+            {
+                dataSourceInfo.ConnectEntitiesList.Add(connectEntities);
+            }
             dataSourceInfo.AccessList = new AccessInfoList();
             foreach (AccessInfo accessInfo in AccessList)
             {
