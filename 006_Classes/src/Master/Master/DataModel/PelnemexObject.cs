@@ -307,13 +307,13 @@ namespace Pelnemex.Setup
                 {
                     foreach (string group in groups)
                     {
-                        result = HasRights(group, accessRights);
+                        bool? groupResult = HasRights(group, accessRights);
 
-                        if (result.HasValue)
+                        if (groupResult.HasValue)
                         {
-                            if (result.Value)
+                            if (groupResult.Value)
                             {
-                                if (result.Value == NEGATION)
+                                if (groupResult.Value == NEGATION)
                                     foundNegation   = true;
                             }
                             else
@@ -418,9 +418,9 @@ namespace Pelnemex.Setup
                 
                 return true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                throw e;
+                return false;
             }
         }
     }
