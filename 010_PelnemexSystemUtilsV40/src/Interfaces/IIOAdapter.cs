@@ -5,6 +5,7 @@ namespace Pelnemex.Interfaces
 {
 	public interface IIOAdapter
 	{
+		void CreateDirectory(string fullPath);
 		IDirectoryInfoAdapter CreateDirectoryInfo(string fullPath);
 		void DeleteFile(string filePath);
 		bool DirectoryExists(string fullPath);

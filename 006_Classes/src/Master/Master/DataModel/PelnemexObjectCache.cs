@@ -124,8 +124,8 @@ namespace Pelnemex.Setup
 
                     if (CacheLocal)
                     {
-                        if (ioAdapter.DirectoryExists(localCacheFolder))
-                            ioAdapter.CreateDirectoryInfo(localCacheFolder);
+                        if (!ioAdapter.DirectoryExists(localCacheFolder))
+                            ioAdapter.CreateDirectory(localCacheFolder);
 
                         string fileName = localCacheFolder + objectName
                                         + (objectName.EndsWith(o.Extension) ? string.Empty : o.Extension);
@@ -140,7 +140,8 @@ namespace Pelnemex.Setup
                         try
                         {
                             o = (T) Activator.CreateInstance(typeof(T), ioAdapter);
-                            o.PhysicalPath = localCacheFolder + objectName;
+                            o.PhysicalPath = localCacheFolder + objectName
+                                           + (objectName.EndsWith(o.Extension) ? string.Empty : o.Extension);
                             o.Reader();
 
                             cache.Add(objectName, o);
