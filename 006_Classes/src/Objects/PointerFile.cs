@@ -1017,7 +1017,7 @@ namespace Pelnemex.Setup
 						binaryWriter.Write ((short)magic);
 
 						WriteHeader();
-						for (int i = 0; i < HitCount; i++) {
+						for (int i = 0; i < HitList.Count; i++) {
 							binaryWriter.Write ((short)PointerFileObjectType.Hit);
 							binaryWriter.Write ((short)1);
 							binaryWriter.Write (HitList[i].Priref);
@@ -1117,9 +1117,9 @@ namespace Pelnemex.Setup
 					serializer.ReadObject (s);
 				}
 
-				IEnumerable<string> emails = from address in sXml.Elements ("email") select address.Value;
+				IEnumerable<string> emails = from address in sXml.Root.Elements ("email").Elements ("address") select address.Value;
 				emailList = emails.ToList();
-				IEnumerable <IPointerFileHit> hits = from hit in sXml.Elements ("hitlist") select new PointerFileHit(int.Parse (hit.Value), string.Empty);
+				IEnumerable <IPointerFileHit> hits = from hit in sXml.Root.Elements ("hitlist").Elements ("hits") select new PointerFileHit(int.Parse (hit.Value), string.Empty);
 				HitList = hits.ToList();
 			}
 		}
