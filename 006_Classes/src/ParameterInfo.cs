@@ -42,6 +42,8 @@ namespace Pelnemex.Setup.Application {
             allowUserPrinterSelection = binaryReader.ReadInt32() != 0;
             if (elementCount > 27) {
                 applicationCharacterSet = (Pelnemex.Constants.CharacterSet)binaryReader.ReadInt32();
+            }
+            if (elementCount > 28) {
                 helpTextCharacterSet = (Pelnemex.Constants.CharacterSet)binaryReader.ReadInt32();
             }
             if (elementCount > 29) {
@@ -602,11 +604,11 @@ namespace Pelnemex.Setup.Application {
 
         private int maxPrintRecords;
         [DataMember]
-        public int PrintDestinations { set => printDestinations = value; }
+        public int PrintDestinations { get => printDestinations; set { if (printDestinations != value) { printDestinations = value; OnObjectChanged(); } } }
 
         private int printDestinations = 3;
         [DataMember]
-        public bool AllowMarking { set => allowMarking = value; }
+        public bool AllowMarking { get => allowMarking; set { if (allowMarking != value) { allowMarking = value; OnObjectChanged(); } } }
 
         private bool allowMarking = true;
         [DataMember]
