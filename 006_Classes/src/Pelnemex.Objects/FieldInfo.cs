@@ -235,7 +235,7 @@ namespace Pelnemex.Setup.Database
 
         public void AddMergeInfo(IMergeList mergeList, IMergeInfo mergeInfo)
 		{
-			mergeList.Add(new MergeInfo());
+			mergeList.Add(mergeInfo);
 			OnObjectChanged();
 		}
         
@@ -2081,7 +2081,7 @@ namespace Pelnemex.Setup.Database
 
         #region indexList
 
-        private readonly IIndexCollection indexList = new IndexCollection();
+        private IIndexCollection indexList = new IndexCollection();
 
         public IIndexCollection IndexList
         {
@@ -3175,7 +3175,7 @@ namespace Pelnemex.Setup.Database
             newFieldInfo.linkedDatabaseInfo = null;
 
             // Reset the database indexes
-            newFieldInfo.indexList.Clear();
+            newFieldInfo.indexList = new IndexCollection();
 
             // Clear/reset the events & handlers
             newFieldInfo.typeChanged = null;
