@@ -2418,6 +2418,7 @@ namespace Pelnemex.Setup.Database
             {
                 newDatabaseInfo.FeedBackLinkList.Add(feedBackInfo.Clone() as IFeedBackDatabaseInfo);
             }
+            newDatabaseInfo.FieldInfoCollection = new FieldInfoCollection(baseName);
             foreach (IFieldInfo fieldInfo in FieldInfoCollection.Values)
             {
                 newDatabaseInfo.FieldInfoCollection.Add(fieldInfo.Clone() as IFieldInfo);
@@ -2444,6 +2445,9 @@ namespace Pelnemex.Setup.Database
             IndexList.Clear();
             InternalLinkList.Clear();
             TextList.Clear();
+            defaultPointerFileAccessList.Clear();
+            candidateTermAccessList.Clear();
+            defaultRecordTypes.Clear();
             Modified = false;
 
             Reader();
