@@ -160,6 +160,7 @@ namespace Pelnemex.Setup
                 if (pelnemexFileIoCharacterSet != value)
                 {
                     pelnemexFileIoCharacterSet = value;
+                    pelnemexFileIoEncoding = null;
                     OnObjectChanged(this); // just in case...
                 }
             }
