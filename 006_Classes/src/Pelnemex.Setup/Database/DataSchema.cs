@@ -97,6 +97,7 @@ namespace Pelnemex.Setup.Database {
         /// </summary>
         public void Delete(IFieldInfo fieldInfo) {
             FieldInfoCollection.Remove(fieldInfo);
+            getDatabaseInfo = null;
         }
         #endregion Methods
     }
