@@ -63,7 +63,7 @@ namespace Pelnemex.Setup.Database {
         #region Properties
 
         [DataMember]
-        public List<string> RecordTypes { get; } = new List<string>();
+        public List<string> RecordTypes { get; private set; } = new List<string>();
 
         /// <summary>
         /// Gets or sets the name of the dataset.
@@ -193,6 +193,7 @@ namespace Pelnemex.Setup.Database {
         /// <returns>The cloned <see cref="DatasetInfo"/></returns>
         public object Clone() {
             var datasetInfo = (DatasetInfo)MemberwiseClone();
+            datasetInfo.RecordTypes = new List<string>(RecordTypes);
 
             datasetInfo.AccessList = new AccessInfoList();
             foreach (AccessInfo accessInfo in AccessList) {
@@ -200,6 +201,7 @@ namespace Pelnemex.Setup.Database {
             }
 
             datasetInfo.fieldList = null;
+            datasetInfo.fieldsWithDefaultValues = null;
             datasetInfo.ResetHandlers();
 
             return datasetInfo;
