@@ -158,7 +158,7 @@ namespace Pelnemex.Setup.Database {
         }
 
         IEnumerator IEnumerable.GetEnumerator() {
-            return recordTypes.GetEnumerator();
+            return recordTypes.Values.GetEnumerator();
         }
         #endregion IEnumerable members
         #endregion Methods
