@@ -86,7 +86,7 @@ namespace Pelnemex.Setup.Database {
                 // See if there is an index defined for that key in the parent database
                 var fieldinfo = parentDatabase[foreignReverseKeyTag];
                 if ((fieldinfo != null) && (fieldinfo.IndexList.Count > 0)) {
-                    string result = string.Format("{0}='{1}'", keyTag, keyValue);
+                    string result = string.Format("{0}='{1}'", keyTag, keyValue?.Replace("\\", "\\\\").Replace("'", "\\'"));
                     if (!String.IsNullOrEmpty(ParentForeignDatabaseTag)) {
                         // If the database field defined in the source file and the one that is defined in the xml file
                         // match, or if they are empty, then allow the search to continue.
