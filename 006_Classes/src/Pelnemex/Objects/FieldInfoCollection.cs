@@ -169,6 +169,7 @@ namespace Pelnemex.Setup.Database
                     tagDictionary.Add(fieldInfo.Tag, fieldInfo);
                 }
                 AddFieldInfoByName(fieldInfo);
+                InvalidateLookups();
             }
             else
             {
@@ -182,9 +183,14 @@ namespace Pelnemex.Setup.Database
             {
                 foreach (var fieldInfo in invalidTagList.FindAll(f => !string.IsNullOrEmpty(f.Tag) && !tagDictionary.ContainsKey(f.Tag)))
                 {
+                    if (tagDictionary.ContainsKey(fieldInfo.Tag))
+                    {
+                        continue;
+                    }
                     tagDictionary.Add(fieldInfo.Tag, fieldInfo);
                     invalidTagList.Remove(fieldInfo);
                 }
+                InvalidateLookups();
             }
         }
 
@@ -198,18 +204,36 @@ namespace Pelnemex.Setup.Database
             }
         }
 
+        private void InvalidateLookups()
+        {
+            linkrefDictionary = null;
+            groupsDictionary = null;
+            nonPersistentList = null;
+        }
+
         /// <summary>
         /// Removes the fieldinfo object from the current <see cref="FieldInfoCollection"/>
         /// </summary>
         public void Remove(IFieldInfo fieldInfo)
         {
+            bool removed = false;
             if (tagDictionary.ContainsValue(fieldInfo))
             {
-                tagDictionary.Remove(fieldInfo.Tag);
+                removed = tagDictionary.Remove(fieldInfo.Tag);
             }
             else if (invalidTagList != null && invalidTagList.Contains(fieldInfo))
             {
-                invalidTagList.Remove(fieldInfo);
+                removed = invalidTagList.Remove(fieldInfo);
+            }
+            if (removed)
+            {
+                IFieldInfo named;
+                if (!string.IsNullOrEmpty(fieldInfo.Name) && fieldNamesDictionary.TryGetValue(fieldInfo.Name, out named) && named == fieldInfo)
+                {
+                    fieldNamesDictionary.Remove(fieldInfo.Name);
+                }
+                InvalidateLookups();
+                OnCollectionChanged(NotifyCollectionChangedAction.Remove, fieldInfo, -1);
             }
         }
 
