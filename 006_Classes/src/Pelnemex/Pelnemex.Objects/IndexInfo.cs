@@ -38,7 +38,7 @@ namespace Pelnemex.Setup.Database
 		private bool indexFirstOccOnly;
 		private bool uniqueKeys;
 		private bool? isWordList;
-		private readonly IList<IFieldInfo> fieldList = new List<IFieldInfo>();
+		private IList<IFieldInfo> fieldList = new List<IFieldInfo>();
 		private IsoDateCompletionMethod dateCompletionMethod;
 		private MetaDataType metaDataType;
 		private string treeSeparator;
@@ -200,7 +200,7 @@ namespace Pelnemex.Setup.Database
         {
             get
             {
-                return indexTags[0].Text == "%0";
+                return FirstIndexTag == "%0";
             }
         }
 
@@ -926,7 +926,7 @@ namespace Pelnemex.Setup.Database
 			DatabaseInfo temp = (DatabaseInfo)indexInfoClone.databaseInfo;
 			if (temp != null) temp.CreateIndex = null;
 			indexInfoClone.databaseInfo = null; // Breaks recursion loop
-			indexInfoClone.fieldList.Clear();
+			indexInfoClone.fieldList = new List<IFieldInfo>();
 			indexInfoClone.logicalKeyTypeChanged = null;
 		    indexInfoClone.ResetHandlers();
 			return indexInfoClone;
@@ -951,7 +951,7 @@ namespace Pelnemex.Setup.Database
 
 		public string TruncateKey(string data)
 		{
-            return data.Length > LogicalKeySize || LogicalKeyType == IndexType.Display ? data.Substring(0, LogicalKeySize) : data;
+            return data.Length > LogicalKeySize || LogicalKeyType == IndexType.Display ? data.Substring(0, Math.Min(data.Length, LogicalKeySize)) : data;
 		}
 	}
 
