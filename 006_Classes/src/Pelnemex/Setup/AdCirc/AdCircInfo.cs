@@ -279,7 +279,7 @@ namespace Pelnemex.Setup.AdCirc
 
         public AdCircInfo(IIOAdapter ioAdapter) : base(ioAdapter)
         {
-            elementCount = 193;
+            elementCount = 195;
             InitFiles();
             RegisterListEvents();
         }
@@ -909,6 +909,7 @@ namespace Pelnemex.Setup.AdCirc
             {
                 libraryInfo.FineTableList.Sort();
             }
+            var storedElementCount = elementCount;
             if (elementCount > 194 && !paymentsPerLocation)
             {
                 elementCount = Math.Min(elementCount, 194);
@@ -999,6 +1000,7 @@ namespace Pelnemex.Setup.AdCirc
             {
                 binaryWriter.Write(paymentsPerLocation ? (short)1 : (short)0);
             }
+            elementCount = storedElementCount;
 
             foreach (LibraryInfo libraryInfo in libraryList)
                 libraryInfo.Writer(binaryWriter, characterSet);
