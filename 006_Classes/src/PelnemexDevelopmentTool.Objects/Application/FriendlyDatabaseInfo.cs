@@ -58,6 +58,7 @@ namespace Pelnemex.Setup.Application
             this.searchScreen = screen;
         }
 
+        [DataMember]
         public string SearchScreen
         {
             get
