@@ -14,8 +14,8 @@ namespace Pelnemex.Setup.Application
     [DataContract]
     public class MethodInfo : PelnemexObject
     {
-        private readonly ScreenList searchScreenList = new ScreenList();        
-        private readonly ScreenList listScreenList = new ScreenList();
+        private ScreenList searchScreenList = new ScreenList();        
+        private ScreenList listScreenList = new ScreenList();
         private ScreenList detailScreenList = new ScreenList();        
         private string helpKey;
         private string indexTag = string.Empty;
@@ -477,6 +477,7 @@ namespace Pelnemex.Setup.Application
 
         public void MoveDetailScreen(string sourceScreenName, string destinationScreenName)
         {
+            if (!detailScreenList.Contains(destinationScreenName) || sourceScreenName == destinationScreenName) return;
             detailScreenList.Remove(sourceScreenName);
             int index = detailScreenList.IndexOf(destinationScreenName);
             detailScreenList.Insert(index, sourceScreenName);
@@ -569,10 +570,22 @@ namespace Pelnemex.Setup.Application
         public object Clone()
         {
             MethodInfo methodInfo = (MethodInfo)this.MemberwiseClone();
+            methodInfo.searchScreenList = CopyScreenList(this.searchScreenList);
+            methodInfo.listScreenList = CopyScreenList(this.listScreenList);
+            methodInfo.detailScreenList = CopyScreenList(this.detailScreenList);
+            methodInfo.indexTags = this.indexTags == null ? null : new List<IIndexTag>(this.indexTags);
             methodInfo.TextList = (LanguageTextCollection)((ICloneable)this.TextList).Clone();
             methodInfo.AccessList = (AccessInfoList)((ICloneable)this.AccessList).Clone();
             methodInfo.SortList = (MethodSortCollection)this.SortList.Clone();                        
             return methodInfo;
+        }
+
+        private static ScreenList CopyScreenList(ScreenList source)
+        {
+            if (source == null) return null;
+            ScreenList copy = new ScreenList();
+            copy.AddRange(source);
+            return copy;
         }
 
         public override void Validate()
