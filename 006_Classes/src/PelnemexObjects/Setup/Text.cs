@@ -67,7 +67,7 @@ namespace Pelnemex.Setup
 			string path;
 			foreach (LanguageType languageType in Enum.GetValues(typeof(LanguageType)))
 			{
-				path = $"{basePath}{languageType}.txt";
+				path = $"{basePath}{(int)languageType}.txt";
 				if (ioAdapter.FileExists(path))
 					ioAdapter.DeleteFile(path);
 			}
@@ -161,7 +161,7 @@ namespace Pelnemex.Setup
 			var errors = new Dictionary<int, string>();
 			var doNotRead = true;
 	        var line = string.Empty;
-            while (binaryReader.BaseStream.Position < binaryReader.BaseStream.Length)
+            while (!doNotRead || binaryReader.BaseStream.Position < binaryReader.BaseStream.Length)
             {
 				if (doNotRead)
 			        line = ReadLine(binaryReader, characterSet);
