@@ -169,6 +169,7 @@ namespace Pelnemex.Setup.Cbf
 
             fs.Flush();
             fs.Close();
+            index.Writer = new BinaryWriter(index.Reader.BaseStream);
 
             return index;
         }
@@ -380,12 +381,29 @@ namespace Pelnemex.Setup.Cbf
             if (parentNode.NodeType == Setup.Constants.NodeType.Intermediate)
             {
                 bw.Write(node);
-                bw.Write(priref);
+                if (parentNode.Tree.Index.HasPrirefs)
+                    bw.Write(priref);
             }
             else
             {
                 bw.Write(location);
-                bw.Write(priref);
+            }
+
+            switch (parentNode.Tree.Index.IndexInformation.PhysicalKeyType)
+            {
+                case PhysicalIndexType.Text:
+                case PhysicalIndexType.Date:
+                case PhysicalIndexType.Instype:
+                case PhysicalIndexType.Taxterm:
+                    string key = (keyValue ?? string.Empty).TrimEnd('\0');
+                    int keySize = parentNode.Tree.Index.IndexInformation.LogicalKeySize;
+                    if (key.Length > keySize) key = key.Substring(0, keySize);
+                    foreach (char c in key) bw.Write((byte)c);
+                    bw.Write((byte)0);
+                    break;
+                default:
+                    bw.Write(parentNode.Tree.Index.IsPrimary ? priref : longValue);
+                    break;
             }
         }
 
@@ -400,6 +418,7 @@ namespace Pelnemex.Setup.Cbf
             clonedLeaf.Priref = this.priref;
             clonedLeaf.Node = this.node;
             clonedLeaf.KeyValue = this.keyValue;
+            clonedLeaf.LongValue = this.longValue;
             return clonedLeaf;
         }
 
@@ -489,9 +508,9 @@ namespace Pelnemex.Setup.Cbf
             bw.Write(nextNode);
             bw.Write(previousNode);
 
-            foreach (Leaf leaf in leafList)
+            for (int i = 0; i < numberOfLeafs; i++)
             {
-                leaf.Write();
+                leafList[i].Write();
             }
 
             while (bw.BaseStream.Position - position < (long)tree.Index.IndexInformation.BlockSize)
@@ -576,7 +595,7 @@ namespace Pelnemex.Setup.Cbf
                     return leafList[middle].Node;
                 }
             }
-            return leafList[first].Node;
+            return leafList[Math.Min(first, numberOfLeafs - 1)].Node;
         }
 
         public int FindLocation(long searchValue)
@@ -788,7 +807,7 @@ namespace Pelnemex.Setup.Cbf
                 currentLeaf.KeyValue = string.Empty;
             }
 
-            numberOfLeafs = numberOfLeafs - (halfCapacity + 1);
+            numberOfLeafs = halfCapacity - 1;
 
             newNode.PreviousNode = this.nodeNumber;
             newNode.NextNode = this.nextNode;
