@@ -125,7 +125,7 @@ namespace Pelnemex.Setup
                             hasValue = (value[0] != 0);
                             break;
                         case AdaplSymbolType.Double:
-                            hasValue = (value[0] != 0d);
+                            hasValue = (BitConverter.ToDouble(value, 0) != 0d);
                             break;
                         default:
                             hasValue = value[0] != 0;
@@ -143,6 +143,7 @@ namespace Pelnemex.Setup
                 offset += dataSize;
             }
             Data = new byte[DataSize];
+            binaryReader.BaseStream.Seek(savedOffset, SeekOrigin.Begin);
             Data = binaryReader.ReadBytes(DataSize);
         }
 
