@@ -179,11 +179,13 @@ namespace Pelnemex.Setup
             long endHeader = binaryWriter.BaseStream.Position + HeaderSize;
 
             TextIndex = 0;
-            while (binaryWriter.BaseStream.Position < endHeader)
+            while (binaryWriter.BaseStream.Position < endHeader && TextIndex < pelnemexObjectTextList.Count)
             {
-                if (TextIndex < pelnemexObjectTextList.Count)
-                    StringWriter(binaryWriter, characterSet, pelnemexObjectTextList[TextIndex].Text);
+                StringWriter(binaryWriter, characterSet, pelnemexObjectTextList[TextIndex].Text);
+                TextIndex++;
             }
+            while (binaryWriter.BaseStream.Position < endHeader)
+                binaryWriter.Write((byte)0);
             binaryWriter.Write(CodeSize);
             binaryWriter.Write(Code);
             binaryWriter.Write(AdaplData.DataSize);
