@@ -33,7 +33,7 @@ namespace Pelnemex.Setup.Database
 	[DataContract]
 	public class EnumerationValueInfo : PelnemexObject, IEnumerationValueInfo
 	{
-		private readonly IAccessInfoList _recordTypeRoles = new AccessInfoList();
+		private IAccessInfoList _recordTypeRoles = new AccessInfoList();
 		private string _neutralValue = string.Empty;
 
 		public EnumerationValueInfo()
@@ -204,6 +204,12 @@ namespace Pelnemex.Setup.Database
 			foreach (IAccessInfo access in AccessList)
 			{
 				newValue.AccessList.Add((AccessInfo) ((AccessInfo) access).Clone());
+			}
+
+			newValue._recordTypeRoles = new AccessInfoList();
+			foreach (IAccessInfo access in _recordTypeRoles)
+			{
+				newValue._recordTypeRoles.Add((AccessInfo) ((AccessInfo) access).Clone());
 			}
 
 			return newValue;
