@@ -297,6 +297,10 @@ namespace Pelnemex.Setup.Database
 		public object Clone()
 		{
 			var newValue = (ExternalSourceInfo) MemberwiseClone();
+			newValue.sortCollection = (IExternalSourceSortInfoCollection)
+				(sortCollection as ExternalSourceSortInfoCollection)?.Clone() ?? sortCollection;
+			newValue.mappingCollection = (IExternalSourceMappingCollection)
+				(mappingCollection as ExternalSourceMappingCollection)?.Clone() ?? mappingCollection;
 
 			return newValue;
 		}
