@@ -67,7 +67,7 @@ namespace Pelnemex.Setup
         internal void StringWrite(BinaryWriter binaryWriter, CharacterSet characterSet, String text, int size)
         {
             Encoding encoding = Encoding.GetEncoding(GetCodePageName(CharacterSetToCodePage(characterSet)));
-            binaryWriter.Write(encoding.GetBytes(text.Substring(0, size)));
+            binaryWriter.Write(encoding.GetBytes(text.PadRight(size, '\0').Substring(0, size)));
         }
 
         /// <summary>
