@@ -609,7 +609,13 @@ namespace Pelnemex.Setup.Screen
 					zoomEditScreen = fieldInfo.zoomEditScreen,
 					zoomScreen = fieldInfo.zoomScreen,
 					font = fieldInfo.font,
-					labelTextAlign = fieldInfo.labelTextAlign
+					labelTextAlign = fieldInfo.labelTextAlign,
+					validationOptions = fieldInfo.validationOptions,
+					onDemandLinkEdit = fieldInfo.onDemandLinkEdit,
+					legacyOnly = fieldInfo.legacyOnly,
+					suppressCondition = fieldInfo.suppressCondition,
+					readOnlyCondition = fieldInfo.readOnlyCondition,
+					wrapMode = fieldInfo.wrapMode
 				};
 			for (int i = 0; i < fieldInfo.pelnemexObjectTextList.Count;i++)
 				item.pelnemexObjectTextList[i].Text = fieldInfo.pelnemexObjectTextList[i].Text;
@@ -896,7 +902,7 @@ namespace Pelnemex.Setup.Screen
 			if (elementCount > 28)
 				binaryWriter.Write((Int32)(legacyOnly ? 1 : 0));
 
-			if (elementCount > 30)
+			if (elementCount > 33)
 			{
 				PelnemexFileIO.StringWriter(binaryWriter, characterSet, font.Name);
 				binaryWriter.Write(font.Size);
