@@ -68,6 +68,8 @@ namespace Pelnemex.Setup
 		{
 			IDirectoryInfoAdapter destInfo = GetDirectoryInfo(ioAdapter, toFolder);
 			IDirectoryInfoAdapter sourceInfo = GetDirectoryInfo(ioAdapter, fromFolder);
+			if ((destInfo == null) || (sourceInfo == null))
+				return toFolder;
 			if (sourceInfo.FullName == destInfo.FullName)
 				return ".";
 
