@@ -231,7 +231,7 @@ namespace Pelnemex.Setup.Application
 			if (string.IsNullOrWhiteSpace(printServiceUrl))
 			{
 				elementCount = Math.Min(elementCount, 10);
-				elementCount = ((styleSheetList.Count == 0) ? Math.Min(elementCount, 8) : Math.Max(elementCount, 9));
+				elementCount = ((styleSheetList.Count == 0 && this.xmlType == PelnemexXmlType.Undefined) ? Math.Min(elementCount, 8) : Math.Max(elementCount, 9));
 				if (elementCount > 9)
 				{
 					if (this.xmlType == PelnemexXmlType.Undefined)
