@@ -247,7 +247,7 @@ namespace Pelnemex.Setup.Cbf
                 }
             }
 
-            while (this.Reader.BaseStream.Position >= 0L)
+            while (position >= 0L)
             {
                 this.Reader.BaseStream.Seek(position, SeekOrigin.Begin);
                 var used = this.Reader.ReadInt32();
