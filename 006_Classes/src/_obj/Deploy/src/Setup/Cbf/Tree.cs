@@ -124,7 +124,7 @@ namespace Pelnemex.Setup.Cbf
                 writer.BaseStream.Seek(this.TreeNumber * 32, SeekOrigin.Begin);
 
                 writer.Write(this.rootNode);
-                for (int i = 0; i < Math.Max(this.Name.Length, 8); i++)
+                for (int i = 0; i < 8; i++)
                 {
                     writer.Write((i < this.Name.Length) ? (byte)this.Name[i] : (byte)0);
                 }
@@ -240,11 +240,12 @@ namespace Pelnemex.Setup.Cbf
                         }
                         else
                         {
+                            low = mid;
                             break;
                         }
                     }
 
-                    leaf = node.LeafList[low];
+                    leaf = node.LeafList[Math.Min(low, node.NumberOfLeafs - 1)];
                     node = new Node(leaf.Node, node.Tree);
                 }
             }
