@@ -36,7 +36,7 @@ namespace Pelnemex.Setup.Helper.Extensions
                     PelnemexDocumentationXml.CreateSubNode(listNode, "search-screen", item, addEmpty: false);
                 }
 
-                if (listNode.Elements().Count() > 1)
+                if (listNode.Elements().Count() > 0)
                 {
                     rootNode.Add(listNode);
                 }
@@ -51,7 +51,7 @@ namespace Pelnemex.Setup.Helper.Extensions
                     PelnemexDocumentationXml.CreateSubNode(listNode, "list-screen", item, addEmpty: false);
                 }
 
-                if (listNode.Elements().Count() > 1)
+                if (listNode.Elements().Count() > 0)
                 {
                     rootNode.Add(listNode);
                 }
@@ -66,7 +66,7 @@ namespace Pelnemex.Setup.Helper.Extensions
                     PelnemexDocumentationXml.CreateSubNode(listNode, "detail-screen", item, addEmpty: false);
                 }
 
-                if (listNode.Elements().Count() > 1)
+                if (listNode.Elements().Count() > 0)
                 {
                     rootNode.Add(listNode);
                 }
