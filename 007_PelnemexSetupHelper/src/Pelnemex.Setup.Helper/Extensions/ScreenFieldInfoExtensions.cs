@@ -31,7 +31,8 @@ namespace Pelnemex.Setup.Helper.Extensions
 					if (screenFieldInfo.TextRow > 0 || screenFieldInfo.TextColumn > 0)
 					{
 						node = PelnemexDocumentationXml.CreateSubNode(appearanceListNode, "text", string.Empty);
-						CreateDataLocationNode(node, screenFieldInfo);
+						PelnemexDocumentationXml.CreateSubNode(node, "top", screenFieldInfo.TextRow.ToString());
+						PelnemexDocumentationXml.CreateSubNode(node, "left", screenFieldInfo.TextColumn.ToString());
 						node = CreateTextListNode(node, screenFieldInfo);
 						ScreenInfoExtensions.CreateAppearanceNode(node, "appearance", screenFieldInfo.TextForeground, screenFieldInfo.TextBackground);
 					}
