@@ -33,7 +33,7 @@ namespace Pelnemex.Setup.Helper.Extensions
 			descriptionListNode = PelnemexDocumentationXml.CreateElement("procedures", string.Empty);
 			PelnemexDocumentationXml.CreateSubNode(descriptionListNode, "before-screen-procedure", screenInfo.BeforeScreenAdapl, false);
 			PelnemexDocumentationXml.CreateSubNode(descriptionListNode, "after-screen-procedure", screenInfo.AfterScreenAdapl, false);
-			if (descriptionListNode.Elements().Count() > 1)
+			if (descriptionListNode.Elements().Count() > 0)
 			{
 				xmlNode.Add(descriptionListNode);
 			}
