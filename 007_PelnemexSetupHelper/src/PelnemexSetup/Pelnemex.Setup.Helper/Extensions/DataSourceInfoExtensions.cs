@@ -115,7 +115,7 @@ namespace Pelnemex.Setup.Helper.Extensions
 					}
 				}
 
-				if (defaultScreensListNode.Elements().Count() > 1)
+				if (defaultScreensListNode.Elements().Count() > 0)
 				{
 					node.Add(defaultScreensListNode);
 				}
