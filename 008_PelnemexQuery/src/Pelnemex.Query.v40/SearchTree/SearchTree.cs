@@ -145,7 +145,7 @@ namespace Pelnemex.Query
 	    public void AddAndStatement(string searchStatement)
 	    {
 	        Root.IsRoot = false;
-			Root = (SearchPage)Root & (SearchPage)new SearchTree(DatabaseInfo, searchStatement, languageNo).Root;
+			Root = (SearchPage)Root & (SearchPage)new SearchTree(DatabaseInfo, searchStatement, languageNo, securityInfo).Root;
 	    }
 
 	    private void ParseGroupFields()
@@ -162,7 +162,7 @@ namespace Pelnemex.Query
 	            var tag = fieldInfo.LinkIndexTag;
 	            indexInfo = db.FindIndex(tag);
 	        }
-			GroupFields.Insert(0, new GroupField(fieldInfo, indexInfo));
+			GroupFields.Add(new GroupField(fieldInfo, indexInfo));
 	        GetToken();
             if (Accept(Comma))
 	        {
@@ -310,7 +310,7 @@ namespace Pelnemex.Query
 
 		private void PrirefSearch()
 		{
-			currentSearchField = new SearchField { DatabaseInfo = DatabaseInfo, FieldInfo = DatabaseInfo.FindFieldByTagOrName(Priref) };
+			currentSearchField = new SearchField { DatabaseInfo = DatabaseInfo, FieldInfo = DatabaseInfo != null ? DatabaseInfo.FindFieldByTagOrName(Priref) : new Pelnemex.Setup.Database.FieldInfo { Name = Priref } };
 			GetToken();
 		}
 
@@ -474,6 +474,7 @@ namespace Pelnemex.Query
 					}
 					return true;
                 case Contains:
+                    currentSearchOperator = SO.Equals;
                     if (Accept(Contains))
                     {
                         if (!currentToken.Equals("*"))
@@ -1224,7 +1225,7 @@ namespace Pelnemex.Query
 			if (searchOnFieldLeaf != null)
 			{
 				var fieldInfo = searchOnFieldLeaf.TargetField.FieldInfo;
-				if (!fieldInfo.Indexed && !(fieldInfo.IsMergedField && fieldInfo.MergedIndex != null))
+				if (fieldInfo != null && !fieldInfo.Indexed && !(fieldInfo.IsMergedField && fieldInfo.MergedIndex != null))
 				{
 					sequentialFields.Add(searchOnFieldLeaf);
 				}
