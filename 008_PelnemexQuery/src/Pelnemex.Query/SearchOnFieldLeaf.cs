@@ -30,7 +30,7 @@ namespace Pelnemex.Query {
                 if (Value != null) {
                     return Value.ToString();
                 }
-                return ((ISearchOnFieldLeaf)LinkedSearchPage).SearchValue;
+                return ((ISearchOnFieldLeaf)LinkedSearchPage)?.SearchValue;
             }
         }
 
