@@ -47,7 +47,7 @@ namespace Pelnemex.Query {
                 return null;
             }
             if (lhs == null && rhs != null) {
-                return rhs;
+                return null;
             }
             if (lhs != null && rhs == null) {
                 return lhs;
@@ -73,7 +73,7 @@ namespace Pelnemex.Query {
                 return null;
             }
             if (lhs == null && rhs != null) {
-                return rhs;
+                return null;
             }
             if (lhs != null && rhs == null) {
                 return lhs;
