@@ -82,6 +82,7 @@ namespace Pelnemex.Record
     public PelnemexRecord(IDatabaseEngine databaseEngine, IPelnemexRecord record, RecordProcessingOptions processingOptions = RecordProcessingOptions.None, string defaultLanguage = null)
     {
       DatabaseEngine = databaseEngine;
+      ProcessingOptions = processingOptions;
       this.defaultLanguage = defaultLanguage;
       Priref = record.Priref;
       Modification = record.Modification;
@@ -774,9 +775,11 @@ namespace Pelnemex.Record
       foreach (var tag in oldRecord.Tags)
       {
         var fieldInfo = DatabaseInfo.FindFieldFromDictionary(tag.Key);
-        if (fieldInfo != null && !string.IsNullOrWhiteSpace(fieldInfo.LinkReverseTag))
+        List<IPelnemexField> linkRefFields;
+        if (fieldInfo != null && !string.IsNullOrWhiteSpace(fieldInfo.LinkReverseTag) &&
+            oldRecord.Tags.TryGetValue(fieldInfo.LinkRefTag, out linkRefFields))
         {
-          foreach (var field in tags[fieldInfo.LinkRefTag])
+          foreach (var field in linkRefFields)
           {
             if (!string.IsNullOrWhiteSpace(field.Data))
             {
@@ -1239,7 +1242,7 @@ namespace Pelnemex.Record
       }
       else
       {
-        var destinationOcc = multiOccurrenceMerge ? RepCount(destination) : occ;
+        var destinationOcc = multiOccurrenceMerge ? Math.Max(1, RepCount(destination)) : occ;
         var destinationField = Initialize(destination, destinationOcc);
         destinationField.Resolved = true;
       }
@@ -1315,11 +1318,11 @@ namespace Pelnemex.Record
               LinkResolveTime += (DateTime.Now - currentTime).TotalMilliseconds;
 
             }
-            else if (linkref != "0")
+            else
             {
               SetFieldInternal(fieldInfo.Tag, occ, string.Empty, true);
               MergeFields(fieldInfo, occ);
-              if (string.IsNullOrEmpty(linkref))
+              if (string.IsNullOrEmpty(linkref) || linkref == "0")
               {
                 Tags[fieldInfo.Tag][occ - 1].Resolved = true;
               }
@@ -1495,6 +1498,7 @@ namespace Pelnemex.Record
             {
               language = currentField.Key;
               data = currentField.Value.Data;
+              CompareData(record2, tag, occ, language, data, tags);
             }
           }
 
@@ -1621,11 +1625,15 @@ namespace Pelnemex.Record
 
         // We only have to start a write-lock (and do not have to care about unlocking)
         // if we did not explicitly lock the record earlier on (by user request)
-        if (DatabaseEngine.WhoLockedRecord(DatabaseInfo.BaseName, Priref) != DatabaseEngine.User)
+        var lockAdded = DatabaseEngine.WhoLockedRecord(DatabaseInfo.BaseName, Priref) != DatabaseEngine.User;
+        if (lockAdded)
         {
           DatabaseEngine.AddLock(DatabaseInfo.BaseName, Priref, DatabaseEngine.User);
         }
 
+        var completed = false;
+        try
+        {
         AutomaticNumbering();
         result = true;
         if (executeAdapl)
@@ -1698,8 +1706,15 @@ namespace Pelnemex.Record
 
           RecordCache.UpdateRecord(DatabaseInfo, this);
         }
-
-        DatabaseEngine.DeleteLock(DatabaseInfo.BaseName, Priref);
+        completed = true;
+        }
+        finally
+        {
+          if (lockAdded || completed)
+          {
+            DatabaseEngine.DeleteLock(DatabaseInfo.BaseName, Priref);
+          }
+        }
       }
 
       return result;
@@ -2490,7 +2505,7 @@ namespace Pelnemex.Record
     /// <param name="e">The attached(meta) data</param>
     private void AdaplDelete(object sender, FacsEventArgs e)
     {
-      if (DatabaseEngine.WhoLockedRecord(DatabaseInfo.BaseName, e.FacsEntry.Record.Priref) != DatabaseEngine.User)
+      if (DatabaseEngine.WhoLockedRecord(e.FacsEntry.Record.DatabaseInfo.BaseName, e.FacsEntry.Record.Priref) != DatabaseEngine.User)
       {
         e.ErrorCode = ErrorCode.MustLockError;
       }
@@ -2561,7 +2576,7 @@ namespace Pelnemex.Record
       try
       {
         var record = e.FacsEntry.Record;
-        e.FacsEntry.Record = new PelnemexRecord(DatabaseEngine, DatabaseInfo, null, RecordProcessingOptions.None, null);
+        e.FacsEntry.Record = new PelnemexRecord(DatabaseEngine, record.DatabaseInfo, null, RecordProcessingOptions.None, null);
         e.FacsEntry.Record.Write(false);
         record.Priref = e.FacsEntry.Record.Priref;
         e.FacsEntry.Record = record;
@@ -2921,7 +2936,12 @@ namespace Pelnemex.Record
       {
         foreach (var mergeField in DatabaseInfo.FieldInfoCollection.GetByLinkRef(linkrefFieldInfo.Tag).MergeTagList)
         {
-          SetFieldInternal(mergeField.Destination, occ, null, true);
+          List<IPelnemexField> mergedOccurrences;
+          if (Tags.TryGetValue(mergeField.Destination, out mergedOccurrences) && occ > 0 && occ <= mergedOccurrences.Count)
+          {
+            mergedOccurrences[occ - 1].MultiLingualData = null;
+          }
+          SetFieldInternal(mergeField.Destination, occ, string.Empty, true);
           ResetResolved(mergeField.Destination, occ);
         }
       }
@@ -3860,6 +3880,7 @@ namespace Pelnemex.Record
 
     public void Dispose()
     {
+      Reset();
     }
 
     public bool MoveNext()
@@ -4393,6 +4414,8 @@ namespace Pelnemex.Record
           {
             throw new CircularReferenceException(record.DatabaseInfo.BaseName, linkRefTag, linkPriref);
           }
+
+          prirefs.Add(linkPriref);
 
           return InheritField(linkedRecord, tag, linkRefTag, linkPriref, prirefs);
         }
