@@ -275,11 +275,23 @@ namespace Pelnemex.Xml
 			}
 
 			//exceptions
+			var errorArray = exceptions.Count > 1 ? new JArray() : null;
+			if (errorArray != null)
+			{
+				diagnosticObject.Add(new JProperty(PelnemexXmlElement.Error.ToString(), errorArray));
+			}
 			foreach (var ex in exceptions)
 			{
 				var errorObject = new JObject();
-				var errorProperty = new JProperty(PelnemexXmlElement.Error.ToString(), errorObject);
-				diagnosticObject.Add(errorProperty);
+				if (errorArray != null)
+				{
+					errorArray.Add(errorObject);
+				}
+				else
+				{
+					var errorProperty = new JProperty(PelnemexXmlElement.Error.ToString(), errorObject);
+					diagnosticObject.Add(errorProperty);
+				}
 
 				//diagnosis
 				if (debug)
