@@ -88,8 +88,8 @@ namespace TelleBex
             {
                 xslCompiledTransform.Load(filePath);
             }
-             // Catch all compile errors
-            catch (XsltCompileException ex)
+             // Catch all compile and file access errors
+            catch (Exception ex)
             {
                 MessageBox.Show(
                     string.Format(RecordLockManager.Translator.NeutralCultureInfo, 
