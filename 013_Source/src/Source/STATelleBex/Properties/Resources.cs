@@ -53,7 +53,10 @@ namespace TelleBex.Properties
         {
             using (Stream stream = typeof(Resources).Assembly.GetManifestResourceStream("TelleBex." + name + ".png"))
             {
-                return new Bitmap(stream);
+                using (Bitmap bitmap = new Bitmap(stream))
+                {
+                    return new Bitmap(bitmap);
+                }
             }
         }
     }
