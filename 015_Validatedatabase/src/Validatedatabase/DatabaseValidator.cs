@@ -117,6 +117,7 @@ namespace ValidateDatabase
                 {
                     try
                     {
+                        record = null;
                         record = databaseReader.GetRecord();
                         if (record == null)
                         {
@@ -137,8 +138,14 @@ namespace ValidateDatabase
                             start = ct;
                         }
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
+                        OnException($"Exception in database '{databaseInfo.BaseName}' after record {records}: {e.Message}");
+                        if (record == null && !(e is System.Xml.XmlException || e is ArgumentNullException))
+                        {
+                            // Reading failed, stop processing this database
+                            break;
+                        }
                     }
                 }
 
