@@ -81,7 +81,8 @@ namespace Pelnemex.Tests
             string folder = DatabaseInfoTests.NewFolder();
             var bin = new AdaplBin();
             int greeting = bin.Variable("greeting", "hello"), copy = bin.Variable("copy"), field = bin.Variable("field", "rec ti"),
-                never = bin.Variable("never", "never"), number = bin.Variable("number", isDouble: true), jug = bin.Variable("jug", "delft JUG");
+                never = bin.Variable("never", "never"), number = bin.Variable("number", isDouble: true), jug = bin.Variable("jug", "delft JUG"),
+                catalog = bin.Variable("catalog", "catalog"), cat = bin.Variable("cat", "cat"), dog = bin.Variable("dog", "dog");
             bin.Op(OpCodes.GetString, greeting).Op(OpCodes.StoreString, copy)
                .Op(OpCodes.PushDouble, 7.5).Op(OpCodes.StoreDouble, number)
                .Op(OpCodes.GetDouble, number).Op(OpCodes.PushDouble, 5.0).Op(OpCodes.GtD);
@@ -94,7 +95,10 @@ namespace Pelnemex.Tests
             int end = (int)bin.Code.Length;
             bin.Op(OpCodes.GetString, copy).Op(OpCodes.StoreStrTag, field)
                .Op(OpCodes.GetStrTag, field).Op(OpCodes.Errorm)
-               .Op(OpCodes.GetString, jug).Op(OpCodes.PushDouble, 10.0).Op(OpCodes.CvtSS).Op(OpCodes.Display).Op(OpCodes.Halt); // cvt$(jug, lower + first letter upper)
+               .Op(OpCodes.GetString, jug).Op(OpCodes.PushDouble, 10.0).Op(OpCodes.CvtSS).Op(OpCodes.Display) // cvt$(jug, lower + first letter upper)
+               .Op(OpCodes.PushDouble, 5.0).Op(OpCodes.PushDouble, 3.0).Op(OpCodes.Mod).Op(OpCodes.Display)
+               .Op(OpCodes.PushDouble, 1.0).Op(OpCodes.GetString, catalog).Op(OpCodes.GetString, cat).Op(OpCodes.GetString, dog)
+               .Op(OpCodes.PushDouble, 4.0).Op(OpCodes.ReplaceS).Op(OpCodes.Display).Op(OpCodes.Halt); // replace$(1, catalog, cat, dog, whole words)
             bin.Code.Position = jz; new BinaryWriter(bin.Code).Write(elseBranch);
             bin.Code.Position = jmp; new BinaryWriter(bin.Code).Write(end);
 
@@ -106,7 +110,7 @@ namespace Pelnemex.Tests
             adapl.Errorm += (s, e) => shown.Add("errorm " + e.Text);
             adapl.Run();
 
-            Assert.Equal(new[] { "display hello", "errorm hello", "display Delft jug" }, shown);
+            Assert.Equal(new[] { "display hello", "errorm hello", "display Delft jug", "display 2", "display catalog" }, shown);
             Assert.Equal("hello", record.GetField("ti", 1));
             foreach (var code in new[] { new byte[] { 0 }, new byte[] { (byte)OpCodes.DoubleByte, 0 } })
             {

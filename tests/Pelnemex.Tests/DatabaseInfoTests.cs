@@ -86,6 +86,19 @@ namespace Pelnemex.Tests
         }
 
         [Fact]
+        public void AUsersOwnRightsComeBeforeItsGroupsAndAGrantingGroupBeforeADenyingOne()
+        {
+            var databaseInfo = NewDatabase(NewFolder(), "library");
+            databaseInfo.SetAccessRights("ann", AccessType.Read);
+            databaseInfo.SetAccessRights("staff", AccessType.Read);
+            databaseInfo.SetAccessRights("guests", AccessType.None);
+
+            Assert.True(databaseInfo.ReadAccess("ann", new[] { "guests" }));
+            Assert.True(databaseInfo.ReadAccess("bob", new[] { "staff", "guests" }));
+            Assert.False(databaseInfo.ReadAccess("bob", new[] { "guests" }));
+        }
+
+        [Fact]
         public void DatabaseListListsTheDefinitionsOfAFolder()
         {
             string folder = NewFolder();

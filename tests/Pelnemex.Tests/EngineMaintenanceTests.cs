@@ -79,6 +79,7 @@ namespace Pelnemex.Tests
             record["ti", 1] = "War";
             record["ti", 2] = "Peace";
             record["di", 1] = "2010-10-10";
+            record["nu", 1] = "7";
             engine.WriteRecord(record, null);
             Write(engine, databaseInfo, "Anna");
             engine.ExecuteNonQuery("delete from books_Index000 where displayterm = 'War'");
@@ -103,6 +104,12 @@ namespace Pelnemex.Tests
             rebuild.Run(new Storage(), "tester");
             Assert.DoesNotContain(messages, m => m.StartsWith("Exception"));
             Assert.NotNull(engine.FindRecord(databaseInfo, "ti", "war"));
+
+            // a record indexed anew loses the keys of its old number
+            record["nu", 1] = "9";
+            engine.UpdateDataColumn(databaseInfo, record.Xml, record.Priref);
+            engine.ReIndex(record, null);
+            Assert.Equal(new[] { 0, 1 }, new[] { "7", "9" }.Select(number => Hits(engine, databaseInfo, "number = " + number)));
 
             engine.ExecuteNonQuery("delete from books");
             engine.RemoveOrphanKeys(databaseInfo);
@@ -176,6 +183,12 @@ namespace Pelnemex.Tests
             Assert.False(older.ColumnExists(hitList, "metadata"));
             older.AddMetaDataColumn("books");
             Assert.True(older.ColumnExists(hitList, "metadata"));
+
+            // The hits of a pointer file keep their metadata in this structure.
+            typeof(DatabaseEngineBase).GetField("SqlStructureVersionChecked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            Assert.Equal(SqlStructureVersionEnum.PointerHitListTableHasMetaData, older.GetSqlStructureVersion("books"));
+            int marked = older.WritePointerFile("books", 0, "title = war", "marked", "tester", new[] { new PointerFileHit(Write(older, databaseInfo, "War"), "<m>x</m>") });
+            Assert.Equal("<m>x</m>", older.ReadPointerFile(databaseInfo, marked, false).HitList.Single().MetaData.ToString());
         }
     }
 }

@@ -27,6 +27,9 @@ namespace Pelnemex.Tests
             Assert.Equal(new[] { "ti 1 First", "ti 2 Second", "nu 1 42" },
                 XElement.Parse(read.Xml).Elements("field").Select(f => f.Attribute("tag").Value + " " + f.Attribute("occ").Value + " " + f.Value));
             Assert.Equal("Second", again["ti", 2]);
+            // a record is its own enumerator of fields: an enumeration left early starts anew
+            read.First();
+            Assert.Equal(3, read.Count());
 
             var list = new PelnemexRecordList(PelnemexXmlType.Grouped);
             list.AddRecord(read);

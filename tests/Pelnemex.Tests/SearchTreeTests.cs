@@ -13,6 +13,7 @@ namespace Pelnemex.Tests
         [InlineData("title <> peace", "title NotEquals 'peace'")]
         [InlineData("number > 1 and number <= 10", "(number To '10') and (number Greater '1')")]
         [InlineData("title contains war", "title Equals '*war*'")]
+        [InlineData("number > 1 and title contains war", "(title Equals '*war*') and (number Greater '1')")]
         [InlineData("(title = war or title = 'war and peace') and not number = 3", "((title Equals 'war') or (title Equals 'war and peace')) and not (number Equals '3')")]
         [InlineData("title = war,peace", "(title Equals 'war') or (title Equals 'peace')")]
         [InlineData("title = war-peace", "(title Equals 'war') and not (title Equals 'peace')")]

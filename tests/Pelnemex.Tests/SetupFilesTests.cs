@@ -106,6 +106,10 @@ namespace Pelnemex.Tests
             Assert.Equal("books", read.LoanCategories.Single().Name);
             Assert.Equal(50, read.DefaultFineTableList.Single(t => t.Name == "standard").FinesList.Single().Amount);
             Assert.Equal("desk", read.UserList.Single().Name);
+
+            written.PaymentsPerLocation = true;
+            written.Save();
+            Assert.True(new AdCircInfo(path, new Storage()).PaymentsPerLocation);
         }
 
         [Fact]
@@ -149,6 +153,10 @@ namespace Pelnemex.Tests
             Assert.Equal(new[] { 3, 7 }, read.HitList.Select(h => h.Priref));
             Assert.Equal(AccessType.Read, read.AccessList.Single(a => a.Role == "staff").Rights);
             Assert.Equal("ann@example.org", read.EmailList.Single());
+
+            read.HitList.Add(new PointerFileHit(9, (string)null));
+            read.Writer();
+            Assert.Equal(new[] { 3, 7, 9 }, new PointerFile(database, read.Number, "ann", new Storage()).HitList.Select(h => h.Priref));
         }
 
         /// <summary>
@@ -186,15 +194,20 @@ namespace Pelnemex.Tests
             var indexInfo = (IndexInfo)database.NewIndex(database, IndexType.Integer);
             indexInfo.IndexTags[0].Text = "%0";
             indexInfo.PhysicalKeyType = PhysicalIndexType.LongIntegerIndex;
-            indexInfo.PhysicalPath = Path.Combine(folder, "library.000");
-            Index.Create(indexInfo);
+            // the default block size, and one whose nodes hold an odd number of keys
+            foreach (short blockSize in new short[] { indexInfo.BlockSize, 520 })
+            {
+                indexInfo.BlockSize = blockSize;
+                indexInfo.PhysicalPath = Path.Combine(folder, "library" + blockSize + ".000");
+                Index.Create(indexInfo);
 
-            var tree = new Index(indexInfo).GetTree(0);
-            foreach (int priref in Enumerable.Range(1, 300))
-                tree.Insert(priref, priref * 10);
-            var reopened = new Index(indexInfo).GetTree(0);
+                var tree = new Index(indexInfo).GetTree(0);
+                foreach (int priref in Enumerable.Range(1, 300))
+                    tree.Insert(priref, priref * 10);
+                var reopened = new Index(indexInfo).GetTree(0);
 
-            Assert.Equal(Enumerable.Range(1, 300).Select(p => p * 10), Enumerable.Range(1, 300).Select(p => reopened.Find(p).Location));
+                Assert.Equal(Enumerable.Range(1, 300).Select(p => p * 10), Enumerable.Range(1, 300).Select(p => reopened.Find(p).Location));
+            }
         }
 
         [Fact]

@@ -87,6 +87,12 @@ namespace Pelnemex.Tests
             var fixedBooks = DatabaseInfo.CreateDatabaseInfoUncached(books.PhysicalPath, new Storage());
             Assert.Equal("provisional_field_for_zz", fixedBooks.FindFieldByTagOrName("zz").Name);
             Assert.Equal("provisional_field_for_xx", fixedBooks.FindFieldByTagOrName("xx").Name);
+
+            // A record that is no XML is reported, and the records after it are still checked.
+            ((DatabaseEngine)engine).ExecuteNonQuery("update books set data = 'no xml' where priref = " + first.Priref);
+            output = Run(folder, "books", "check", Path.Combine(folder, "check.log")).Replace("\r", "");
+            Assert.Contains("Exception in database 'books' after record 0", output);
+            Assert.Contains("Tag count in record (valid tags)\nnu: 1\n", output);
         }
     }
 }
