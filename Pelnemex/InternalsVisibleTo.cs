@@ -1,1 +1,2 @@
+// The tests reach the record editor's screen layout, which is internal.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Pelnemex.Tests")]

@@ -2,7 +2,7 @@
  * Plain stand-in for the product's native engine pelnemexU.dll, which can't be had here,
  * so the project's own managed code around it can run.
  * Written from the P/Invoke declarations only
- * (007_PelnemexSetupHelper/src/Pelnemex.Setup.Helper/PelnemexDll.cs and Delegates/Delegates.cs):
+ * (Pelnemex/Setup/Helper/PelnemexDll.cs and Delegates/Delegates.cs):
  * it is a whole engine that is NOT rebuilt. No database is read or written.
  *
  * Behaviour:
