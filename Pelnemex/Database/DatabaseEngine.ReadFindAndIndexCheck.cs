@@ -44,7 +44,7 @@ namespace Pelnemex.Database
       {
         var sqlStatement = new PelnemexSqlStatement();
 
-        // BL-724: access check by users
+        // access check by users
         var accessStatement = this.AccessStatement(sqlStatement, databaseInfo, currentPriref, this.User);
         command.CommandText = string.Format("select data from {0} where priref = {1}{2}", this.Name(databaseInfo.BaseName), currentPriref, accessStatement);
         foreach (string key in sqlStatement.ParameterList.Keys)
@@ -522,7 +522,7 @@ namespace Pelnemex.Database
         {
           while (dataReader.Read())
           {
-            // BL-3592: don't use GetValue, it's slow
+            // don't use GetValue, it's slow
             hitList.Add((int)dataReader["priref"]);
           }
         }
@@ -587,7 +587,7 @@ namespace Pelnemex.Database
       }
 
       // add full text field, if required
-      // BL-1370: use FindFieldInfo() instead
+      // use FindFieldInfo() instead
       if (databaseInfo.FindFieldInfo("%F") == null)
       {
         databaseInfo.AddField(FieldTypeEnum.ExpansionField, "%F", "fulltext", 255);
@@ -638,7 +638,7 @@ namespace Pelnemex.Database
             SqlStructureVersion = SqlStructureVersionEnum.PointerHitListTableHasMetaData;
           }
 
-          // BL-90: Add the locking_info column to the pointerfile table if required (and not exists).
+          // Add the locking_info column to the pointerfile table if required (and not exists).
           AddLockInfoColumn();
 
           // SE: set this only if the base table exists, offcourse.
@@ -781,7 +781,7 @@ namespace Pelnemex.Database
       int wordNumber = keyInfo.WordNumber;
       if (wordNumber <= 0)
       {
-        // BL-2127: Extensive logging
+        // Extensive logging
         throw new DatabaseEngineException(string.Format("Wordnumber for term '{0}' not found", keyInfo.Term));
       }
 
@@ -909,7 +909,7 @@ namespace Pelnemex.Database
         RemoveDuplicateRecordKeys(recordKeys, indexInfo);
         if (!reIndex && indexInfo.UniqueKeys)
         {
-          // BL-680: check uniqueness - this is done inside the foreach now
+          // check uniqueness - this is done inside the foreach now
           recordKeys.ForEach(ki => this.UniqueCheck(ki));
         }
       }
@@ -922,7 +922,7 @@ namespace Pelnemex.Database
           this.CreateIndexTable(indexInfo);
         }
 
-        // BL-1027: at the moment the index has been created the unique check is not required anymore beceause the index will uee the unique constraint
+        // at the moment the index has been created the unique check is not required anymore beceause the index will uee the unique constraint
         indexKeys = this.GetIndexKeys(record, indexInfo);
       }
       else
