@@ -774,7 +774,7 @@ namespace Pelnemex.Database
       }
       else
       {
-        WritePointerFile1(databaseName, pointerFile);
+        WriteNewPointerFile(databaseName, pointerFile);
       }
       return (pointerFile.Number);
     }
@@ -810,7 +810,7 @@ namespace Pelnemex.Database
       }
     }
 
-    private void WritePointerFile1(string databaseName, IPointerFile pointerFile)
+    private void WriteNewPointerFile(string databaseName, IPointerFile pointerFile)
     {
       using (var command = CreateTransactionalCommand())
       {

@@ -281,7 +281,7 @@ namespace Pelnemex.Database
             AddRightsToPointerFile(pelnemexRecord, pointerFile);
             AddEmailsToPointerFile(pelnemexRecord, pointerFile);
 
-            WritePointerFile1(databaseInfo.BaseName, pointerFile);
+            WriteNewPointerFile(databaseInfo.BaseName, pointerFile);
 
             if (string.IsNullOrWhiteSpace(pelnemexRecord["number"]))
             {
@@ -343,7 +343,7 @@ namespace Pelnemex.Database
                 AddEmailsToPointerFile(pelnemexRecord, pointerFile);
             }
 
-            WritePointerFile1(databaseInfo.BaseName, pointerFile);
+            WriteNewPointerFile(databaseInfo.BaseName, pointerFile);
 
             if (isNewPointerFile)
             {

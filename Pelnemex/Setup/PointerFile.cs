@@ -818,7 +818,7 @@ namespace Pelnemex.Setup
 		/// </summary>
 		public void Reader()
 		{
-			Reader1 (true);
+			ReadPointerFile (true);
 		}
 
 		/// <summary>
@@ -827,7 +827,7 @@ namespace Pelnemex.Setup
 		/// <param name="readHits">if set to <c>true</c> also read the hits (Set to <c>false</c> to conserve memory for pointer file listing).</param>
 		/// <exception cref="Exceptions.InvalidMagicException">Throws exception when pointer-file magic (First 2-bytes of file) are invalid.</exception>
 		/// <exception cref="IllegalObjectException">Illegal item in file.</exception>
-		private void Reader1 (bool readHits)
+		private void ReadPointerFile (bool readHits)
 		{
 			using (Stream stream = ioAdapter.OpenFile (PhysicalPath, IOFileMode.Open, IOFileAccess.Read)) {
 				using (binaryReader = new BinaryReader (stream)) {
