@@ -1,0 +1,7 @@
+namespace Pelnemex.Constants
+{
+    public class ReservedTags
+    {
+        public const string Priref = "%0";
+    }
+}
