@@ -1146,21 +1146,9 @@ namespace Pelnemex.Setup.Application
         {
             DataSourceInfo dataSourceInfo = (DataSourceInfo)this.MemberwiseClone();
             dataSourceInfo.DatabaseTypeChanged = null;
-            dataSourceInfo.SearchScreenList = new ScreenList();
-            foreach (string screen in searchScreenList)
-            {
-                dataSourceInfo.SearchScreenList.Add(screen);
-            }
-            dataSourceInfo.ListScreenList = new ScreenList();
-            foreach (string screen in listScreenList)
-            {
-                dataSourceInfo.ListScreenList.Add(screen);
-            }
-            dataSourceInfo.DetailScreenList = new ScreenList();
-            foreach (string screen in detailScreenList)
-            {
-                dataSourceInfo.DetailScreenList.Add(screen);
-            }
+            dataSourceInfo.SearchScreenList = (ScreenList)searchScreenList.Clone();
+            dataSourceInfo.ListScreenList = (ScreenList)listScreenList.Clone();
+            dataSourceInfo.DetailScreenList = (ScreenList)detailScreenList.Clone();
             dataSourceInfo.PrivateCloudInfoList = new PrivateCloudInfoList();
             foreach (PrivateCloudInfo privateCloudInfo in privateCloudInfoList)
             {

@@ -570,9 +570,9 @@ namespace Pelnemex.Setup.Application
         public object Clone()
         {
             MethodInfo methodInfo = (MethodInfo)this.MemberwiseClone();
-            methodInfo.searchScreenList = CopyScreenList(this.searchScreenList);
-            methodInfo.listScreenList = CopyScreenList(this.listScreenList);
-            methodInfo.detailScreenList = CopyScreenList(this.detailScreenList);
+            methodInfo.searchScreenList = (ScreenList)this.searchScreenList?.Clone();
+            methodInfo.listScreenList = (ScreenList)this.listScreenList?.Clone();
+            methodInfo.detailScreenList = (ScreenList)this.detailScreenList?.Clone();
             methodInfo.indexTags = this.indexTags == null ? null : new List<IIndexTag>(this.indexTags);
             methodInfo.TextList = (LanguageTextCollection)((ICloneable)this.TextList).Clone();
             methodInfo.AccessList = (AccessInfoList)((ICloneable)this.AccessList).Clone();
@@ -580,13 +580,6 @@ namespace Pelnemex.Setup.Application
             return methodInfo;
         }
 
-        private static ScreenList CopyScreenList(ScreenList source)
-        {
-            if (source == null) return null;
-            ScreenList copy = new ScreenList();
-            copy.AddRange(source);
-            return copy;
-        }
 
         public override void Validate()
         {
