@@ -13,6 +13,7 @@ namespace Pelnemex.Setup
 	using Pelnemex.AddOn;
 	using Pelnemex.Dialog;
 	using Pelnemex.Constants;
+	using Pelnemex.Database.IO;
 	using Pelnemex.Interfaces;
 	using Pelnemex.Setup.Constants;
 	using Pelnemex.Setup.Database;
@@ -78,7 +79,7 @@ namespace Pelnemex.Setup
 		/// <param name="ioAdapter">An adapter that can be used with IIS instead of the file system. Normally null.</param>
 		public PointerFile (string owner, IIOAdapter ioAdapter = null)
 		{
-			this.ioAdapter = ioAdapter;
+			this.ioAdapter = ioAdapter ?? new Storage();
 			Owner = owner;
 			HitList = new List <IPointerFileHit>();
 			AccessList = new AccessInfoList();
@@ -115,7 +116,7 @@ namespace Pelnemex.Setup
 		public PointerFile (DatabaseInfo databaseInfo, int number, string owner, IIOAdapter ioAdapter = null)
 		{
 			Owner = owner;
-			this.ioAdapter = ioAdapter;
+			this.ioAdapter = ioAdapter ?? new Storage();
 			if (databaseInfo == null) {
 				throw new ArgumentNullException();
 			}
@@ -126,7 +127,7 @@ namespace Pelnemex.Setup
 			// A Serverside Pointerfile object exists with no physical file.
 			// (Just to check existence).
 			if (number > 0) {
-				physicalPath = PointerFileName (databaseInfo, number, ioAdapter);
+				physicalPath = PointerFileName (databaseInfo, number, this.ioAdapter);
 				Reader();
 			}
 		}
@@ -140,7 +141,7 @@ namespace Pelnemex.Setup
 		public PointerFile (string fileName, string owner, IIOAdapter ioAdapter = null)
 		{
 			Owner = owner;
-			this.ioAdapter = ioAdapter;
+			this.ioAdapter = ioAdapter ?? new Storage();
 			AccessList = new AccessInfoList();
 			physicalPath = fileName;
 			Reader();
@@ -1018,9 +1019,13 @@ namespace Pelnemex.Setup
 
 						WriteHeader();
 						for (int i = 0; i < HitList.Count; i++) {
+							XElement metaData = HitList[i].MetaData;
 							binaryWriter.Write ((short)PointerFileObjectType.Hit);
-							binaryWriter.Write ((short)1);
+							binaryWriter.Write ((short)(metaData != null ? 2 : 1));
 							binaryWriter.Write (HitList[i].Priref);
+							if (metaData != null) {
+								StringWrite (metaData.ToString (SaveOptions.DisableFormatting));
+							}
 						}
 
 						foreach (AccessInfo accInfo in AccessList) {
@@ -1110,12 +1115,31 @@ namespace Pelnemex.Setup
 			set
 			{
 				XDocument sXml = value;
-				DataContractSerializer serializer = new DataContractSerializer (typeof (PointerFile));
-				System.IO.Stream s = new System.IO.MemoryStream();
-				sXml.Save (s);
-				using(s) {
-					serializer.ReadObject (s);
-				}
+				XElement root = sXml.Root;
+				number = (int)root.Element ("number");
+				title = (string)root.Element ("title");
+				HitCount = (int)root.Element ("hitcount");
+				Owner = (string)root.Element ("owner");
+				dateCreated = (DateTime)root.Element ("datecreated");
+				dateModified = (DateTime)root.Element ("datemodified");
+				facsName = (string)root.Element ("facsname");
+				selectionStatement = (string)root.Element ("selectionstatement");
+				sortStatement = (string)root.Element ("sortstatement");
+				printStatement = (string)root.Element ("printstatement");
+				frequency = (string)root.Element ("frequency");
+				databasePath = (string)root.Element ("databasepath");
+				printerDestination = (string)root.Element ("printerdestination");
+				subject = (string)root.Element ("subject");
+				comment = (string)root.Element ("comment");
+				outputFormat = (string)root.Element ("outputformat");
+				lastRun = (DateTime)root.Element ("lastrun");
+				expires = (DateTime)root.Element ("expires");
+				language = (LanguageType)Enum.Parse (typeof (LanguageType), (string)root.Element ("language"));
+				pruneMode = (SdiPruningType)Enum.Parse (typeof (SdiPruningType), (string)root.Element ("prunemode"));
+				deliveryMethod = (SdiDeliveryMethodType)Enum.Parse (typeof (SdiDeliveryMethodType), (string)root.Element ("deliverymethod"));
+				suspended = (int)root.Element ("suspended");
+				Limit = (int)root.Element ("limit");
+				caption = (string)root.Element ("caption");
 
 				IEnumerable<string> emails = from address in sXml.Root.Elements ("email").Elements ("address") select address.Value;
 				emailList = emails.ToList();

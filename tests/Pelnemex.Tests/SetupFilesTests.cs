@@ -154,9 +154,17 @@ namespace Pelnemex.Tests
             Assert.Equal(AccessType.Read, read.AccessList.Single(a => a.Role == "staff").Rights);
             Assert.Equal("ann@example.org", read.EmailList.Single());
 
-            read.HitList.Add(new PointerFileHit(9, (string)null));
+            read.HitList.Add(new PointerFileHit(9, "<hit score=\"2\"/>"));
             read.Writer();
-            Assert.Equal(new[] { 3, 7, 9 }, new PointerFile(database, read.Number, "ann", new Storage()).HitList.Select(h => h.Priref));
+            // without an adapter the file system is used
+            var again = new PointerFile(database, read.Number, "ann");
+            Assert.Equal(new[] { 3, 7, 9 }, again.HitList.Select(h => h.Priref));
+            Assert.Equal("2", (string)again.HitList[2].MetaData.Attribute("score"));
+
+            var copy = new PointerFile("ann") { Xml = read.Xml };
+            Assert.Equal(new[] { "novels", "ann@example.org" }, new[] { copy.Title, copy.EmailList.Single() });
+            Assert.Equal(read.Number, copy.Number);
+            Assert.Equal(new[] { 3, 7, 9 }, copy.HitList.Select(h => h.Priref));
         }
 
         /// <summary>
