@@ -6,7 +6,7 @@ using System.Runtime.Serialization;
 namespace Pelnemex.Setup
 {
     [Serializable, CollectionDataContract, KnownType(typeof(AccessInfo))]
-    public class AccessInfoList : List<IAccessInfo>, IAccessInfoList
+    public class AccessInfoList : List<IAccessInfo>, IAccessInfoList, ICloneable
     {
         /// <summary>
         /// Clone all the members of the list.

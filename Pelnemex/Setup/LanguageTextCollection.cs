@@ -9,7 +9,7 @@ namespace Pelnemex.Setup
     [Serializable]
     [CollectionDataContract]
     [KnownType(typeof(LanguageText))]
-    public class LanguageTextCollection : List<ILanguageText>, ILanguageTextCollection
+    public class LanguageTextCollection : List<ILanguageText>, ILanguageTextCollection, ICloneable
     {
         public static int MaxCount;
 

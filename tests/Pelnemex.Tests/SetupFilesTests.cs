@@ -51,6 +51,11 @@ namespace Pelnemex.Tests
             Assert.Equal("people.fmt", books.FriendlyDatabaseList.Single().SearchScreen);
             Assert.Equal("staff", read.UserList.Single().Role);
             Assert.Equal("Check", ((TaskInfo)books.TaskList.Single(t => ((TaskInfo)t).ScreenName == "check.fmt")).TextList[0].Text);
+
+            // a copy's output job has requested fields of its own
+            var copy = (DataSourceInfo)books.Clone();
+            copy.OutputJobList.Single().RequestedFields.Add(new Pelnemex.Setup.TagInfo { Tag = "ti" });
+            Assert.Empty(books.OutputJobList.Single().RequestedFields);
         }
 
         [Fact]
@@ -76,6 +81,13 @@ namespace Pelnemex.Tests
             Assert.Equal(2, title.TextRow);
             Assert.Equal(20, title.DataColumn);
             Assert.Equal("Titel", title.TextList[1].Text);
+
+            // a copy of a field has condition lists of its own
+            var copy = (ScreenFieldInfo)title.Clone();
+            copy.SuppressConditionsList.Add(new FieldConditionInfo());
+            copy.ReadOnlyConditionsList.Add(new FieldConditionInfo());
+            Assert.Empty(title.SuppressConditionsList);
+            Assert.Empty(title.ReadOnlyConditionsList);
         }
 
         [Fact]

@@ -150,7 +150,7 @@ namespace Pelnemex.Setup.Application
 			}
 		}
 
-		public ITagInfoList RequestedFields { get; }
+		public ITagInfoList RequestedFields { get; private set; }
 
 		[DataMember]
 		public string PrintServiceUrl
@@ -316,6 +316,8 @@ namespace Pelnemex.Setup.Application
 			clone.AccessList = (AccessInfoList)((ICloneable)AccessList).Clone();
 			clone.Comments = (LanguageTextCollection)comments.Clone();
 			clone.StyleSheetList = (StyleSheetCollection)styleSheetList.Clone();
+			clone.RequestedFields = (TagInfoList)((TagInfoList)RequestedFields).Clone();
+			(clone.RequestedFields as TagInfoList).CollectionChanged += (s, e) => clone.OnObjectChanged(s);
 
 			return clone;
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 
 using Pelnemex.Constants;
@@ -568,9 +569,9 @@ namespace Pelnemex.Setup.Screen
 		private bool onDemandLinkEdit;
 		private bool legacyOnly;
 
-		private readonly FieldConditionList suppressConditionsList = new FieldConditionList();
-		private readonly FieldConditionList readOnlyConditionsList = new FieldConditionList();
-		private readonly SuppressScreenConditionInfoList suppressScreenConditionsList = new SuppressScreenConditionInfoList();
+		private FieldConditionList suppressConditionsList = new FieldConditionList();
+		private FieldConditionList readOnlyConditionsList = new FieldConditionList();
+		private SuppressScreenConditionInfoList suppressScreenConditionsList = new SuppressScreenConditionInfoList();
 
 		private PelnemexFont font = new PelnemexFont(DefaultFont, DefaultFontSize);
 		private JustificationType labelTextAlign;
@@ -978,6 +979,12 @@ namespace Pelnemex.Setup.Screen
 			var cloneResult = (ScreenFieldInfo)this.MemberwiseClone();
 			cloneResult.TextList = (LanguageTextCollection)((ICloneable)this.TextList).Clone();
 			cloneResult.AccessList = (AccessInfoList)((ICloneable)this.AccessList).Clone();
+			cloneResult.suppressConditionsList = new FieldConditionList();
+			cloneResult.suppressConditionsList.AddRange(this.suppressConditionsList.Select(condition => (FieldConditionInfo)condition.Clone()));
+			cloneResult.readOnlyConditionsList = new FieldConditionList();
+			cloneResult.readOnlyConditionsList.AddRange(this.readOnlyConditionsList.Select(condition => (FieldConditionInfo)condition.Clone()));
+			cloneResult.suppressScreenConditionsList = new SuppressScreenConditionInfoList();
+			cloneResult.suppressScreenConditionsList.AddRange(this.suppressScreenConditionsList);
 			cloneResult.ResetHandlers();//Remove subscriptions to old controls
 			return cloneResult;
 		}
