@@ -3,6 +3,7 @@ using System.Linq;
 using Pelnemex.Constants;
 using Pelnemex.Database.IO;
 using Pelnemex.Setup;
+using Pelnemex.Setup.Application;
 using Pelnemex.Setup.ExportJob;
 using Pelnemex.Setup.Helper;
 using Pelnemex.Setup.Helper.Extensions;
@@ -33,6 +34,11 @@ namespace Pelnemex.Tests
             string path = Path.Combine(DatabaseInfoTests.NewFolder(), "books.exp");
             new ExportJobInfo(new Storage()) { PhysicalPath = path, Description = "Yearly export" }.Save();
             Assert.Equal("Yearly export", (string)new ExportJobInfo(path, new Storage()).ToXml().Element("description"));
+
+            var friendly = new FriendlyDatabaseInfo { DatabasePath = "data\\people" };
+            friendly.AccessList.Add(new AccessInfo("staff", AccessType.Read));
+            var friendlyRead = new FriendlyDatabaseInfo().FromXml(friendly.ToXml());
+            Assert.Equal("staff:Read", friendlyRead.AccessList.Single().ToString());
         }
 
         /// <summary>

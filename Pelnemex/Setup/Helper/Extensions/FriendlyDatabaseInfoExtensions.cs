@@ -3,6 +3,7 @@
 using System.Xml.Linq;
 using System.Linq;
 
+using Pelnemex.Constants;
 using Pelnemex.Setup.Application;
 using Pelnemex.Interfaces;
 
@@ -150,6 +151,17 @@ namespace Pelnemex.Setup.Helper.Extensions
 			if (adaplNode != null)
 			{
 				friendlyDatabaseInfo.AfterDerivalAdapl = adaplNode.Value;
+			}
+
+			// the access list
+			XElement accessListNode = xmlNode.Element("accesslist");
+			if (accessListNode != null)
+			{
+				friendlyDatabaseInfo.AccessList = new AccessInfoList();
+				foreach (XElement accessNode in accessListNode.Elements("access"))
+				{
+					friendlyDatabaseInfo.AccessList.Add(new AccessInfo(accessNode.Element("name").Value, (AccessType)System.Enum.Parse(typeof(AccessType), accessNode.Element("rights").Value)));
+				}
 			}
 
 			return friendlyDatabaseInfo;
