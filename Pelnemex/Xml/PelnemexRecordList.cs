@@ -421,6 +421,16 @@ namespace Pelnemex.Xml
 						AddRecordJSon(recordObject, pelnemexRecord, requestedFields, fields);
 						linkResolveTime += pelnemexRecord.LinkResolveTime;
 					}
+					else
+					{
+						var pointerFile = record as IPointerFile;
+						if (pointerFile != null)
+						{
+							var pointerFileElement = new XElement(PelnemexXmlElement.RecordList);
+							AddPointerFileXml(pointerFileElement, pointerFile);
+							recordObject.Add(JObject.Parse(JsonConvert.SerializeXNode(pointerFileElement.FirstNode, Formatting.None, true)).Properties());
+						}
+					}
 				}
 			}
 

@@ -1,8 +1,10 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 using Pelnemex.Constants;
 using Pelnemex.Record;
+using Pelnemex.Setup;
 using Pelnemex.Xml;
 using Xunit;
 
@@ -45,6 +47,14 @@ namespace Pelnemex.Tests
             Assert.Equal("7", (string)first["@priref"]);
             Assert.Equal(new[] { "First", "Second" }, first["title"].Values<string>());
             Assert.Equal("Third", (string)json["recordList"][1]["title"]);
+
+            var pointerFiles = new PelnemexRecordList(PelnemexXmlType.Grouped);
+            var pointerFile = new PointerFile(database, "ann") { Title = "novels" };
+            pointerFile.LoadHits(new List<int> { 3, 7 });
+            pointerFiles.AddPointerFile(pointerFile);
+            var listed = JObject.Parse("{" + pointerFiles.ToJson() + "}")["pelnemexJSON"]["recordList"][0];
+            Assert.Equal("novels", (string)listed["title"]);
+            Assert.Equal(new[] { "3", "7" }, listed["hit"].Values<string>());
         }
     }
 }
