@@ -10,6 +10,9 @@ namespace Pelnemex.Exceptions
         public DatabaseEngineException(string message) : base(message)
         { }
 
+        public DatabaseEngineException(string message, Exception innerException) : base(message, innerException)
+        { }
+
         public DatabaseEngineException(string tag, int occ, string data, string message)
             : base(tag + "[" + occ + "]=" + data + ", " + message)
         { }

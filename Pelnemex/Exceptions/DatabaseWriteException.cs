@@ -1,3 +1,4 @@
+using System;
 using Pelnemex.Interfaces;
 
 namespace Pelnemex.Exceptions
@@ -9,6 +10,10 @@ namespace Pelnemex.Exceptions
         }
 
         public DatabaseWriteException(string message) : base(message)
+        {
+        }
+
+        public DatabaseWriteException(string message, Exception innerException) : base(message, innerException)
         {
         }
 

@@ -11,7 +11,7 @@ namespace Pelnemex.Exceptions
         { }
 
 	    public IndexWriteException(string indexName, object key, string domain, int priref, Exception innerException)
-			: base("Error writing for index: " + indexName + ", priref: " + priref + ", key : '" + key.ToString() + "', domain: '" + domain + "'\n" + innerException.Message)
+			: base("Error writing for index: " + indexName + ", priref: " + priref + ", key : '" + key.ToString() + "', domain: '" + domain + "'\n" + innerException.Message, innerException)
 	    {
 			IndexName      = indexName;
 			Key            = key;
@@ -21,7 +21,7 @@ namespace Pelnemex.Exceptions
 	    }
 
         public IndexWriteException(string indexName, object key, int priref, Exception innerException)
-            : base("Error writing for index: " + indexName + ", priref: " + priref + ", key : '" + key.ToString() + "'\n" + innerException.Message)
+            : base("Error writing for index: " + indexName + ", priref: " + priref + ", key : '" + key.ToString() + "'\n" + innerException.Message, innerException)
         {
             IndexName      = indexName;
             Key            = key;
