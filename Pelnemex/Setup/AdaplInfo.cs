@@ -151,6 +151,9 @@ namespace Pelnemex.Setup
             Code = binaryReader.ReadBytes(CodeSize);
 
             AdaplData = new AdaplData(binaryReader);
+            SymbolCount = binaryReader.ReadInt32();
+            SymbolSize = binaryReader.ReadInt32();
+            symbols = binaryReader.ReadBytes(SymbolCount * SymbolSize);
         }
 
         /// <summary>
@@ -192,6 +195,7 @@ namespace Pelnemex.Setup
             binaryWriter.Write(AdaplData.Data);
             binaryWriter.Write(SymbolCount);
             binaryWriter.Write(SymbolSize);
+            binaryWriter.Write(symbols);
         }
 
         /// <summary>
@@ -221,6 +225,11 @@ namespace Pelnemex.Setup
         /// Get code
         /// </summary>
         public byte[] Code { get; private set; }
+
+        /// <summary>
+        /// The symbol table as read, written back as it is.
+        /// </summary>
+        private byte[] symbols;
 
         /// <summary>
         /// Get the number of symbols.

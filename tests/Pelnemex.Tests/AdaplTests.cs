@@ -102,7 +102,11 @@ namespace Pelnemex.Tests
             bin.Code.Position = jz; new BinaryWriter(bin.Code).Write(elseBranch);
             bin.Code.Position = jmp; new BinaryWriter(bin.Code).Write(end);
 
-            var adapl = new Adapl(new AdaplInfo(new Storage(), bin.Save(folder)));
+            string path = bin.Save(folder);
+            byte[] saved = File.ReadAllBytes(path);
+            new AdaplInfo(new Storage(), path).Writer();
+            Assert.Equal(saved, File.ReadAllBytes(path));
+            var adapl = new Adapl(new AdaplInfo(new Storage(), path));
             var record = new PelnemexRecord(DatabaseInfoTests.NewDatabase(folder, "books"));
             adapl.AddRecord("rec", record);
             var shown = new List<string>();
