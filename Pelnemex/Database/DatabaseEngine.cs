@@ -488,17 +488,19 @@ namespace Pelnemex.Database
 			{
 				record[IsEnumerationElementName] = fieldInfo.IsEnumeration.ToString();
 
-				// Loop the enumeration value list
+				// Loop the enumeration value list, one occurrence a value
+				int occurrence = 1;
 				foreach (IEnumerationValueInfo enumerationValueInfo in fieldInfo.EnumerationValueList)
 				{
 					// Set the neutral name of the enumeration value
-					record[EnumerationNeutralValueAttributeName] = enumerationValueInfo.NeutralValue;
+					record[EnumerationNeutralValueAttributeName, occurrence] = enumerationValueInfo.NeutralValue;
 
 					// Loop the texts
 					foreach (ILanguageText displayNameLanguage in enumerationValueInfo.TextList)
 					{
-						record[DisplayNameElementName, displayNameLanguage.Language.ToString()] = displayNameLanguage.Text;
+						record[EnumerationValueElementName, occurrence, displayNameLanguage.Language.ToString()] = displayNameLanguage.Text;
 					}
+					occurrence++;
 				}
 			}
 

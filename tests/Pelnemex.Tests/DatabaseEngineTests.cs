@@ -2,6 +2,7 @@ using System;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using Pelnemex.Constants;
 using Pelnemex.Database;
 using Pelnemex.Database.IO;
@@ -159,6 +160,29 @@ namespace Pelnemex.Tests
             Assert.Equal("Peace", records.GetRecord()["ti", 1]);
             records.EndRead();
             records.Close();
+        }
+
+        [Fact]
+        public void FieldMetaDataListsEachValueOfAnEnumeration()
+        {
+            DatabaseInfo databaseInfo;
+            var engine = NewEngine(server, out databaseInfo);
+            databaseInfo.AddField(FieldTypeEnum.Text, "st", "status", 10);
+            var status = (FieldInfo)databaseInfo.FindFieldInfo("st");
+            status.IsEnumeration = true;
+            foreach (var value in new[] { "yes", "no" })
+            {
+                var enumerationValue = new EnumerationValueInfo { NeutralValue = value };
+                enumerationValue.SetDescription(LanguageType.English, value.ToUpperInvariant());
+                status.AddEnumerationValue(enumerationValue);
+            }
+
+            var metaData = (PelnemexRecord)engine.GetMetaData(databaseInfo, 1, 0, new[] { "status" }, new RequestedFieldList(databaseInfo), new RequestedFieldList(databaseInfo))[0];
+
+            var english = XDocument.Parse(metaData.Xml).Root.Elements("field").Where(f => (string)f.Attribute("lang") == null || (string)f.Attribute("lang") == "English");
+            Assert.Equal(new[] { "neutralValue 1 yes", "neutralValue 2 no", "enumerationValue 1 YES", "enumerationValue 2 NO" },
+                english.Where(f => ((string)f.Attribute("tag")).Contains("Value")).Select(f => f.Attribute("tag").Value + " " + f.Attribute("occ").Value + " " + f.Value));
+            Assert.Equal("", english.Single(f => (string)f.Attribute("tag") == "displayName").Value);
         }
 
         [Fact]
