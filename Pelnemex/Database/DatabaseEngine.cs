@@ -890,7 +890,7 @@ namespace Pelnemex.Database
 
 				if (otherDatabaseInfo.FindIndexByIndexTag(tag) != null)
 				{
-					Search search = new Search(this, otherDatabaseInfo, string.Format("{0}='{1}'", tag, value), 0, null, 1, 0, null, null, 10, null);
+					Search search = new Search(this, otherDatabaseInfo, string.Format("{0}='{1}'", tag, value.Replace("\\", "\\\\").Replace("'", "\\'")), 0, null, 1, 0, null, null, 10, null);
 					return search.Hits;
 				}
 			}

@@ -111,6 +111,12 @@ namespace Pelnemex.Tests
             engine.DeleteRecord(databaseInfo, record.Priref);
             Assert.Throws<DatabaseRecordNotFoundException>(() => engine.ReadRecord(databaseInfo, record.Priref));
             Assert.Equal(0, Hits(engine, databaseInfo, "title = love"));
+
+            // ADAPL's valuecount: a value with a quote is counted too
+            var quoted = new PelnemexRecord(engine, databaseInfo);
+            quoted["ti", 1] = "Boys' Own";
+            engine.WriteRecord(quoted, null);
+            Assert.Equal(1, engine.GetValueCount(databaseInfo, "books", "books", "ti", "Boys' Own"));
         }
 
         [Fact]
