@@ -36,11 +36,12 @@ namespace Pelnemex.Tests
         }
 
         [Fact]
-        public void UnknownFieldOrOperatorIsRejected()
+        public void UnknownFieldOperatorOrValueIsRejected()
         {
             var databaseInfo = DatabaseInfoTests.NewDatabase(DatabaseInfoTests.NewFolder(), "library");
             Assert.Throws<FieldNotFoundException>(() => new SearchTree(databaseInfo, "colour = red"));
             Assert.Throws<UnexpectedTokenException>(() => new SearchTree(databaseInfo, "title ?? war"));
+            Assert.Throws<InvalidSearchValueException>(() => new SearchTree(databaseInfo, "priref = twelve"));
         }
 
         [Fact]

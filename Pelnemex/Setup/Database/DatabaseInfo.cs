@@ -2094,7 +2094,7 @@ namespace Pelnemex.Setup.Database
                 if (fieldInfo != null)
                 {
                     fieldInfo.Name = PrirefFieldName;
-                    fieldInfo.Type = FieldTypeEnum.DateOrTime;
+                    fieldInfo.Type = FieldTypeEnum.Integer;
                     fieldInfo.Repeated = false;
                     fieldInfo.Length = 11;
                 }
