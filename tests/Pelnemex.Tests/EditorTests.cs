@@ -69,6 +69,12 @@ namespace Pelnemex.Tests
             Assert.Equal("Jones", ((Input)screen.FindEditableField("au", 1)).Data);
             Assert.Equal(2, Row(screen, "au", 1));
             Assert.Equal(4, Row(screen, "ti", 1));
+
+            // an image moved along keeps its height
+            var imageField = new ScreenFieldInfo { Type = ScreenObjectType.Image, TextRow = 6, DataRow = 7 };
+            var image = new ImageControl(null, imageField, null, 1);
+            image.Move(1);
+            Assert.Equal(new[] { 7, 8 }, new[] { image.Top.Row, image.BottomRow });
         }
 
         [Fact]

@@ -54,6 +54,15 @@ namespace Pelnemex.Dialog.RecordEditor.Controls
 
         #region Methods
 
+        /// <summary>
+        /// Moves the image, its top and its bottom, down (or, negative, up) by a number of rows.
+        /// </summary>
+        internal override void Move(int rows)
+        {
+            base.Move(rows);
+            Bottom.Row += rows;
+        }
+
         internal bool Match(string tag, int occ)
         {
             return string.Equals(ScreenFieldInfo.Tag, tag, StringComparison.OrdinalIgnoreCase) && Occ == occ;
